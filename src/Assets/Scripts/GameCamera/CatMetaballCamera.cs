@@ -1,0 +1,15 @@
+using UnityEngine;
+
+public class CatMetaballCamera : MonoBehaviour
+{
+	
+	void Start()
+    {
+		
+    }
+
+	void Update()
+	{
+		
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace PolyMap
+{
+    public class IgnoreWhenSaving : Attribute
+    {
+
+    }
+}

@@ -1,0 +1,4 @@
+public class TouchControlControlsHolder
+{
+	public TouchControlMover.Data[] controls;
+}
