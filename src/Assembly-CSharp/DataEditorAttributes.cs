@@ -2,7 +2,7 @@ using System;
 
 public class DataEditorComponent : Attribute
 {
-	public DataEditorComponent(string nameTranslationString)
+	public DataEditorComponent(string nameTranslationString, bool _ = false)
 	{
 		this.nameTranslationString = nameTranslationString;
 	}
@@ -84,7 +84,9 @@ public class DataEditorToggleArray : Attribute
 
 public class DataEditorSlider : Attribute
 {
-	public DataEditorSlider(string nameTranslationString, float min, float max, bool wholeNumbers, bool divideByTen, bool showNumbers, bool zeroIsInfinite, float[] presets)
+	public DataEditorSlider(string nameTranslationString, float min, float max, bool wholeNumbers = false, bool step = false, float[] snapValues = null) : this(nameTranslationString, min, max, wholeNumbers || step, false, true, false, snapValues ?? new float[0]) { }
+
+	public DataEditorSlider(string nameTranslationString, float min, float max, bool wholeNumbers = false, bool divideByTen = false, bool showNumbers = true, bool zeroIsInfinite = false, params float[] presets)
 	{
 		this.nameTranslationString = nameTranslationString;
 		this.min = min;
@@ -115,7 +117,7 @@ public class DataEditorSlider : Attribute
 
 public class DataEditorDropdown : Attribute
 {
-	public DataEditorDropdown(string nameTranslationString, string[] itemTranslationStrings)
+	public DataEditorDropdown(string nameTranslationString, params string[] itemTranslationStrings)
 	{
 		this.nameTranslationString = nameTranslationString;
 		this.itemTranslationStrings = itemTranslationStrings;

@@ -51,7 +51,7 @@ public class Music : MonoBehaviour
     {
         #region Removed Code for Speedrun Version
 
-        if (RoomEditor.CurrentMode != RoomEditor.EditorModes.Editing)
+        if (RoomEditor.CurrentMode != RoomEditor.EditorMode.Edit)
         {
             return;
         }

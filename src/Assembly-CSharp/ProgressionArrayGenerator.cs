@@ -19,7 +19,7 @@ public class ProgressionArrayGenerator : MonoBehaviour
     /// </summary>
     /// <param name="path">The absolute or relative path to the world pack directory.</param>
     /// <param name="forceSave">If this should save a progression array too the starting world pack.</param>
-    public static string[] GetPackProgressionArray(string path, bool forceSave)
+    public static string[] GetPackProgressionArray(string path, bool forceSave = false)
     {
         #region World Pack Settings
         string worldPackSettingsFile = Path.Combine(path, "settings.data");

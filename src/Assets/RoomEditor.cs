@@ -49,7 +49,7 @@ public class RoomEditor : MonoBehaviour
     [SerializeField] private Sprite playSprite, stopSprite;
 
     [SerializeField] private UI.Image shareButtonImage;
-    [SerializeField] private ScaleAnimation shareButtonScaleAnimation;
+    [SerializeField] private SimpleScaleAnimation shareButtonScaleAnimation;
     [SerializeField] private Sprite shareSprite, warningSprite;
 
     [SerializeField] private UI.Toggle lockToGridToggle;

@@ -608,7 +608,7 @@ namespace Cat
                 return;
             }
             
-            if (!playerControlled || !AllowControl || ProphecySystem.Prophet.ActiveProphecyProhibitsControl != ProphecyPunishment.ControlProhibitionState.Nothing)
+            if (!playerControlled || !AllowControl || ProphecySystem.Prophet.ActiveProphecyProhibitsControl != (int)ProphecyPunishment.ControlProhibitionState.Nothing)
             {
                 movementDirection = 0f;
                 
@@ -628,7 +628,7 @@ namespace Cat
             targetMovementDirection = Player.GetAxis("Move Horizontal");
             movementDirection = Mathf.Lerp(movementDirection, targetMovementDirection, 14f * Time.deltaTime);
 
-            if (ProphecySystem.Prophet.ActiveProphecyProhibitsControl > ProphecyPunishment.ControlProhibitionState.Nothing)
+            if (ProphecySystem.Prophet.ActiveProphecyProhibitsControl > (int)ProphecyPunishment.ControlProhibitionState.Nothing)
             {
                 return;
             }
@@ -818,7 +818,7 @@ namespace Cat
             }
 
             // Check for incorrect state and if a prophecy is preventing control during a hiding prophecy:
-            if (state != State.Normal && ProphecySystem.Prophet.ActiveProphecyProhibitsControl > ProphecyPunishment.ControlProhibitionState.Nothing && catPartManager.Hidden)
+            if (state != State.Normal && ProphecySystem.Prophet.ActiveProphecyProhibitsControl > (int)ProphecyPunishment.ControlProhibitionState.Nothing && catPartManager.Hidden)
             {
                 return;
             }

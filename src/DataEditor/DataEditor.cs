@@ -36,7 +36,7 @@ public class DataEditor : MonoBehaviour
     bool touchMoved;
     void Update()
     {
-        if (Input.touchCount == 1 && PolyHelper.touchControlMode == PolyHelper.TouchControlMode.Select)
+        if (Input.touchCount == 1 && PolyHelper.touchControlMode == PolyHelper.TouchControlMode.Default)
         {
             if (Input.GetTouch(0).phase != TouchPhase.Ended)
             {
@@ -276,7 +276,7 @@ public class DataEditor : MonoBehaviour
             {
                 try
                 {
-                    foreach (var m in r.data.additionalComponents)
+                    foreach (MonoBehaviour m in r.data.additionalComponents)
                     {
                         CreateUI(m);
                     }
@@ -287,7 +287,7 @@ public class DataEditor : MonoBehaviour
             {
                 try
                 {
-                    foreach (var d2 in d.additionalComponents)
+                    foreach (MonoBehaviour d2 in d.additionalComponents)
                     {
                         string itemTitle = referenceDataTitles[referenceDatas.IndexOf(d)];
                         string itemTitleString = (string)UILanguage.CurrentLanguage.GetType().GetField(itemTitle).GetValue(UILanguage.CurrentLanguage);

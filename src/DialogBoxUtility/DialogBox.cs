@@ -14,6 +14,8 @@ namespace DialogBoxUtility {
 
 		public enum Type { Confirm, ConfirmOrDeny, Neutral }
 
+		public enum Result { None, Yes, No }
+
 		private static Color confirmColor = new Color(0.255f, 0.784f, 0.314f, 1f);
 		private static Color denyColor = new Color(0.631f, 0.184f, 0.184f, 1f);
 
@@ -40,9 +42,9 @@ namespace DialogBoxUtility {
 			}
 		}
 
-		public int Output {
+		public Result Output {
 			get {
-				return output;
+				return (Result)output;
 			}
 		}
 

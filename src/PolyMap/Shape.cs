@@ -575,7 +575,7 @@ namespace PolyMap
 
         private void MoveShapeToOrigin()
         {
-            if (ItemManager.cachedState == State.Edit && keepAtOrigin && transform.localPosition != Vector3.zero)
+            if (ItemManager.cachedState == State.Editor && keepAtOrigin && transform.localPosition != Vector3.zero)
             {
                 Points.ForEach(point => point.transform.localPosition += transform.localPosition);
                 Points.ForEach(point => point.storableData.position = point.transform.localPosition);

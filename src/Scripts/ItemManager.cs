@@ -137,7 +137,7 @@ namespace PolyMap
 
 			if (Input.GetMouseButtonDown(0) || (Input.touchCount == 1 && Input.GetTouch(0).phase == TouchPhase.Began))
 			{
-				if (PolyHelper.touchControlMode == PolyHelper.TouchControlMode.Build || !PolyHelper.UsingTouchControls)
+				if (PolyHelper.touchControlMode == PolyHelper.TouchControlMode.Default || !PolyHelper.UsingTouchControls)
 				{
 					if (itemInFront)
 					{

@@ -10,7 +10,7 @@ public class ViewportHintStaticPoint : MonoBehaviour
         RoomEditor.PlayModeActivatedAction += Hide;
 
         //If we're spawning in game mode, get rid of us.
-        if(RoomEditor.CurrentMode == EditorMode.Play)
+        if(RoomEditor.CurrentMode == RoomEditor.EditorMode.Play)
         {
             Hide();
         }

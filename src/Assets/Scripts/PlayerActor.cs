@@ -42,7 +42,7 @@ namespace Cat
             }
         }
 
-        public void PerformAction(CatAction action, float delay)
+        public void PerformAction(CatAction action, float delay = 0)
         {
             StartCoroutine(PerformActionCoroutine(action, delay));
         }

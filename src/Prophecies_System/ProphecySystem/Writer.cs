@@ -137,7 +137,7 @@ namespace ProphecySystem {
 				
 				// Try to translate text at this point if the text has #
 				if (!ignoreNextCustomInput && c.CompareTo('#') == 0) {
-					string translated = Language.Language.GetTranslatedString(textToWrite.Remove(0, 1));
+					string translated = Language.GetTranslatedString(textToWrite.Remove(0, 1));
 					if (translated != "") {
 						WriteText(translated);
 						yield break;

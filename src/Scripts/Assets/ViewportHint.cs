@@ -215,7 +215,7 @@ public class ViewportHint : MonoBehaviour
         }
 
         //If showing always...
-        if (alwaysShow == true && RoomEditor.CurrentMode == EditorMode.Play)
+        if (alwaysShow == true && RoomEditor.CurrentMode == RoomEditor.EditorMode.Play)
         {
             if (!ShowHint)
             {

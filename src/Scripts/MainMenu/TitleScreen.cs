@@ -50,7 +50,7 @@ public class TitleScreen : MonoBehaviour
 
 	private void Awake()
 	{
-		titleScreenUIMovement.Close(instant: true, announce: false);
+		titleScreenUIMovement.Close(isInstant: true, fromParent: false);
 		GameSettings.Load();
 		ControlRemapper.LoadControlMap();
 		Debug.Log("Running Mono standalone build.");

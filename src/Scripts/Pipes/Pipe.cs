@@ -837,7 +837,7 @@ namespace PipeSystem
                 return;
             }
 
-            if (ItemManager.cachedState != ItemManager.DataEditorState.Inactive)
+            if (ItemManager.cachedState != PolyMap.State.Editor)
             {
                 return;
             }

@@ -137,7 +137,7 @@ public class TouchControlManager : MonoBehaviour
 			downButton.SetActive(value: false);
 			if (!adjustingPosition)
 			{
-				if (catControls.CurrentAbility == CatControls.Ability.None || catControls.CurrentAbility == CatControls.Ability.Ice)
+				if (catControls.CurrentAbility == CatControls.Ability.Nothing || catControls.CurrentAbility == CatControls.Ability.Ice)
 				{
 					if (Boiler.PlayerBoilerCounter == 0 && !Pipe.catInAutoPipe)
 					{

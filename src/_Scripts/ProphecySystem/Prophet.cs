@@ -47,6 +47,7 @@ namespace ProphecySystem
         private static bool prophecising = false;
 
         public static int ActiveProphecyProhibitsControl = 0;
+        public static System.Action<string> SaidMessage;
 
         public static float SkipHeldDownDuration { get; private set; } = 0;
         public static float SkipHeldDownMax { get; private set; } = 0.5f;
@@ -202,7 +203,7 @@ namespace ProphecySystem
             }
             if (removePlayerControlUntilTold)
             {
-                catControls.TurnInto(State.Normal);
+                catControls.TurnInto(Cat.State.Normal);
             }
             for (int i = 0; i < prophecies.Count; i++)
             {

@@ -109,7 +109,7 @@ namespace PipeSystem
             }
         }
 
-        private void CheckForEndPoints(State state)
+        private void CheckForEndPoints(PolyMap.State state)
         {
             CheckForEndPoints();
         }
@@ -134,7 +134,7 @@ namespace PipeSystem
                 {
                     connectedPipeEndPoints[i] = hits[i].transform.GetComponent<PipeEndPoint>();
 
-                    if (GetComponent<Item>().currentState == State.Play)
+                    if (GetComponent<Item>().currentState == PolyMap.State.Play)
                     {
                         pipeConnectionVisualizations[i].enabled = true;
 

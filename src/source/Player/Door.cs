@@ -126,7 +126,7 @@ public class Door : MonoBehaviour
 		yield return new WaitForEndOfFrame();
 
 		// Update dropdown options and auto-select field
-		if (RoomEditor.CurrentMode == RoomEditor.Mode.Playtest)
+		if (RoomEditor.CurrentMode == RoomEditor.EditorMode.Play)
 		{
 			UpdateDestinationGUIDToName();
 		}

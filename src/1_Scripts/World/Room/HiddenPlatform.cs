@@ -58,7 +58,7 @@ public class HiddenPlatform : MonoBehaviour {
 				meshRenderer.enabled  = !hidden;
 
 			try {
-				if (!hidden && !MapManager.LoadingMap && ItemManager.cachedState == State.Play) {
+				if (!hidden && !MapManager.LoadingMap && ItemManager.cachedState == PolyMap.State.Play) {
 					CatCollision[] allCats = GameObject.FindObjectsOfType<CatCollision>();
 					foreach (var cat in allCats) {
 						int  collidersInMe = cat.GetStuckCount();

@@ -187,7 +187,7 @@ namespace Cat
                 }
             }
 
-            if (catControls.currentControlTarget == CatControls.ControlTargets.Cat)
+            if (catControls.currentControlTarget == CatControls.ControlTarget.Player)
             {
                 if (catCollision.CollidingBottom || catCollision.CollidingSide)
                 {
@@ -231,7 +231,7 @@ namespace Cat
         void LateUpdate()
         {
             // Cat dies when the void is activated under it
-            if (RoomEditor.CurrentMode == RoomEditor.RoomEditorModes.Play)
+            if (RoomEditor.CurrentMode == RoomEditor.EditorMode.Play)
             {
                 if (RSSystem.RoomSettings.CurrentRoomSettings.hasVoid && GetCatCenter().y < RSSystem.RoomSettings.CurrentRoomSettings.voidHeight)
                 {
@@ -998,7 +998,7 @@ namespace Cat
                         DestroyCurrentEffect();
                     }
 
-                    bool switchedOrNotSwitching = catControls.CurrentAbility == CatControls.Ability.SwitchCharacter && catControls.characterSwitcher.currentCharacter == CharacterSwitcher.Characters.Cat || catControls.CurrentAbility != CatControls.Ability.SwitchCharacter;
+                    bool switchedOrNotSwitching = catControls.CurrentAbility == CatControls.Ability.SwitchCharacter && catControls.characterSwitcher.currentCharacter == Characters.Default || catControls.CurrentAbility != CatControls.Ability.SwitchCharacter;
                     if (!npcPathfinder && switchedOrNotSwitching)
                     {
                         currentEffect = Instantiate(climbingEffect, GetCatCenter(), Quaternion.identity);

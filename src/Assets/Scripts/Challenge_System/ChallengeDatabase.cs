@@ -102,7 +102,7 @@ namespace ChallengeSystem
 			}
 		}
 
-		public static (string, int) GetChallengeData( string id )
+		public static (string StringData, int Complete) GetChallengeData( string id )
 		{
 			string data = string.Empty;
 			int complete = 0;

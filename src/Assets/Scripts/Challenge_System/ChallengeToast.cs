@@ -25,7 +25,7 @@ namespace ChallengeSystem
 
         private void OnEnable()
         {
-            toastMovement.Close( startImmediately: true, ignore: false );
+            toastMovement.Close( isInstant: true, fromParent: false );
             toastCooldown = 0f;
         }
 
@@ -41,7 +41,7 @@ namespace ChallengeSystem
 
             if( toastCooldown == 0f && !toastClosed )
             {
-                instance.toastMovement.Close( startImmediately: false, ignore: false );
+                instance.toastMovement.Close( isInstant: false, fromParent: false );
                 toastClosed = true;
 
                 foreach( Spinner spinner in spinners )
@@ -60,7 +60,7 @@ namespace ChallengeSystem
                     spinner.enabled = true;
             }
 
-            instance.toastMovement.Open( startImmediately: false, ignore: false );
+            instance.toastMovement.Open( isInstant: false, fromParent: false );
             instance.audioSource.Play();
 
             toastCooldown = toastCooldownMax;

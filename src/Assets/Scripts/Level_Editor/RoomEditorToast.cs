@@ -51,8 +51,8 @@ public class RoomEditorToast : MonoBehaviour
             return;
         }
 
-        if (typeof(UILanguage.UISetField).GetField(translationKey) != null) {
-            instance.toastText.text = (string)typeof(UILanguage.UISetField).GetField(translationKey).GetValue(UILanguage.CurrentLanguage);
+        if (typeof(UILanguage.UILang).GetField(translationKey) != null) {
+            instance.toastText.text = (string)typeof(UILanguage.UILang).GetField(translationKey).GetValue(UILanguage.CurrentLanguage);
         } else {
             instance.toastText.text = translationKey;
         }

@@ -152,7 +152,7 @@ public class CanvasManager : MonoBehaviour
             EventSystem.current.SetSelectedGameObject(null);
     }
 
-    public static void SetDelayedRecoveryButton(Selectable selectable, float delay)
+    public static void SetDelayedRecoveryButton(Selectable selectable, float delay = 0f)
     {
         instance.StartCoroutine(instance.SetRecoveryButtonCoroutine(selectable, delay));
     }

@@ -7,8 +7,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using Language;
 using Rewired;
-using WorldPackSettings;
-using WorldSettings;
+using static WorldPackSettings;
+using static WorldSettings;
 
 public class CommunityLevelSelect : MonoBehaviour
 {

@@ -4,7 +4,7 @@ public class VisibilityChild : MonoBehaviour
 {
     public void OnBecameVisible()
     {
-        if (transform.parent && RoomEditor.CurrentMode == RoomEditor.Mode.Editing)
+        if (transform.parent && RoomEditor.CurrentMode == RoomEditor.EditorMode.Edit)
         {
             transform.parent.gameObject.SendMessage("OnBecameVisible", SendMessageOptions.DontRequireReceiver);
         }
@@ -12,7 +12,7 @@ public class VisibilityChild : MonoBehaviour
 
     public void OnBecameInvisible()
     {
-        if (transform.parent && RoomEditor.CurrentMode == RoomEditor.Mode.Editing)
+        if (transform.parent && RoomEditor.CurrentMode == RoomEditor.EditorMode.Edit)
         {
             transform.parent.gameObject.SendMessage("OnBecameInvisible", SendMessageOptions.DontRequireReceiver);
         }

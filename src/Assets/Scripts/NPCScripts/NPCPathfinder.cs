@@ -36,7 +36,7 @@ namespace Cat
         }
 
 
-        public void PerformAction(CatAction action, float delay)
+        public void PerformAction(CatAction action, float delay = 0)
         {
             StartCoroutine(PerformActionCoroutine(action, delay));
         }
@@ -69,10 +69,10 @@ namespace Cat
                     keepClimbing = false;
                     break;
                 case CatAction.SwitchToDefaultState:
-                    catControls.TurnInto(global::State.Normal);
+                    catControls.TurnInto(global::Cat.State.Normal);
                     break;
                 case CatAction.SwitchToLiquidState:
-                    catControls.TurnInto(global::State.Liquid);
+                    catControls.TurnInto(global::Cat.State.Liquid);
                     break;
                 case CatAction.Show:
                     catPartManager.ShowCat();

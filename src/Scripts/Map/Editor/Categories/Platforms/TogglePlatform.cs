@@ -250,7 +250,7 @@ public class TogglePlatform : MonoBehaviour
     {
         if(!active) return;
         CheckCharacter(Characters.Default, Characters.Default);
-        CheckState((int)State.Walk);
+        CheckState((int)Cat.State.Normal);
     }
 
 
@@ -287,11 +287,11 @@ public class TogglePlatform : MonoBehaviour
         }
         if(inverted)
         {
-            SetVisibility(state != (int)State.Liquid); 
+            SetVisibility(state != (int)Cat.State.Liquid); 
         }
         else
         {
-            SetVisibility(state == (int)State.Liquid);
+            SetVisibility(state == (int)Cat.State.Liquid);
         }
     }
 

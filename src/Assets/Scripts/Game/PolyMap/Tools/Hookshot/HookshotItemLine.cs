@@ -210,8 +210,8 @@ public class HookshotItemLine : MonoBehaviour {
         ItemManager.DeleteItem(currentHookshotItem.GetComponent<Item>(), false);
     }
 
-    void CheckState (State state) {
-        if (state == State.Paused) {
+    void CheckState (PolyMap.State state) {
+        if (state == PolyMap.State.Paused) {
             ResetItemPosition();
             StopAllCoroutines();
             movingItem = false;

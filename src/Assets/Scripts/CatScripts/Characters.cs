@@ -1,0 +1,11 @@
+namespace Cat
+{
+    public enum Characters
+    {
+        Default,
+        Red,
+        Green,
+        Blue,
+        Purple
+    }
+}

@@ -1,0 +1,8 @@
+namespace ProphecySystem {
+    public enum EffectType {
+        Nothing,
+        Glitch,
+        Vignette,
+        FadeToWhite
+    }
+}

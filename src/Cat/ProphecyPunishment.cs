@@ -1,0 +1,8 @@
+public static class ProphecyPunishment
+{
+    public enum ControlProhibitionState
+    {
+        Nothing,
+        Everything
+    }
+}

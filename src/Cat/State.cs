@@ -1,0 +1,9 @@
+namespace Cat
+{
+    public enum State
+    {
+        Normal,
+        Liquid,
+        Float
+    }
+}

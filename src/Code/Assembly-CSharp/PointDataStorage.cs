@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+using PolyMap;
+
+namespace PuzzleGame
+{
+    [System.Serializable]
+    public class PointDataStorage
+    {
+        public List<Point.StorableData> pointData;
+    }
+}

@@ -1,0 +1,11 @@
+namespace PuzzleGame
+{
+    public enum UndoType
+    {
+        ItemCreate,
+        ItemDelete,
+        ItemEdit,
+        ItemMove,
+        ShapeEdit
+    }
+}

@@ -1,0 +1,10 @@
+namespace PolyMap
+{
+    public enum State
+    {
+        Editor,
+        Edit,
+        Play,
+        Paused
+    }
+}

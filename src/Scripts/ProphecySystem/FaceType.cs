@@ -1,0 +1,13 @@
+namespace ProphecySystem
+{
+	public enum FaceType
+	{
+		Default,
+		Hurt,
+		TwoHealthLeft,
+		OneHealthLeft,
+		Dead,
+		Blurred,
+		Blank
+	}
+}

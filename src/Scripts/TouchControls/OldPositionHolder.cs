@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class OldPositionHolder
+{
+	public Vector3[] positions;
+}

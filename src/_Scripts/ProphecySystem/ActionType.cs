@@ -1,0 +1,15 @@
+namespace ProphecySystem
+{
+    public enum ActionType
+    {
+        Talk,
+        Move,
+        Wait,
+        Theme,
+        Emote,
+        Effect,
+        Music,
+        Face,
+        Button
+    }
+}

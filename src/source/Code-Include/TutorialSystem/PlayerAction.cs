@@ -1,0 +1,10 @@
+namespace TutorialSystem
+{
+    public enum PlayerAction
+    {
+        None,
+        Press,
+        Hold,
+        Release
+    }
+}

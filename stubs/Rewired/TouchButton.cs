@@ -1,0 +1,10 @@
+// Stand-in for Rewired.ComponentControls (TouchButton): an on-screen button whose pressed value a script or a test sets.
+namespace Rewired.ComponentControls
+{
+    public class TouchButton : UnityEngine.MonoBehaviour
+    {
+        public float value { get; private set; }
+        public bool isPressed => value > 0.5f;
+        public void SetRawValue(float value) => this.value = value;
+    }
+}
