@@ -30,6 +30,9 @@ namespace Host
 
 		static void BuildIntro()
 		{
+			GameObject language = Obj("Language");
+			language.Add<Language.UILanguage>();
+			language.Add<Language.ItemLanguage>();
 			GameObject intro = Obj("Intro");
 			SpriteRenderer triangle = Obj("Triangle", intro.transform).AddComponent<SpriteRenderer>();
 			intro.Add<AudioSource>();

@@ -12,7 +12,9 @@ namespace UnityEngine
         internal bool Simulated { get { var rb = attachedRigidbody; return rb == null || rb.simulated; } }
         internal abstract Physics2D.Prim[] WorldPrims();
         internal virtual List<Vector2[]> Interior() => null;
-        internal Vector2 W(Vector2 local) => transform.TransformPoint(local + offset);
+        private Matrix4x4 m_W;
+        internal void Begin() { m_W = transform.localToWorldMatrix; }
+        internal Vector2 W(Vector2 local) => m_W.MultiplyPoint3x4(local + offset);
         internal float WScale => Mathf.Max(Mathf.Abs(transform.lossyScale.x), Mathf.Abs(transform.lossyScale.y));
 
         public Bounds bounds
@@ -43,15 +45,16 @@ namespace UnityEngine
         public float edgeRadius { get; set; }
         internal override Physics2D.Prim[] WorldPrims()
         {
+            Begin();
             var h = size * 0.5f;
-            return new[] { new Physics2D.Prim { p = new[] { W(new Vector2(-h.x, -h.y)), W(new Vector2(h.x, -h.y)), W(new Vector2(h.x, h.y)), W(new Vector2(-h.x, h.y)) }, r = edgeRadius * WScale } };
+            return new[] { new Physics2D.Prim { p = new[] { W(new Vector2(-h.x, -h.y)), W(new Vector2(h.x, -h.y)), W(new Vector2(h.x, h.y)), W(new Vector2(-h.x, h.y)) }, r = edgeRadius == 0f ? 0f : edgeRadius * WScale } };
         }
     }
 
     public class CircleCollider2D : Collider2D
     {
         public float radius { get; set; } = 0.5f;
-        internal override Physics2D.Prim[] WorldPrims() => new[] { new Physics2D.Prim { p = new[] { W(Vector2.zero) }, r = Mathf.Abs(radius) * WScale } };
+        internal override Physics2D.Prim[] WorldPrims() { Begin(); return new[] { new Physics2D.Prim { p = new[] { W(Vector2.zero) }, r = Mathf.Abs(radius) * WScale } }; }
     }
 
     public class CapsuleCollider2D : Collider2D
@@ -60,10 +63,11 @@ namespace UnityEngine
         public CapsuleDirection2D direction { get; set; }
         internal override Physics2D.Prim[] WorldPrims()
         {
+            Begin();
             var s = transform.lossyScale; var sz = new Vector2(Mathf.Abs(size.x * s.x), Mathf.Abs(size.y * s.y));
             bool v = direction == CapsuleDirection2D.Vertical;
             float r = (v ? sz.x : sz.y) * 0.5f, half = Mathf.Max(0f, (v ? sz.y : sz.x) * 0.5f - r);
-            Vector2 c = W(Vector2.zero), axis = ((Vector2)transform.TransformPoint(offset + (v ? Vector2.up : Vector2.right)) - c).normalized;
+            Vector2 c = W(Vector2.zero), axis = (W(v ? Vector2.up : Vector2.right) - c).normalized;
             return new[] { new Physics2D.Prim { p = new[] { c + axis * half, c - axis * half }, r = r } };
         }
     }
@@ -90,6 +94,7 @@ namespace UnityEngine
         }
         internal override Physics2D.Prim[] WorldPrims()
         {
+            Begin();
             var prims = new List<Physics2D.Prim>();
             foreach (var path in paths)
             {
@@ -102,6 +107,7 @@ namespace UnityEngine
         }
         internal override List<Vector2[]> Interior()
         {
+            Begin();
             List<Vector2[]> r = null;
             foreach (var path in paths) if (path.Length >= 3 && !Convex(path)) (r ??= new List<Vector2[]>()).Add(World(path));
             return r;
@@ -115,7 +121,8 @@ namespace UnityEngine
         public Vector2[] points { get => (Vector2[])m_Points.Clone(); set => m_Points = value == null || value.Length < 2 ? m_Points : (Vector2[])value.Clone(); }
         internal override Physics2D.Prim[] WorldPrims()
         {
-            var r = new Physics2D.Prim[m_Points.Length - 1]; float er = edgeRadius * WScale;
+            Begin();
+            var r = new Physics2D.Prim[m_Points.Length - 1]; float er = edgeRadius == 0f ? 0f : edgeRadius * WScale;
             for (int i = 0; i < r.Length; i++) r[i] = new Physics2D.Prim { p = new[] { W(m_Points[i]), W(m_Points[i + 1]) }, r = er };
             return r;
         }

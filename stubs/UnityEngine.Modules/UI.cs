@@ -149,6 +149,7 @@ namespace UnityEngine.UI
             get => m_Value;
             set
             {
+                if (options.Count == 0) return;
                 int v = Mathf.Clamp(value, 0, options.Count - 1);
                 if (m_Value == v) return;
                 m_Value = v;
