@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using PolyMap;
 using UnityEngine;
@@ -6,13 +7,32 @@ using static Host.Wire;
 namespace Host
 {
 	/// <summary>ItemManager's item prefabs, indexed by item id, with blank placeholder art.</summary>
-	public static class Items
+	public static partial class Items
 	{
+		static readonly Dictionary<int, Func<GameObject>> builders = new Dictionary<int, Func<GameObject>>();
+
+		static void Register(int id, Func<GameObject> build) => builders[id] = build;
+
+		static partial void RegisterRoomItems();
+		static partial void RegisterCatItems();
+		static partial void RegisterPlayItems();
+		static partial void RegisterHazardItems();
+
 		public static List<GameObject> Prefabs()
 		{
+			builders.Clear();
+			RegisterRoomItems();
+			RegisterCatItems();
+			RegisterPlayItems();
+			RegisterHazardItems();
 			List<GameObject> prefabs = new List<GameObject>();
 			for (int id = 0; id < 60; id++)
 			{
+				if (builders.TryGetValue(id, out Func<GameObject> build))
+				{
+					prefabs.Add(build());
+					continue;
+				}
 				GameObject prefab = Prefab($"Item {id}");
 				prefab.Add<Item>();
 				prefabs.Add(prefab);

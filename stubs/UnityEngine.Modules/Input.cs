@@ -34,7 +34,9 @@ namespace UnityEngine
         private static readonly HashSet<KeyCode> nextDown = new HashSet<KeyCode>(), nextUp = new HashSet<KeyCode>();
         private static Touch[] touchList = new Touch[0];
         public static Vector3 mousePosition { get; set; }
-        public static Vector2 mouseScrollDelta { get; set; }
+        private static Vector2 scroll;
+        private static bool scrollFresh;
+        public static Vector2 mouseScrollDelta { get => scroll; set { scroll = value; scrollFresh = true; } }
 
         public static void SetKey(KeyCode key, bool pressed)
         {
@@ -48,6 +50,8 @@ namespace UnityEngine
             down.Clear(); up.Clear();
             down.UnionWith(nextDown); up.UnionWith(nextUp);
             nextDown.Clear(); nextUp.Clear();
+            if (!scrollFresh) scroll = Vector2.zero;
+            scrollFresh = false;
         }
         public static void ResetInputAxes()
         {

@@ -119,7 +119,7 @@ namespace UnityEngine
             return new[] { new Prim { p = new[] { axis * half, -axis * half }, r = r } };
         }
 
-        private static List<RaycastHit2D> CastAll(Prim[] shape, Vector2 origin, Vector2 direction, float distance, int mask, Collider2D ignore = null, bool triggers = true)
+        private static List<RaycastHit2D> CastAll(Prim[] shape, Vector2 origin, Vector2 direction, float distance, int mask, Collider2D ignore = null, bool triggers = true, List<Vector2[]> shapeInterior = null)
         {
             var hits = new List<RaycastHit2D>();
             Vector2 d = direction.sqrMagnitude > 1e-12f ? direction.normalized : Vector2.zero;
@@ -141,7 +141,7 @@ namespace UnityEngine
                 if ((cc - (o + d * t)).sqrMagnitude > (rc + rq) * (rc + rq) + 1e-4f) continue;
                 var body = c.attachedRigidbody;
                 if ((body != null && !body.simulated) || (ignoreBody != null && body == ignoreBody)) continue;
-                if (Geo.Cast(shape, origin, d, distance, c, prims, out var hit)) hits.Add(hit);
+                if (Geo.Cast(shape, shapeInterior, origin, d, distance, c, prims, out var hit)) hits.Add(hit);
             }
             hits.Sort((a, b) => a.distance.CompareTo(b.distance));
             return hits;
@@ -179,7 +179,7 @@ namespace UnityEngine
         internal static int ColliderCast(Collider2D self, Vector2 direction, ContactFilter2D filter, RaycastHit2D[] results, float distance, bool ignoreSiblings)
         {
             var shape = self.WorldPrims();
-            var hits = CastAll(shape, Vector2.zero, direction, distance, filter.useLayerMask ? filter.layerMask.value : AllLayers, ignoreSiblings ? self : null, false);
+            var hits = CastAll(shape, Vector2.zero, direction, distance, filter.useLayerMask ? filter.layerMask.value : AllLayers, ignoreSiblings ? self : null, false, self.Interior());
             hits.RemoveAll(h => h.collider == self);
             return Fill(hits, results);
         }
@@ -296,12 +296,13 @@ namespace UnityEngine
             return best;
         }
 
-        public static bool Cast(Physics2D.Prim[] shape, Vector2 o, Vector2 d, float distance, Collider2D col, Physics2D.Prim[] prims, out RaycastHit2D hit)
+        public static bool Cast(Physics2D.Prim[] shape, List<Vector2[]> shapeInterior, Vector2 o, Vector2 d, float distance, Collider2D col, Physics2D.Prim[] prims, out RaycastHit2D hit)
         {
             hit = default;
             var interior = col.Interior();
             bool start = false;
             foreach (var q in shape) foreach (var a in q.p) if (InInterior(o + a, interior)) start = true;
+            if (shapeInterior != null) foreach (var c in prims) foreach (var v in c.p) if (InInterior(v - o, shapeInterior)) start = true;
             float bt = float.PositiveInfinity; Vector2 bn = Vector2.zero; Physics2D.Prim bq = default;
             foreach (var q in shape)
                 foreach (var c in prims)

@@ -44,7 +44,7 @@ namespace UnityEngine.UI
 
     public class MaskableGraphic : Graphic
     {
-        public class CullStateChangedEvent : UnityEvent<bool> { }
+        [Serializable] public class CullStateChangedEvent : UnityEvent<bool> { }
         private CullStateChangedEvent m_OnCullStateChanged;
         public CullStateChangedEvent onCullStateChanged { get => UnityEventBase.Own(ref m_OnCullStateChanged, this); set => m_OnCullStateChanged = value; }
     }
@@ -75,14 +75,14 @@ namespace UnityEngine.UI
 
     public class Button : Selectable
     {
-        public class ButtonClickedEvent : UnityEvent { }
+        [Serializable] public class ButtonClickedEvent : UnityEvent { }
         private ButtonClickedEvent m_OnClick;
         public ButtonClickedEvent onClick { get => UnityEventBase.Own(ref m_OnClick, this); set => m_OnClick = value; }
     }
 
     public class Toggle : Selectable
     {
-        public class ToggleEvent : UnityEvent<bool> { }
+        [Serializable] public class ToggleEvent : UnityEvent<bool> { }
         private bool m_IsOn;
         private ToggleEvent m_OnValueChanged;
         public ToggleEvent onValueChanged { get => UnityEventBase.Own(ref m_OnValueChanged, this); set => m_OnValueChanged = value; }
@@ -92,7 +92,7 @@ namespace UnityEngine.UI
 
     public class Slider : Selectable
     {
-        public class SliderEvent : UnityEvent<float> { }
+        [Serializable] public class SliderEvent : UnityEvent<float> { }
         private float m_MinValue, m_MaxValue = 1f, m_Value;
         private bool m_WholeNumbers;
         private SliderEvent m_OnValueChanged;
@@ -113,7 +113,7 @@ namespace UnityEngine.UI
 
     public class InputField : Selectable
     {
-        public class OnChangeEvent : UnityEvent<string> { }
+        [Serializable] public class OnChangeEvent : UnityEvent<string> { }
         private string m_Text = "";
         private OnChangeEvent m_OnValueChanged;
         public OnChangeEvent onValueChanged { get => UnityEventBase.Own(ref m_OnValueChanged, this); set => m_OnValueChanged = value; }
@@ -122,7 +122,7 @@ namespace UnityEngine.UI
 
     public class Dropdown : Selectable
     {
-        public class DropdownEvent : UnityEvent<int> { }
+        [Serializable] public class DropdownEvent : UnityEvent<int> { }
         [Serializable]
         public class OptionData
         {
