@@ -50,7 +50,7 @@ namespace UnityEngine
             foreach (var r in roots.ToArray()) DestroyNow(r);
             roots.Clear(); behaviours.Clear(); coroutines.Clear(); invokes.Clear(); pendingStart.Clear(); pendingDestroy.Clear(); delayedDestroy.Clear();
             defer = 0; fixedSteps = 0; pendingScene = null; pendingOp = null; activeScene = null;
-            Time.Reset(); QuitRequested = false; OpenedUrls.Clear(); Input.ResetInputAxes(); Rewired.ReInput.Reset();
+            Time.Reset(); QuitRequested = false; OpenedUrls.Clear(); ModuleState.Reset(); Rewired.ReInput.Reset();
             dataRoot = Path.GetFullPath(dataRoot);
             Application.persistentDataPath = Path.Combine(dataRoot, "persistent");
             Application.temporaryCachePath = Path.Combine(dataRoot, "cache");
