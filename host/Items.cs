@@ -17,6 +17,7 @@ namespace Host
 		static partial void RegisterCatItems();
 		static partial void RegisterPlayItems();
 		static partial void RegisterHazardItems();
+		static partial void RegisterProphetItems();
 
 		public static List<GameObject> Prefabs()
 		{
@@ -25,6 +26,7 @@ namespace Host
 			RegisterCatItems();
 			RegisterPlayItems();
 			RegisterHazardItems();
+			RegisterProphetItems();
 			List<GameObject> prefabs = new List<GameObject>();
 			for (int id = 0; id < 60; id++)
 			{

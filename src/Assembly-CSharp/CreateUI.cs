@@ -135,6 +135,7 @@ public class CreateUI : MonoBehaviour
 		}
 		else if (CreateUI.savedCreateMode == CreateUI.CreateMode.WorldPack)
 		{
+			Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "Custom"));
 			foreach (string text5 in Directory.GetDirectories(Path.Combine(Application.persistentDataPath, "Custom")))
 			{
 				if (new DirectoryInfo(text5).Name == creationName)

@@ -1106,6 +1106,7 @@ namespace PolyMap
 
 				newItem.data.guid = guid;
 				newItem.data.id = id;
+				newItem.data.rotation = rotation;
 
 				newItem.SetState(cachedState);
 

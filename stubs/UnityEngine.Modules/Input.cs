@@ -69,6 +69,6 @@ namespace UnityEngine
         public static bool anyKeyDown => down.Count > 0;
         public static int touchCount => touchList.Length;
         public static Touch[] touches => (Touch[])touchList.Clone();
-        public static Touch GetTouch(int index) => touchList[index];
+        public static Touch GetTouch(int index) => index >= 0 && index < touchList.Length ? touchList[index] : throw new ArgumentException("Index out of bounds.");
     }
 }

@@ -134,10 +134,10 @@ namespace UnityEngine
             }
             foreach (var c in coroutines.ToArray()) if (!c.done && c.ReadyAfterUpdate()) c.Step();
             Broadcast("LateUpdate");
-            foreach (var c in coroutines.ToArray()) if (!c.done && c.wait is WaitForEndOfFrame) c.Step();
-            coroutines.RemoveAll(c => c.done);
             foreach (var d in delayedDestroy.ToArray()) if (Time.time_ + 1e-7 >= d.time) { delayedDestroy.Remove(d); pendingDestroy.Add(d.obj); }
             FlushDestroys();
+            foreach (var c in coroutines.ToArray()) if (!c.done && c.wait is WaitForEndOfFrame) c.Step();
+            coroutines.RemoveAll(c => c.done);
             if (pendingScene != null && (pendingOp == null || pendingOp.allowSceneActivation))
             {
                 var (s, m, op) = (pendingScene, pendingMode, pendingOp); pendingScene = null; pendingOp = null;

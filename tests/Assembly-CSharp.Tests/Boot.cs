@@ -26,6 +26,7 @@ namespace Tests
 		{
 			NewRoot();
 			Copy(Host.Game.RepoStreamingAssets(), StreamingAssets);
+			typeof(RoomEditor).GetProperty(nameof(RoomEditor.CurrentMode)).SetValue(null, RoomEditor.EditorMode.Play);
 		}
 
 		public static void Start(int frames = 300, bool fresh = true)

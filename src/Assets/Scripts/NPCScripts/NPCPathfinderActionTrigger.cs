@@ -46,6 +46,8 @@ namespace Cat
 
         private void LateUpdate()
         {
+            if (oneShot)
+                return;
             redHasActed = false;
             greenHasActed = false;
             blueHasActed = false;

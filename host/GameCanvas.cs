@@ -1,0 +1,35 @@
+using System.Collections.Generic;
+using UITransitions;
+using UnityEngine;
+using UnityEngine.UI;
+using static Host.Wire;
+
+namespace Host
+{
+	/// <summary>The game canvas prefab (LevelLoadManager's gameUIPrefab): health indicators, companion health, death fade and the mobile pause button.</summary>
+	public static class GameCanvas
+	{
+		public static GameObject Build()
+		{
+			GameObject prefab = Prefab("Game Canvas", true);
+			GameObject pause = Button("Mobile Pause Button", prefab.transform).gameObject;
+			GameObject health = Obj("Cat Health Indicators", prefab.transform, true);
+			List<Image> indicators = new List<Image>();
+			for (int i = 0; i < 3; i++) indicators.Add(Obj($"Health {i + 1}", health.transform, true).AddComponent<Image>());
+			GameObject companion = Obj("Companion Health Indicator Parent", prefab.transform, true);
+			Image companionHealth = Obj("Companion Health Indicator", companion.transform, true).AddComponent<Image>();
+			GameObject fade = Obj("Death Fade", prefab.transform, true);
+			fade.AddComponent<Image>();
+			pause.Add<UIMovement>("closeOnStartup", true, "ignoreParentCalls", true);
+			companion.Add<UIMovement>("closeOnStartup", true, "ignoreParentCalls", true);
+			prefab.Add<UIMovement>("closeOnStartup", true);
+			prefab.Add<GameUI>("mobilePauseButton", pause, "catHealthIndicatorsParent", health, "companionHealthIndicatorParent", companion,
+				"companionHealthIndicator", companionHealth, "healthIndicators", indicators,
+				"deathFade", fade.Add<UIMovement>("openAnimation", UIMovement.AnimationTypes.FadeIn, "closeAnimation", UIMovement.AnimationTypes.FadeOut, "closeOnStartup", true, "ignoreParentCalls", true),
+				"speedrunStartCountdown", Speedrun.StartCountdown());
+			Guides.GameCanvas(prefab.transform);
+			Menus.PauseScreen(prefab.transform);
+			return prefab;
+		}
+	}
+}

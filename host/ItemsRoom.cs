@@ -1,0 +1,54 @@
+using Cinemachine;
+using PolyMap;
+using UnityEngine;
+using static Host.Wire;
+
+namespace Host
+{
+	/// <summary>The room's own items: 2 the main shape, 3 the spawn point, 4 the door.</summary>
+	public static partial class Items
+	{
+		static partial void RegisterRoomItems()
+		{
+			Register(2, () =>
+			{
+				GameObject prefab = Prefab("Main Shape");
+				LineRenderer line = Obj("Line", prefab.transform).AddComponent<LineRenderer>();
+				MeshFilter mesh = prefab.Add<MeshFilter>();
+				MeshRenderer renderer = prefab.Add<MeshRenderer>();
+				PolygonCollider2D collider = prefab.Add<PolygonCollider2D>();
+				Shape shape = prefab.Add<Shape>("pointPrefab", ShapePoint<Point>("Point"), "pointAdderPrefab", ShapePoint<PointAdder>("Point Adder"),
+					"lineRenderers", new[] { line }, "meshFilters", new[] { mesh }, "polyColliders", new[] { collider }, "optimizationMeshRenderer", renderer);
+				shape.pointData = new System.Collections.Generic.List<Point.StorableData>();
+				prefab.Add<Item>("additionalComponents", new Component[] { shape });
+				return prefab;
+			});
+			Register(3, () =>
+			{
+				GameObject prefab = Prefab("Spawnpoint");
+				prefab.Add<SpriteRenderer>();
+				prefab.Add<Spawnpoint>();
+				prefab.Add<Item>("allowOnlyOne", true, "canDestroyWithMouseClick", false);
+				return prefab;
+			});
+			Register(4, () =>
+			{
+				GameObject prefab = Prefab("Door");
+				Obj("Door Cinemachine Virtual Camera", prefab.transform).Add<CinemachineVirtualCamera>().enabled = false;
+				prefab.Add<SpriteRenderer>();
+				prefab.Add<BoxCollider2D>().isTrigger = true;
+				prefab.Add<Item>("additionalComponents", new Component[] { prefab.Add<Door>() });
+				return prefab;
+			});
+		}
+
+		static GameObject ShapePoint<T>(string name) where T : Component
+		{
+			GameObject prefab = Prefab(name);
+			prefab.Add<SpriteRenderer>();
+			prefab.Add<CircleCollider2D>();
+			prefab.Add<T>();
+			return prefab;
+		}
+	}
+}
