@@ -71,7 +71,7 @@ namespace Host
 			GameObject create = CreatePrefab(menu, roomEditor), list = ListPrefab(menu, roomEditor);
 			RoomEditorPrefab(roomEditor, create, list);
 			EditorMenu editorMenu = menu.Add<EditorMenu>("titleScreenPrefab", titleScreenPrefab, "createUIPrefab", create,
-				"listUIPrefab", list, "shareUIPrefab", Prefab("Share UI Canvas", true), "controllerWarningUIMovement", warningMovement);
+				"listUIPrefab", list, "shareUIPrefab", Packs.ShareUI(), "controllerWarningUIMovement", warningMovement);
 			Button("Create Pack Button", menu.transform).onClick.AddListener(editorMenu.CreateNewWorldPackButton);
 			Button("Load Pack Button", menu.transform).onClick.AddListener(editorMenu.LoadWorldPackButton);
 			Button("Close Button", menu.transform).onClick.AddListener(editorMenu.CloseButton);
@@ -95,7 +95,7 @@ namespace Host
 			return prefab;
 		}
 
-		static GameObject ListPrefab(GameObject menu, GameObject roomEditor)
+		public static GameObject ListPrefab(GameObject menu, GameObject roomEditor)
 		{
 			GameObject prefab = Prefab("List UI Canvas", true);
 			Movement(prefab, true);
@@ -203,11 +203,11 @@ namespace Host
 			GameObject info = Obj("Room Info", ui.transform, true);
 			Text setName = Label("Room Set Name Text", info.transform), roomName = Label("Room Name Text", info.transform), combined = Label("Combined Name Text", info.transform);
 			GameObject editorButtons = Obj("Editor Buttons", ui.transform, true);
-			GameObject toggleParent = Obj("Editor Toggle Parent", ui.transform, true);
-			Image toggleImage = Button("Toggle Editing Button", toggleParent.transform).GetComponent<Image>();
+			GameObject toggleParent = Obj("Editor Toggle Parent", root, true);
+			Image toggleImage = Button("Toggle Editing Mode Button", toggleParent.transform).GetComponent<Image>();
 			Toggle lockToGrid = Toggle("Lock-To-Grid Toggle", toggleParent.transform);
 			GameObject share = Button("Share Button", ui.transform).gameObject;
-			share.Add<ShareRoomButton>("playtestExplanationUIPrefab", Prefab("Playtest Explanation Canvas", true));
+			share.Add<ShareRoomButton>("playtestExplanationUIPrefab", Packs.PlaytestExplanation());
 			SimpleScaleAnimation shareAnimation = share.Add<SimpleScaleAnimation>();
 			shareAnimation.enabled = false;
 			GameObject guideButton = Obj("Guide Button", ui.transform, true);
@@ -243,10 +243,11 @@ namespace Host
 				"toggleEditingButtonImage", toggleImage, "playSprite", new Sprite(), "stopSprite", new Sprite(), "shareButtonImage", share.GetComponent<Image>(),
 				"shareButtonScaleAnimation", shareAnimation, "shareSprite", new Sprite(), "warningSprite", new Sprite(), "lockToGridToggle", lockToGrid,
 				"roomSetNameDisplay", setName, "roomNameDisplay", roomName, "combinedNameDisplay", combined, "guideUIPrefab", guide,
-				"mobileGuideUIPrefab", guide, "packImageMenuUIPrefab", Prefab("Pack Image Menu Canvas", true), "unableToShareUIMovement", unableMovement,
+				"mobileGuideUIPrefab", guide, "packImageMenuUIPrefab", Packs.ScreenshotMenu("Pack Image Menu Canvas"), "unableToShareUIMovement", unableMovement,
 				"closeButton", closeButton.GetComponent<RectTransform>(), "roomInfoUI", info.transform, "guideButtonUI", guideButton.transform, "shareButton", share.transform,
 				"editorButtonsUI", editorButtons.transform, "editorToggleParentUI", toggleParent.transform, "selectorsUI", selectors.transform,
 				"selectorsMaskUI", selectorsMask.transform, "mobileModeUI", mobileMode.transform, "itemCostUI", itemCost.transform);
+			prefab.Add<RoomEditorSharePlaytest>("playtestingNotification", Obj("Playtesting Notification", root, true), "shareUIPrefab", Packs.ShareUI());
 			UndoManager undo = prefab.Add<UndoManager>();
 			toggleImage.GetComponent<Button>().onClick.AddListener(editor.ToggleEditingModeButton);
 			lockToGrid.gameObject.Add<Relay>().call.AddListener(editor.LockToGridToggle);
@@ -306,8 +307,9 @@ namespace Host
 				"blueToggle", Toggle("Blue Toggle", g.transform), "companionHealthDegradationMultiplierSlider", slider, "blueLiquidToggle", Toggle("Blue Liquid Toggle", g.transform),
 				"redDamageToggle", Toggle("Red Damage Toggle", g.transform), "creatorNameInputField", Input("Creator Name Input Field", g.transform),
 				"speedrunnableToggle", Toggle("Speedrunnable Toggle", g.transform), "speedrunnablePackExplanationPrefab", Prefab("Speedrunnable Pack Explanation Canvas", true),
-				"packImageUI", Prefab("Pack Image UI Canvas", true));
-			Button close = Button("Close Button", g.transform);
+				"packImageUI", Packs.ScreenshotMenu("Pack Image UI Canvas"));
+			Button("Pack Image Button", g.transform).onClick.AddListener(settings.SpawnPackImageSelectionUI);
+			Button close = Button("Room Settings Close Button", g.transform);
 			close.onClick.AddListener(settings.CloseSettingsUI);
 			close.onClick.AddListener(movement.CloseButton);
 			return g;

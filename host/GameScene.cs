@@ -71,6 +71,7 @@ namespace Host
 			GameObject levelSelect = LevelSelectScreen.Build(gameCanvas, touchControls);
 			title.GetComponent<TitleScreen>().Set("levelSelectScreenPrefab", levelSelect);
 			levelSelect.GetComponent<LevelSelect>().Set("titleScreenPrefab", title);
+			Packs.Build(canvasManager.transform, managers.transform, levelSelect, gameCanvas, touchControls);
 			Obj("Level Load Manager", managers.transform).Add<LevelLoadManager>("gameUIPrefab", gameCanvas, "touchControlsPrefab", touchControls);
 			canvasManager.Add<CanvasManager>("titleScreen", title, "speedrunCompleteUIPrefab", Speedrun.CompleteScreen(),
 				"touchControlsPrefab", touchControls, "touchControlMigrationUIPrefab", Remap.TouchControlMigration(),

@@ -189,7 +189,7 @@ namespace Host
 			GameObject beam = Obj("Beam", prefab.transform);
 			EdgeCollider2D edge = Col<EdgeCollider2D>(beam, true, "Damage");
 			Spinner spinner = prefab.Add<Spinner>();
-			Saved(prefab, prefab.Add<BeamEmitter>("beamHitMask", Cats | Walls, "line", R<LineRenderer>(beam), "edgeCollider", edge, "hitEffect", Obj("Hit Effect", prefab.transform),
+			Saved(prefab, prefab.Add<BeamEmitter>("beamHitMask", Cats | Walls | Ice, "line", R<LineRenderer>(beam), "edgeCollider", edge, "hitEffect", Obj("Hit Effect", prefab.transform),
 				"idleAudioSource", Audio(prefab, "Idle Audio"), "hitAudioSource", Audio(prefab, "Hit Audio"), "normalIdleClip", new AudioClip(), "iceIdleClip", new AudioClip(),
 				"normalHitClip", new AudioClip(), "iceHitClip", new AudioClip()), spinner);
 			return prefab;
@@ -320,10 +320,11 @@ namespace Host
 		public static GameObject PipeEnemy()
 		{
 			GameObject prefab = ItemPrefab("Pipe Enemy");
-			Sprite(prefab, "Sprite");
-			prefab.AddComponent<Rigidbody2D>();
-			Col<CircleCollider2D>(prefab, false, "Damage");
-			prefab.AddComponent<PipeEnemy>();
+			GameObject enemy = Obj("Pipe Enemy", prefab.transform);
+			Sprite(enemy, "Sprite");
+			enemy.AddComponent<Rigidbody2D>();
+			Col<CircleCollider2D>(enemy, false, "Damage");
+			enemy.AddComponent<PipeEnemy>();
 			return prefab;
 		}
 

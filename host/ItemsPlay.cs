@@ -6,8 +6,9 @@ using static Host.Wire;
 
 namespace Host
 {
-	/// <summary>Play items: 1 toggle-platform shape, 20 toggle platform, 21 falling block, 22 hidden platform, 23 and 48 buttons, 24 jump pad,
-	/// 25 the tract (MovingItemLine), 26 orbit, 27 story box trigger, 28 tutorial shape, 29 viewport hint, 53 two-point line.</summary>
+	/// <summary>Play items: 1 toggle-platform shape, 14 floating platform, 15 dash target, 16 breakable item, 17 spore, 20 toggle platform,
+	/// 21 falling block, 22 hidden platform, 23 and 48 buttons, 24 jump pad, 25 the tract (MovingItemLine), 26 orbit, 27 story box trigger,
+	/// 28 tutorial shape, 29 viewport hint, 53 two-point line.</summary>
 	public static partial class Items
 	{
 		const int CatLayers = 1 << 8 | 1 << 10 | 1 << 14;
@@ -24,6 +25,46 @@ namespace Host
 				hit.Add<PassCollisionToTogglePlatform>();
 				GameObject prefab = PlayShape("Toggle Platform Shape", false, block);
 				return PlayItem(prefab, prefab.GetComponent<Shape>(), prefab.Add<TogglePlatform>("active", true));
+			});
+			Register(14, () =>
+			{
+				GameObject prefab = Prefab("Floating Platform");
+				prefab.layer = 9;
+				prefab.Add<SpriteRenderer>();
+				prefab.Add<BoxCollider2D>();
+				Rigidbody2D rb = prefab.Add<Rigidbody2D>();
+				rb.constraints = RigidbodyConstraints2D.FreezeRotation;
+				return PlayItem(prefab, prefab.Add<FloatingPlatform>("rb", rb));
+			});
+			Register(15, () =>
+			{
+				GameObject prefab = Prefab("Dash Target");
+				prefab.tag = "Dash Target";
+				prefab.Add<SpriteRenderer>();
+				prefab.Add<CircleCollider2D>().isTrigger = true;
+				return PlayItem(prefab, prefab.Add<DashTarget>("lineRenderer", prefab.Add<LineRenderer>()));
+			});
+			Register(16, () =>
+			{
+				GameObject prefab = Prefab("Breakable Item");
+				prefab.layer = 9;
+				Obj("Sprite", prefab.transform).Add<SpriteRenderer>();
+				prefab.Add<BoxCollider2D>();
+				prefab.Add<Rigidbody2D>().bodyType = RigidbodyType2D.Static;
+				return PlayItem(prefab, prefab.Add<BreakableItem>("collisionCheckLayers", CatLayers));
+			});
+			Register(17, () =>
+			{
+				GameObject prefab = Prefab("Spore");
+				GameObject sprite = Obj("Sprite", prefab.transform);
+				prefab.Add<CircleCollider2D>();
+				prefab.AddComponent<CircleCollider2D>().isTrigger = true;
+				Rigidbody2D rb = prefab.Add<Rigidbody2D>();
+				rb.gravityScale = 0;
+				prefab.Add<AudioSource>();
+				return PlayItem(prefab, prefab.Add<Spore>("rigidbody", rb, "spriteTransform", sprite.transform, "mainSprite", sprite.Add<SpriteRenderer>(),
+					"glowSprite", Obj("Glow", sprite.transform).Add<SpriteRenderer>(), "sporeExplosion", Prefab("Spore Explosion"), "playerCheckLayerMask", CatLayers,
+					"maxAgitationColor", Color.red, "minAgitationColor", Color.white, "wakeUpSound", new AudioClip(), "hitSound", new AudioClip()));
 			});
 			Register(20, () =>
 			{

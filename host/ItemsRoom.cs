@@ -37,7 +37,9 @@ namespace Host
 				Obj("Door Cinemachine Virtual Camera", prefab.transform).Add<CinemachineVirtualCamera>().enabled = false;
 				prefab.Add<SpriteRenderer>();
 				prefab.Add<BoxCollider2D>().isTrigger = true;
-				prefab.Add<Item>("additionalComponents", new Component[] { prefab.Add<Door>() });
+				BoxCollider2D clip = Obj("Clip Check", prefab.transform).AddComponent<BoxCollider2D>();
+				ItemClipCheck clipCheck = prefab.Add<ItemClipCheck>("clipLayerMask", (LayerMask)(1 << LayerMask.NameToLayer("Static Environment")), "colliderToCheck", clip);
+				prefab.Add<Item>("additionalComponents", new Component[] { prefab.Add<Door>() }, "clipCheck", clipCheck);
 				return prefab;
 			});
 		}

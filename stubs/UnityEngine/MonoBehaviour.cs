@@ -54,6 +54,8 @@ namespace UnityEngine
         internal object wait;
         internal int waitFrame, waitFixed;
         internal double resumeAt;
+        internal long waitSeq;
+        static long yields;
 
         static readonly object NextFrame = new object();
         internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; this.routine = routine; stack.Push(routine); }
@@ -72,7 +74,7 @@ namespace UnityEngine
                 var y = top.Current;
                 if (y is CustomYieldInstruction cy) { if (!cy.keepWaiting) continue; }
                 else if (y is IEnumerator e) { stack.Push(e); continue; }
-                wait = y ?? NextFrame; waitFrame = Time.frameCount; waitFixed = EngineHost.fixedSteps;
+                wait = y ?? NextFrame; waitFrame = Time.frameCount; waitFixed = EngineHost.fixedSteps; waitSeq = ++yields;
                 if (y is WaitForSeconds w) resumeAt = Time.timeAsDouble + w.seconds;
                 return;
             }

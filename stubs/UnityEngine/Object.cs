@@ -42,7 +42,16 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Instantiate((Object)original, position, rotation, parent);
 
         public static void Destroy(Object obj) => Destroy(obj, 0);
-        public static void Destroy(Object obj, float t) { if (Alive(obj)) EngineHost.QueueDestroy(obj, t); }
+        public static void Destroy(Object obj, float t) { if (Alive(obj) && !Required(obj)) EngineHost.QueueDestroy(obj, t); }
+        static bool Required(Object obj)
+        {
+            if (!(obj is Component c) || c is Transform) return false;
+            foreach (var o in c.gameObject.GetComponents<Component>())
+                if (o != c) foreach (RequireComponent r in o.GetType().GetCustomAttributes(typeof(RequireComponent), true))
+                    foreach (var req in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
+                        if (req != null && req.IsInstanceOfType(c)) { Debug.LogError($"Can't remove {c.GetType().Name} because {o.GetType().Name} (Script) depends on it"); return true; }
+            return false;
+        }
         public static void DestroyImmediate(Object obj) => DestroyImmediate(obj, false);
         public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) { if (Alive(obj)) EngineHost.DestroyNow(obj); }
         public static void DontDestroyOnLoad(Object target)

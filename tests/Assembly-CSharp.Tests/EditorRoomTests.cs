@@ -100,7 +100,7 @@ namespace Tests
 			Assert.DoesNotContain(ItemManager.Items, i => i.data.id == 4);
 			Click("Room Settings Button");
 			GameObject.Find("Theme Dropdown").GetComponent<Dropdown>().value = 3;
-			GameObject.Find("Room Settings UI").transform.Find("Close Button").GetComponent<Button>().onClick.Invoke();
+			GameObject.Find("Room Settings UI").transform.Find("Room Settings Close Button").GetComponent<Button>().onClick.Invoke();
 			Assert.Equal(3, JsonUtility.FromJson<RSSystem.RoomSettings.Settings>(File.ReadAllText(Path.Combine(pack, "World 1", "Room 2", "settings.data"))).themeID);
 			Click("Save Room Button");
 			Click("Close Button", "Room Editor Canvas(Clone)");

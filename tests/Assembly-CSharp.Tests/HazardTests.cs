@@ -24,6 +24,7 @@ namespace Tests
 			Boot.Start(300, fresh: false);
 			List<string> errors = Errors = new List<string>();
 			Application.logMessageReceived += (m, s, t) => { if (t == LogType.Exception || t == LogType.Error) errors.Add(m + "\n" + s); };
+			RoomSettings.CurrentRoomSettings = settings;
 			LevelLoadManager.LoadLevel("Official Maps/World 1/Room 1");
 			EngineHost.Step(2);
 		}
@@ -39,13 +40,11 @@ namespace Tests
 					g.SendMessage(trigger ? "OnTriggerEnter2D" : "OnCollisionEnter2D", trigger ? other : new Collision2D { collider = other }, SendMessageOptions.DontRequireReceiver);
 		}
 
-		internal static string Fire(Vector2 pos, float rotation) =>
-			Worlds.Item(33, pos, "FireDispenser", new { spawnCooldown = 4f, spawnAmount = 20f, rotation, continuous = false });
-
 		[Fact]
 		public void FireAndLaserEachTakeOneHealth()
 		{
-			Play(new RoomSettings.Settings(), Fire(new Vector2(0, -4), 0), Worlds.Item(30, new Vector2(6, 0)));
+			Play(new RoomSettings.Settings(), Worlds.Item(30, new Vector2(6, 0)),
+				Worlds.Item(33, new Vector2(0, -4), "FireDispenser", new { spawnCooldown = 4f, spawnAmount = 20f, rotation = 0f, continuous = false }));
 			int damage = 0, laserHits = 0;
 			CatTests.Health.DamageTakenAction += () => damage++;
 			LaserHit.PlayerHitAction = () => laserHits++;

@@ -58,6 +58,21 @@ namespace Tests
 		}
 
 		[Fact]
+		public void PipeEnemyRidesThePipeOnItsOwnAtFourFifthsSpeed()
+		{
+			Play(new RoomSettings.Settings(), PipeItem(false, new Vector2(2, 0), new Vector2(8, 0)), Worlds.Item(46, new Vector2(1, 0)));
+			EngineHost.Step(10);
+			PipeEnemy enemy = Placed<PipeEnemy>(46);
+			Touch(End(false), enemy.GetComponent<Collider2D>(), false);
+			EngineHost.RunSeconds((2 + 6 / 0.8f) / 28f);
+			Assert.InRange(enemy.transform.position.x, 7f, 8.1f);
+			EngineHost.RunSeconds(0.2f);
+			Assert.Equal(new Vector2(10, 0), (Vector2)enemy.transform.position);
+			Assert.Null(Object.FindObjectsOfType<Pipe>().Single().GetPipeObjectOfGameObject(enemy.gameObject));
+			Assert.Equal("", string.Join("\n", Errors));
+		}
+
+		[Fact]
 		public void PipeFlashAndHazardsTouchingTheCatInsideHurtIt()
 		{
 			Play(new RoomSettings.Settings(), Worlds.Item(40, Vector2.zero,
@@ -127,6 +142,18 @@ namespace Tests
 			Assert.Equal(("stored", 59), (created.data.guid, created.data.id));
 			Assert.Equal((Vector2)item.transform.position, (Vector2)created.transform.position);
 			Assert.Equal(Vector3.zero, item.transform.localScale);
+			Assert.Equal("", string.Join("\n", Errors));
+		}
+
+		[Fact]
+		public void GrabberPullsAThrowableItemInSightToItself()
+		{
+			Play(new RoomSettings.Settings(), Worlds.Item(45, new Vector2(-3, 1)), Worlds.Item(44, new Vector2(-8, 1)));
+			EngineHost.RunSeconds(1f);
+			ThrowableItem item = Placed<ThrowableItem>(45);
+			Grabber grabber = Placed<Grabber>(44);
+			Assert.Equal(grabber.gameObject, item.owner);
+			Assert.Equal((Vector2)grabber.transform.position, (Vector2)item.transform.position);
 			Assert.Equal("", string.Join("\n", Errors));
 		}
 	}

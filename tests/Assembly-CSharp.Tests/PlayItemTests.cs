@@ -174,5 +174,36 @@ namespace Tests
 			Assert.False(Find("hidden").GetComponent<MeshRenderer>().enabled);
 			Assert.Empty(log);
 		}
+
+		[Fact]
+		public void SporesWakeBesideTheCatAndHurtItBreakableItemsBreakOnlyUnderAHardCatHit()
+		{
+			HazardTests.Play(new RSSystem.RoomSettings.Settings(), Worlds.Item("spore", 17, new Vector2(3, 2)), Worlds.Item("far", 17, new Vector2(60, 2)),
+				Worlds.Item("crate", 16, new Vector2(-4, 0)));
+			Rigidbody2D spore = Find("spore").GetComponent<Rigidbody2D>();
+			EngineHost.RunSeconds(0.5f);
+			Assert.True(Vector2.Dot(spore.velocity, CatTests.Parts.GetCatCenter() - spore.transform.position) > 0);
+			Assert.Equal(Vector2.zero, Find("far").GetComponent<Rigidbody2D>().velocity);
+			HazardTests.Touch(spore.GetComponents<CircleCollider2D>()[1], HazardTests.CatCollider, true);
+			EngineHost.Step(1);
+			Assert.Equal(1, CatTests.Health.Health);
+			Assert.False(spore);
+			Assert.NotNull(GameObject.Find("Spore Explosion(Clone)"));
+			Assert.Equal("", string.Join("\n", HazardTests.Errors));
+
+			Transform crate = Find("crate").transform;
+			crate.SendMessage("OnCollisionEnter2D", new Collision2D { collider = HazardTests.CatCollider, relativeVelocity = new Vector2(0, -5) });
+			crate.SendMessage("OnCollisionEnter2D", new Collision2D { collider = Find("far").GetComponent<Collider2D>(), relativeVelocity = new Vector2(0, -20) });
+			EngineHost.Step(1);
+			Assert.Equal(Vector3.one, crate.localScale);
+			crate.SendMessage("OnCollisionEnter2D", new Collision2D { collider = HazardTests.CatCollider, relativeVelocity = new Vector2(0, -6) });
+			EngineHost.Step(1);
+			Assert.Equal(new Vector3(0, 0, 1), crate.localScale);
+			EngineHost.RunSeconds(4.8f);
+			Assert.True(crate);
+			EngineHost.RunSeconds(0.3f);
+			Assert.False(crate);
+			Assert.All(HazardTests.Errors, e => Assert.StartsWith("Can't remove", e));
+		}
 	}
 }

@@ -198,7 +198,7 @@ public class CommunityLevelSelect : MonoBehaviour
                         string path = Path.Combine(packWorldList[i], roomFolders[roomFoldersIndex], "settings.data");
                         if (!File.Exists(path))
                         {
-                            break;
+                            continue;
                         }
 
                         string text = File.ReadAllText(path);
