@@ -41,13 +41,6 @@ namespace Host
 			Obj("Spawnpoint Cinemachine Virtual Camera").Add<CinemachineVirtualCamera>();
 			GameObject lookAt = Obj("Look At");
 
-			Cat.Build();
-
-			FollowPlayer follow = cameraObject.Add<FollowPlayer>("camera", camera, "cameraBrain", brain, "virtualCamera", virtualCamera,
-				"slowMoVirtualCamera", slowMo, "lookAt", lookAt.transform, "normalVision", (LayerMask)~0, "everythingVision", (LayerMask)~0,
-				"roomTransitionCover", Obj("Room Transition Cover", cameraObject.transform));
-			follow.enabled = false;
-
 			GameObject managers = Obj("Managers");
 			Obj("Map Manager", managers.transform).Add<MapManager>();
 			Obj("Item Manager", managers.transform).Add<ItemManager>("itemPrefabs", Items.Prefabs());
@@ -57,6 +50,13 @@ namespace Host
 				"banLists", new[] { new BanList { name = "ThrowableItem", bannedItemIDs = new List<int> { 2, 3, 4 } }, new BanList { name = "Line/Orbit", bannedItemIDs = new List<int> { 2, 3, 4 } } });
 			Obj("Room Settings", managers.transform).Add<RSSystem.RoomSettings>();
 			Obj("World Pack Settings", managers.transform).Add<WorldPackSettings>();
+			Cat.Build();
+
+			FollowPlayer follow = cameraObject.Add<FollowPlayer>("camera", camera, "cameraBrain", brain, "virtualCamera", virtualCamera,
+				"slowMoVirtualCamera", slowMo, "lookAt", lookAt.transform, "normalVision", (LayerMask)~0, "everythingVision", (LayerMask)~0,
+				"roomTransitionCover", Obj("Room Transition Cover", cameraObject.transform));
+			follow.enabled = false;
+
 			Themes(managers.transform);
 			Prophecies.Build();
 			Challenges.Toast();
