@@ -50,6 +50,7 @@ namespace Host
 				"banLists", new[] { new BanList { name = "ThrowableItem", bannedItemIDs = new List<int> { 2, 3, 4 } }, new BanList { name = "Line/Orbit", bannedItemIDs = new List<int> { 2, 3, 4 } } });
 			Obj("Room Settings", managers.transform).Add<RSSystem.RoomSettings>();
 			Obj("World Pack Settings", managers.transform).Add<WorldPackSettings>();
+
 			Cat.Build();
 
 			FollowPlayer follow = cameraObject.Add<FollowPlayer>("camera", camera, "cameraBrain", brain, "virtualCamera", virtualCamera,

@@ -150,11 +150,5 @@ namespace Host
 		{
 			Obj("Rich Presence").Add<RichPresenceUpdater>();
 		}
-		public static GameObject GameCanvas()
-		{
-			GameObject prefab = Prefab("Game Canvas", true);
-			Movement(prefab);
-			return prefab;
-		}
 	}
 }
