@@ -212,6 +212,7 @@ namespace Host
 			shareAnimation.enabled = false;
 			GameObject guideButton = Obj("Guide Button", ui.transform, true);
 			GameObject mobileMode = Obj("Mobile Mode UI", ui.transform, true);
+			MobileModeSelect(mobileMode.transform);
 			GameObject closeButton = Obj("Close Button", ui.transform, true);
 			GameObject itemCost = Obj("Item Cost", ui.transform, true);
 			Slider costSlider = Obj("Item Cost Slider", itemCost.transform, true).AddComponent<Slider>();
@@ -278,6 +279,17 @@ namespace Host
 				Relayed($"Selector Group {g} Button", groupList.transform, null, selector.SetSelectorGroup, g);
 			}
 			Button("Toggle Selector List Button", selectors.transform).onClick.AddListener(selector.ToggleSelectorGroupList);
+		}
+
+		static void MobileModeSelect(Transform parent)
+		{
+			Button toggle = Button("Mode Select Button", parent);
+			GameObject list = Obj("Mode Select List", parent, true);
+			MobileModeSelect select = parent.gameObject.Add<MobileModeSelect>("list", Movement(list, true), "modeSelectIcon", toggle.GetComponent<Image>(),
+				"icons", new[] { new Sprite(), new Sprite(), new Sprite() });
+			toggle.onClick.AddListener(select.ToggleModeSelectMenu);
+			string[] modes = { "Default", "Delete", "Duplicate" };
+			for (int i = 0; i < modes.Length; i++) Relayed($"{modes[i]} Mode Button", list.transform, null, select.SetTouchControlMode, i);
 		}
 
 		static PickerUI PickerUI(Transform parent, GameObject create, GameObject list, out UIMovement movement)

@@ -85,6 +85,7 @@ namespace Host
 			screen.AddComponent<Image>();
 			GameObject text = Obj("Text Effect", screen.transform, true), instruction = Obj("Continue Instruction", screen.transform, true);
 			instruction.AddComponent<Text>();
+			text.Add<MulticolorLerper>("image", text.Add<Image>(), "colors", new List<Color> { Color.red, Color.yellow, Color.green, Color.cyan, Color.magenta });
 			screen.Add<CommunityPackCompleteScreen>("uiMovement", screen.Add<UIMovement>("closeOnStartup", true), "textEffectUIMovement", text.Add<UIMovement>("closeOnStartup", true, "ignoreParentCalls", true),
 				"continueInstruction", instruction.Add<Language.UILanguageSetter>(), "audioSource", screen.Add<AudioSource>());
 			instruction.Add<UIMovement>("closeOnStartup", true, "ignoreParentCalls", true);
@@ -100,6 +101,7 @@ namespace Host
 			List<ThemeSystem.Theme> themes = new List<ThemeSystem.Theme>();
 			GameObject particles = Prefab("Background Particles");
 			particles.AddComponent<ParticleSystem>();
+			particles.AddComponent<BackgroundParticles>();
 			for (int i = 0; i < 12; i++)
 				themes.Add(new ThemeSystem.Theme { name = $"Theme {i}", primaryColor = Color.HSVToRGB(i / 12f, 0.4f, 0.8f), secondaryColor = Color.gray, tertiaryColor = Color.white,
 					backgroundColor = Color.HSVToRGB(i / 12f, 0.3f, 0.2f), fogColor1 = Color.gray, fogColor2 = Color.gray, gradientColor = Color.white, mainShapeRepeatableObjectRepeateDistance = 1,

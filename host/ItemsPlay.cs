@@ -57,13 +57,14 @@ namespace Host
 			{
 				GameObject prefab = Prefab("Spore");
 				GameObject sprite = Obj("Sprite", prefab.transform);
+				sprite.Add<VisibilityChild>();
 				prefab.Add<CircleCollider2D>();
 				prefab.AddComponent<CircleCollider2D>().isTrigger = true;
 				Rigidbody2D rb = prefab.Add<Rigidbody2D>();
 				rb.gravityScale = 0;
 				prefab.Add<AudioSource>();
 				return PlayItem(prefab, prefab.Add<Spore>("rigidbody", rb, "spriteTransform", sprite.transform, "mainSprite", sprite.Add<SpriteRenderer>(),
-					"glowSprite", Obj("Glow", sprite.transform).Add<SpriteRenderer>(), "sporeExplosion", Prefab("Spore Explosion"), "playerCheckLayerMask", CatLayers,
+					"glowSprite", Obj("Glow", sprite.transform).Add<SpriteRenderer>(), "sporeExplosion", SporeExplosion(), "playerCheckLayerMask", CatLayers,
 					"maxAgitationColor", Color.red, "minAgitationColor", Color.white, "wakeUpSound", new AudioClip(), "hitSound", new AudioClip()));
 			});
 			Register(20, () =>
@@ -90,6 +91,7 @@ namespace Host
 			Register(22, () =>
 			{
 				GameObject prefab = PlayShape("Hidden Platform", false, null);
+				prefab.Add<ColliderOptimizer>("polyCollider", prefab.GetComponent<PolygonCollider2D>(), "edgeCollider", prefab.Add<EdgeCollider2D>(), "edgeColliderUsePolyColliderPath", true);
 				GameObject scroll = Obj("Scroll", prefab.transform);
 				scroll.Add<MeshRenderer>().sharedMaterial = new Material((Shader)null);
 				scroll.Add<ScrollTexture>();
@@ -144,6 +146,10 @@ namespace Host
 			{
 				GameObject hint = Prefab("Viewport Hint Arrow");
 				hint.Add<SpriteRenderer>();
+				GameObject arrow = Obj("Arrow", hint.transform);
+				arrow.Add<SpriteRenderer>();
+				arrow.Add<PositionAnimation>("endPosition", new Vector3(0, 0.5f, 0), "getStartPositionOnAwake", true, "loop", true,
+					"animationCurve", new AnimationCurve(new Keyframe(0, 0), new Keyframe(0.5f, 1), new Keyframe(1, 0)));
 				GameObject point = Prefab("Viewport Hint Static Point");
 				point.Add<CircleCollider2D>();
 				GameObject marker = Obj("Marker", point.transform);
@@ -176,9 +182,22 @@ namespace Host
 			prefab.Add<BoxCollider2D>();
 			SpriteRenderer timer = Obj("Timer Indicator", prefab.transform).Add<SpriteRenderer>();
 			timer.sharedMaterial = new Material((Shader)null);
+			LineRenderer connection = Obj("Connection", prefab.transform).Add<LineRenderer>();
+			connection.gameObject.Add<SimpleWidthAnimation>("lineRenderer", connection, "startWidth", 0.1f, "endWidth", 0.2f, "speed", 4f);
 			return PlayItem(prefab, prefab.Add<InteractableButton>("companionLayer", 0, "catLayer", CatLayers, "audioSource", prefab.Add<AudioSource>(),
 				"timerIndicator", timer, "defaultClip", new AudioClip(), "timerClip", new AudioClip(),
-				"connectionIndicationLineRenderer", Obj("Connection", prefab.transform).Add<LineRenderer>()));
+				"connectionIndicationLineRenderer", connection));
+		}
+
+		static GameObject SporeExplosion()
+		{
+			GameObject prefab = Prefab("Spore Explosion");
+			prefab.Add<AudioSource>();
+			prefab.Add<RandomAudioPitch>("minPitch", 0.8f, "maxPitch", 1.2f);
+			GameObject flash = Obj("Flash", prefab.transform);
+			ColorLerper lerper = flash.Add<ColorLerper>("spriteRenderer", flash.Add<SpriteRenderer>(), "endColor", Color.clear, "duration", 0.5f);
+			prefab.Add<ToggleComponentTimer>("componentsToToggle", new Component[] { lerper }, "timer", 0.6f);
+			return prefab;
 		}
 
 		static GameObject PlayShape(string name, bool lineMode, GameObject repeatObject)

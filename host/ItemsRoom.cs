@@ -5,7 +5,7 @@ using static Host.Wire;
 
 namespace Host
 {
-	/// <summary>The room's own items: 2 the main shape, 3 the spawn point, 4 the door.</summary>
+	/// <summary>The room's own items: 2 the main shape, 3 the spawn point, 4 the door, 5 the Z block, 7 the water shape.</summary>
 	public static partial class Items
 	{
 		static partial void RegisterRoomItems()
@@ -40,6 +40,25 @@ namespace Host
 				BoxCollider2D clip = Obj("Clip Check", prefab.transform).AddComponent<BoxCollider2D>();
 				ItemClipCheck clipCheck = prefab.Add<ItemClipCheck>("clipLayerMask", (LayerMask)(1 << LayerMask.NameToLayer("Static Environment")), "colliderToCheck", clip);
 				prefab.Add<Item>("additionalComponents", new Component[] { prefab.Add<Door>() }, "clipCheck", clipCheck);
+				return prefab;
+			});
+			Register(5, () =>
+			{
+				GameObject prefab = Prefab("Z Block");
+				prefab.layer = 9;
+				BoxCollider2D box = prefab.Add<BoxCollider2D>();
+				ZBlock zBlock = prefab.Add<ZBlock>("playerLayers", CatLayers, "boxCollider2D", box, "spriteRenderer", prefab.Add<SpriteRenderer>(),
+					"activeColor", Color.white, "inactiveColor", new Color(1, 1, 1, 0.3f), "activeScale", Vector3.one, "inactiveScale", Vector3.one * 0.2f);
+				prefab.Add<Item>("additionalComponents", new Component[] { zBlock });
+				return prefab;
+			});
+			Register(7, () =>
+			{
+				GameObject prefab = PlayShape("Water Shape", false, null);
+				prefab.layer = LayerMask.NameToLayer("Water");
+				prefab.GetComponent<PolygonCollider2D>().isTrigger = true;
+				WaterShape water = prefab.Add<WaterShape>("movementIndicatorParticles", Obj("Movement Indicator Particles", prefab.transform).Add<ParticleSystem>(), "moveSpeed", 1f);
+				prefab.Add<Item>("additionalComponents", new Component[] { prefab.GetComponent<Shape>(), water });
 				return prefab;
 			});
 		}

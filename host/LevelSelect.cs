@@ -24,6 +24,8 @@ namespace Host
 			Obj("Level Select Title", selectButtons.transform, true);
 			GameObject speedrun = Obj("Speedrun All Worlds Parent", panel.transform, true);
 			Button("Start All Worlds Speedrun Button", speedrun.transform);
+			GameObject speedrunIcon = Obj("Speedrun Icon", speedrun.transform, true);
+			speedrunIcon.Add<SpriteSwapper>("image", speedrunIcon.Add<Image>(), "sprites", new[] { new Sprite(), new Sprite() });
 			SpeedrunTime("Speedrun All Worlds Time", speedrun.transform, true);
 
 			List<Color> colors = new List<Color>();

@@ -33,6 +33,8 @@ namespace Host
 				fills[i] = Obj("Fill", buttons[i].transform, true).AddComponent<Image>();
 			}
 			GameObject achievements = Button("Achievements Button", panel.transform).gameObject;
+			Button store = Button("Store Page Button", panel.transform);
+			store.onClick.AddListener(store.gameObject.Add<Weblink>("link", "https://store.steampowered.com/app/YOUR_STEAM_APP_ID").OpenLink);
 			GameObject fade = Obj("Fade", panel.transform, true);
 			fade.AddComponent<Image>();
 			fade.Add<UIMovement>("openAnimation", UIMovement.AnimationTypes.FadeIn, "closeAnimation", UIMovement.AnimationTypes.FadeOut);
