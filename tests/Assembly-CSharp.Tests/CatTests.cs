@@ -20,6 +20,17 @@ namespace Tests
 		/// (in play mode, as leaving the editor leaves it; an editor test before may have left it in edit mode).</summary>
 		internal static void Play(RoomSettings.Settings settings, params string[] items)
 		{
+			BootWithRoom(settings, items);
+			GameObject floor = new GameObject("Floor") { layer = 9 };
+			floor.transform.position = new Vector3(0f, -0.75f);
+			floor.AddComponent<BoxCollider2D>().size = new Vector2(60f, 1f);
+			LevelLoadManager.LoadLevel("Official Maps/World 1/Room 1");
+			EngineHost.Step(60);
+		}
+
+		/// <summary>Boots with official room W1R1 holding a spawn point at 0,0 and the items.</summary>
+		internal static void BootWithRoom(RoomSettings.Settings settings, string[] items)
+		{
 			Boot.Prepare();
 			settings.roomGUID = "room-1";
 			settings.roomName = "Room 1";
@@ -27,12 +38,6 @@ namespace Tests
 			Worlds.World(1, null, "Room 1", "room-1");
 			Worlds.WriteRoom(Path.Combine(Worlds.WorldFolder(1), "Room 1"), settings, items.Prepend(Worlds.Spawnpoint(Vector2.zero)).ToArray());
 			Boot.Start(300, fresh: false);
-			typeof(RoomEditor).GetProperty(nameof(RoomEditor.CurrentMode)).SetValue(null, RoomEditor.EditorMode.Play);
-			GameObject floor = new GameObject("Floor") { layer = 9 };
-			floor.transform.position = new Vector3(0f, -0.75f);
-			floor.AddComponent<BoxCollider2D>().size = new Vector2(60f, 1f);
-			LevelLoadManager.LoadLevel("Official Maps/World 1/Room 1");
-			EngineHost.Step(60);
 		}
 
 		internal static void Press(string button, int frames = 3)

@@ -15,13 +15,7 @@ namespace Tests
 		/// <summary>Official W1R1 with a spawn point at 0,0 and the items, played as the level select does; records the errors logged.</summary>
 		internal static void Play(RoomSettings.Settings settings, params string[] items)
 		{
-			Boot.Prepare();
-			settings.roomGUID = "room-1";
-			settings.roomName = "Room 1";
-			settings.availableFriends ??= new int[3];
-			Worlds.World(1, null, "Room 1", "room-1");
-			Worlds.WriteRoom(System.IO.Path.Combine(Worlds.WorldFolder(1), "Room 1"), settings, items.Prepend(Worlds.Spawnpoint(Vector2.zero)).ToArray());
-			Boot.Start(300, fresh: false);
+			CatTests.BootWithRoom(settings, items);
 			List<string> errors = Errors = new List<string>();
 			Application.logMessageReceived += (m, s, t) => { if (t == LogType.Exception || t == LogType.Error) errors.Add(m + "\n" + s); };
 			RoomSettings.CurrentRoomSettings = settings;
