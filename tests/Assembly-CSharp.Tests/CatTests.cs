@@ -16,8 +16,7 @@ namespace Tests
 		internal static CatPartManager Parts => GameObject.Find("Cat").GetComponent<CatPartManager>();
 		internal static CatHealth Health => GameObject.Find("Cat").GetComponent<CatHealth>();
 
-		/// <summary>Boots with official room W1R1 (a spawn point at 0,0 and the given items) on a floor, and plays it as the level select does
-		/// (in play mode, as leaving the editor leaves it; an editor test before may have left it in edit mode).</summary>
+		/// <summary>Boots with official room W1R1 (a spawn point at 0,0 and the given items) on a floor, and plays it as the level select does.</summary>
 		internal static void Play(RoomSettings.Settings settings, params string[] items)
 		{
 			BootWithRoom(settings, items);
