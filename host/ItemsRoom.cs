@@ -13,6 +13,7 @@ namespace Host
 			Register(2, () =>
 			{
 				GameObject prefab = Prefab("Main Shape");
+				prefab.layer = LayerMask.NameToLayer("Static Environment");
 				LineRenderer line = Obj("Line", prefab.transform).AddComponent<LineRenderer>();
 				MeshFilter mesh = prefab.Add<MeshFilter>();
 				MeshRenderer renderer = prefab.Add<MeshRenderer>();

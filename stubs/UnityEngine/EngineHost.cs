@@ -136,6 +136,7 @@ namespace UnityEngine
             Broadcast("LateUpdate");
             foreach (var d in delayedDestroy.ToArray()) if (Time.time_ + 1e-7 >= d.time) { delayedDestroy.Remove(d); pendingDestroy.Add(d.obj); }
             FlushDestroys();
+            RunStarts();
             foreach (var c in coroutines.Where(c => c.wait is WaitForEndOfFrame).OrderBy(c => c.waitSeq).ToArray()) if (!c.done && c.wait is WaitForEndOfFrame) c.Step();
             coroutines.RemoveAll(c => c.done);
             if (pendingScene != null && (pendingOp == null || pendingOp.allowSceneActivation))

@@ -19,13 +19,13 @@ namespace Tests
 		/// <summary>Boots with official room W1R1 (a spawn point at 0,0 and the given items) on a floor, and plays it as the level select does.</summary>
 		internal static void Play(RoomSettings.Settings settings, params string[] items)
 		{
-			BootWithRoom(settings, items);
-			GameObject floor = new GameObject("Floor") { layer = 9 };
-			floor.transform.position = new Vector3(0f, -0.75f);
-			floor.AddComponent<BoxCollider2D>().size = new Vector2(60f, 1f);
+			BootWithRoom(settings, items.Prepend(Floor).ToArray());
 			LevelLoadManager.LoadLevel("Official Maps/World 1/Room 1");
 			EngineHost.Step(60);
 		}
+
+		/// <summary>The game's main shape (item 2) as a floor from x -30 to 30 whose top is at y -0.25.</summary>
+		internal static string Floor => Worlds.Item(2, Vector2.zero, "PolyMap.Shape", PlayItemTests.Shape(-30, -1.25f, 30, -1.25f, 30, -0.25f, -30, -0.25f));
 
 		/// <summary>Boots with official room W1R1 holding a spawn point at 0,0 and the items.</summary>
 		internal static void BootWithRoom(RoomSettings.Settings settings, string[] items)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -49,7 +50,7 @@ namespace Tests
 			Touch("item-4-12.0-3.0");
 			Assert.Equal(Path.Combine(Worlds.CacheFolder(1), "Room 2"), MapManager.LastLoadedPolyMapPath);
 			Assert.Equal("room-2", RSSystem.RoomSettings.CurrentRoomSettings.roomGUID);
-			Assert.Equal(new[] { 3, 4 }, ItemManager.Items.Select(i => i.data.id));
+			Assert.Equal(new[] { 2, 3, 4 }, ItemManager.Items.Select(i => i.data.id));
 			Assert.True(Vector2.Distance(CatPosition, new Vector2(-4, 1)) < 1f, $"cat at {CatPosition}");
 			Assert.Equal(1, Saved(1));
 
@@ -65,6 +66,34 @@ namespace Tests
 			EngineHost.Step(60);
 			Assert.True(GameObject.Find("W1R2").GetComponent<Button>().interactable);
 			Assert.False(GameObject.Find("W1R4").GetComponent<Button>().interactable);
+		}
+
+		[Fact]
+		public void ADoorAndADeathApplyTheRoomsAbilityAndTheme()
+		{
+			Prepare();
+			Worlds.World(1, null, "Room 1", "room-1", "room-2");
+			Worlds.WriteRoom(Path.Combine(Worlds.WorldFolder(1), "Room 1"), new RSSystem.RoomSettings.Settings { roomGUID = "room-1", roomName = "Room 1", availableFriends = new[] { 1, 1, 1 },
+				abilityID = (int)Cat.CatControls.Ability.SwitchCharacter, themeID = 2 }, CatTests.Floor, Worlds.Spawnpoint(new Vector2(2, 3)), Worlds.Door(new Vector2(12, 3), "Room 2"));
+			Worlds.WriteRoom(Path.Combine(Worlds.WorldFolder(1), "Room 2"), new RSSystem.RoomSettings.Settings { roomGUID = "room-2", roomName = "Room 2", availableFriends = new[] { 1, 1, 1 },
+				abilityID = (int)Cat.CatControls.Ability.Float, themeID = 5 }, CatTests.Floor, Worlds.Spawnpoint(new Vector2(-4, 1)));
+			Boot.Start(300, fresh: false);
+			List<string> log = new List<string>();
+			Application.logMessageReceived += (m, s, t) => { if (t == LogType.Exception || t == LogType.Error) log.Add(m + s); };
+			Play("W1R1");
+			Assert.Equal(Cat.CatControls.Ability.SwitchCharacter, CatTests.Controls.CurrentAbility);
+
+			Touch("item-4-12.0-3.0");
+			Assert.Equal(Cat.CatControls.Ability.Float, CatTests.Controls.CurrentAbility);
+			Assert.Equal("Theme 5", ThemeSystem.CurrentTheme.name);
+
+			CatTests.Controls.SetAbility(Cat.CatControls.Ability.Nothing);
+			ThemeSystem.ApplyTheme(0);
+			CatTests.Hit("Instant Death");
+			EngineHost.RunSeconds(2f);
+			Assert.Equal(Cat.CatControls.Ability.Float, CatTests.Controls.CurrentAbility);
+			Assert.Equal("Theme 5", ThemeSystem.CurrentTheme.name);
+			Assert.Empty(log);
 		}
 
 		[Fact]

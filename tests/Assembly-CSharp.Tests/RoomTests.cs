@@ -16,8 +16,8 @@ namespace Tests
 		internal static void TwoRoomWorld()
 		{
 			Worlds.World(1, null, "Room 1", "room-1", "room-2");
-			Worlds.Room(1, 1, "room-1", Worlds.Spawnpoint(new Vector2(2, 3)), Worlds.Door(new Vector2(12, 3), "Room 2"));
-			Worlds.Room(1, 2, "room-2", Worlds.Spawnpoint(new Vector2(-4, 1)), Worlds.Door(new Vector2(20, 1), "!World 2"));
+			Worlds.Room(1, 1, "room-1", CatTests.Floor, Worlds.Spawnpoint(new Vector2(2, 3)), Worlds.Door(new Vector2(12, 3), "Room 2"));
+			Worlds.Room(1, 2, "room-2", CatTests.Floor, Worlds.Spawnpoint(new Vector2(-4, 1)), Worlds.Door(new Vector2(20, 1), "!World 2"));
 		}
 
 		/// <summary>A fresh data root with the game out of the editor, as a new process starts it (statics outlive a boot).</summary>
@@ -49,7 +49,7 @@ namespace Tests
 			Click("W1R1");
 			EngineHost.Step(60);
 
-			Assert.Equal(new[] { 3, 4 }, ItemManager.Items.Select(i => i.data.id));
+			Assert.Equal(new[] { 2, 3, 4 }, ItemManager.Items.Select(i => i.data.id));
 			Assert.Equal(new Vector2(2, 3), Find("item-3-2.0-3.0").data.position);
 			Item door = Find("item-4-12.0-3.0");
 			Assert.Equal(new Vector2(12, 3), door.data.position);
