@@ -336,8 +336,10 @@ namespace Host
 			Shape shape = LineShape(prefab, wall);
 			GameObject target = Obj("Hookshot Wall Dash Target", prefab.transform);
 			target.layer = LayerMask.NameToLayer("Static Environment");
+			target.transform.localScale = new Vector3(0.2f, 0.2f, 0.2f);
+			R<SpriteRenderer>(target);
 			Transform[] targetSprites = { Sprite(target, "Ring").transform, Sprite(target, "Dot").transform };
-			Col<CircleCollider2D>(target);
+			Col<CircleCollider2D>(target).radius = 5f;
 			Saved(prefab, shape, prefab.Add<HookshotWall>("activeColor", Color.white, "almostActiveColor", Color.gray, "inactiveColor", Color.clear, "shape", shape,
 				"dashTarget", target, "dashTargetSpriteTransforms", targetSprites, "wallCollider", wall, "wallLines", new[] { Line(prefab, "Wall Line") },
 				"flashLine", Line(prefab, "Flash Line"), "hookshotLayers", (LayerMask)(1 << HookshotLayer), "playerLayers", (LayerMask)Cats));

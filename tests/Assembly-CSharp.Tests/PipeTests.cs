@@ -109,17 +109,24 @@ namespace Tests
 		}
 
 		[Fact]
-		public void HookshotPullsTheCatToAHookshotWall()
+		public void HookshotPullsTheCatToAHookshotWallsDashTargetWhichReturnsAfterItsTimeout()
 		{
 			Play(new RoomSettings.Settings { abilityID = (int)CatControls.Ability.Hookshot }, Worlds.Item(42, Vector2.zero,
-				"PolyMap.Shape", new { pointData = new[] { new { position = new { x = 5f, y = -2f }, curved = false }, new { position = new { x = 5f, y = 3f }, curved = false } } },
+				"PolyMap.Shape", new { pointData = new[] { new { position = new { x = 6f, y = -2f }, curved = false }, new { position = new { x = 6f, y = 4f }, curved = false } } },
 				"HookshotWall", new { targetLerpPosition = 0.5f }));
 			EngineHost.Step(10);
+			Collider2D target = GameObject.Find("Hookshot Wall Dash Target").GetComponent<Collider2D>();
 			CatTests.Press("Action", 1);
-			Assert.True(CatTests.Controls.currentHookshot);
-			EngineHost.Step(30);
+			EngineHost.Step(2);
+			Assert.Same(target.transform, Host.Wire.Get(CatTests.Controls.currentHookshot.GetComponent<Hookshot>(), "surface"));
+			for (int frame = 0; frame < 30 && CatTests.Controls.currentHookshot; frame++) EngineHost.Step(1);
 			Assert.False(CatTests.Controls.currentHookshot);
-			Assert.InRange(CatTests.Parts.GetCatCenter().x, 3f, 4.3f);
+			Assert.InRange(Vector2.Distance(CatTests.Parts.GetCatCenter(), target.transform.position), 0f, 2.2f);
+			Assert.False(target.enabled);
+			EngineHost.RunSeconds(4.3f);
+			Assert.False(target.enabled);
+			EngineHost.RunSeconds(0.5f);
+			Assert.True(target.enabled);
 			Assert.Equal("", string.Join("\n", Errors));
 		}
 
