@@ -1,8 +1,7 @@
-// Stand-in for UnityEngine (cameras, renderers, materials, textures, sprites, meshes, particles): plain engine replacement so the game's scripts run on .NET.
+// Stand-in for UnityEngine (cameras, renderers, materials, textures, sprites, meshes, particles): plain engine replacement so the game's scripts run on .NET; image files are read through StbImageSharp and written through StbImageWriteSharp.
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 
 namespace UnityEngine
 {
@@ -11,86 +10,61 @@ namespace UnityEngine
 
     public class Texture : Object
     {
+        internal Color[] pixels;
         public virtual int width { get; set; }
         public virtual int height { get; set; }
+        internal void Resize(int w, int h) { width = Math.Max(1, w); height = Math.Max(1, h); pixels = new Color[width * height]; }
+        internal Color Pixel(int x, int y) => pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
+        internal Color Bilinear(float u, float v)
+        {
+            float fx = u * width - 0.5f, fy = v * height - 0.5f;
+            int x = Mathf.FloorToInt(fx), y = Mathf.FloorToInt(fy);
+            fx -= x; fy -= y;
+            return Color.Lerp(Color.Lerp(Pixel(x, y), Pixel(x + 1, y), fx), Color.Lerp(Pixel(x, y + 1), Pixel(x + 1, y + 1), fx), fy);
+        }
     }
 
     public class Texture2D : Texture
     {
-        private Color[] pixels;
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) { Resize(width, height); }
-        private void Resize(int w, int h) { base.width = Math.Max(1, w); base.height = Math.Max(1, h); pixels = new Color[base.width * base.height]; }
-        public Color GetPixel(int x, int y) => pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
-        public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = color; }
+        public Color GetPixel(int x, int y) => Pixel(x, y);
         public void Apply() { }
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)
         {
-            for (int y = 0; y < (int)source.height; y++) for (int x = 0; x < (int)source.width; x++) SetPixel(destX + x, destY + y, Color.black);
+            RenderTexture from = RenderTexture.active;
+            for (int y = 0; y < (int)source.height; y++) for (int x = 0; x < (int)source.width; x++)
+                if (destX + x >= 0 && destY + y >= 0 && destX + x < width && destY + y < height)
+                    pixels[(destY + y) * width + destX + x] = from != null ? from.Pixel((int)source.x + x, (int)source.y + y) : Color.black;
         }
 
         public byte[] EncodeToPNG()
         {
-            var raw = new MemoryStream();
-            for (int y = height - 1; y >= 0; y--)
+            var rgba = new byte[width * height * 4];
+            for (int y = 0; y < height; y++) for (int x = 0; x < width; x++)
             {
-                raw.WriteByte(0);
-                for (int x = 0; x < width; x++) { Color32 c = pixels[y * width + x]; raw.WriteByte(c.r); raw.WriteByte(c.g); raw.WriteByte(c.b); raw.WriteByte(c.a); }
+                Color32 c = pixels[(height - 1 - y) * width + x]; int o = (y * width + x) * 4;
+                rgba[o] = c.r; rgba[o + 1] = c.g; rgba[o + 2] = c.b; rgba[o + 3] = c.a;
             }
-            var z = new MemoryStream();
-            using (var zs = new ZLibStream(z, CompressionLevel.Fastest, true)) raw.WriteTo(zs);
             var png = new MemoryStream();
-            png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
-            var ihdr = new byte[13]; BE(ihdr, 0, width); BE(ihdr, 4, height); ihdr[8] = 8; ihdr[9] = 6;
-            Chunk(png, "IHDR", ihdr); Chunk(png, "IDAT", z.ToArray()); Chunk(png, "IEND", new byte[0]);
+            new StbImageWriteSharp.ImageWriter().WritePng(rgba, width, height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, png);
             return png.ToArray();
         }
 
         public bool LoadImage(byte[] data) => LoadImage(data, false);
         public bool LoadImage(byte[] data, bool markNonReadable)
         {
-            if (data == null || data.Length < 33 || data[0] != 137 || data[1] != 80) return false;
-            int w = RBE(data, 16), h = RBE(data, 20), depth = data[24], type = data[25], bpp = type == 6 ? 4 : type == 2 ? 3 : 0;
-            Resize(w, h);
-            if (depth != 8 || bpp == 0 || data[28] != 0) return true;
-            var idat = new MemoryStream();
-            for (int p = 8; p + 8 <= data.Length;)
+            StbImageSharp.ImageResult image;
+            try { image = StbImageSharp.ImageResult.FromMemory(data ?? new byte[0], StbImageSharp.ColorComponents.RedGreenBlueAlpha); }
+            catch (InvalidOperationException) { return false; }
+            Resize(image.Width, image.Height);
+            for (int y = 0; y < height; y++) for (int x = 0; x < width; x++)
             {
-                int len = RBE(data, p); string t = System.Text.Encoding.ASCII.GetString(data, p + 4, 4);
-                if (t == "IDAT") idat.Write(data, p + 8, len);
-                p += 12 + len;
-            }
-            idat.Position = 0;
-            var raw = new MemoryStream(); using (var zs = new ZLibStream(idat, CompressionMode.Decompress)) zs.CopyTo(raw);
-            byte[] b = raw.ToArray(); int stride = w * bpp; var prev = new byte[stride]; var cur = new byte[stride];
-            for (int y = 0, o = 0; y < h && o + stride < b.Length + 1; y++, o += stride + 1)
-            {
-                int f = b[o];
-                for (int i = 0; i < stride; i++)
-                {
-                    int a = i >= bpp ? cur[i - bpp] : 0, up = prev[i], c = i >= bpp ? prev[i - bpp] : 0, x = b[o + 1 + i];
-                    int pa = Math.Abs(up - c), pb = Math.Abs(a - c), pc = Math.Abs(a + up - 2 * c);
-                    cur[i] = (byte)(x + (f == 1 ? a : f == 2 ? up : f == 3 ? (a + up) / 2 : f == 4 ? (pa <= pb && pa <= pc ? a : pb <= pc ? up : c) : 0));
-                }
-                for (int x = 0; x < w; x++) pixels[(h - 1 - y) * w + x] = new Color32(cur[x * bpp], cur[x * bpp + 1], cur[x * bpp + 2], bpp == 4 ? cur[x * bpp + 3] : (byte)255);
-                (prev, cur) = (cur, prev);
+                int o = (y * width + x) * 4;
+                pixels[(height - 1 - y) * width + x] = new Color32(image.Data[o], image.Data[o + 1], image.Data[o + 2], image.Data[o + 3]);
             }
             return true;
-        }
-
-        private static int RBE(byte[] b, int o) => (b[o] << 24) | (b[o + 1] << 16) | (b[o + 2] << 8) | b[o + 3];
-        private static void BE(byte[] b, int o, int v) { b[o] = (byte)(v >> 24); b[o + 1] = (byte)(v >> 16); b[o + 2] = (byte)(v >> 8); b[o + 3] = (byte)v; }
-        private static uint[] crcTable;
-        private static void Chunk(Stream s, string type, byte[] data)
-        {
-            if (crcTable == null) { crcTable = new uint[256]; for (uint n = 0; n < 256; n++) { uint c = n; for (int k = 0; k < 8; k++) c = (c & 1) != 0 ? 0xEDB88320u ^ (c >> 1) : c >> 1; crcTable[n] = c; } }
-            var head = new byte[8]; BE(head, 0, data.Length); for (int i = 0; i < 4; i++) head[4 + i] = (byte)type[i];
-            uint crc = 0xFFFFFFFFu;
-            for (int i = 4; i < 8; i++) crc = crcTable[(crc ^ head[i]) & 0xFF] ^ (crc >> 8);
-            foreach (var x in data) crc = crcTable[(crc ^ x) & 0xFF] ^ (crc >> 8);
-            var tail = new byte[4]; BE(tail, 0, (int)~crc);
-            s.Write(head); s.Write(data); s.Write(tail);
         }
     }
 
@@ -104,7 +78,7 @@ namespace UnityEngine
     public class RenderTexture : Texture
     {
         public static RenderTexture active { get; set; }
-        public RenderTexture(RenderTextureDescriptor desc) { width = desc.width; height = desc.height; }
+        public RenderTexture(RenderTextureDescriptor desc) { Resize(desc.width, desc.height); }
         public void Release() { }
     }
 
@@ -199,7 +173,12 @@ namespace UnityEngine
     public static class Graphics
     {
         public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer, Camera camera = null, int submeshIndex = 0, MaterialPropertyBlock properties = null, bool castShadows = true, bool receiveShadows = true, bool useLightProbes = true) { }
-        public static void Blit(Texture source, RenderTexture dest) { }
+        public static void Blit(Texture source, RenderTexture dest)
+        {
+            if (dest == null) return;
+            for (int y = 0; y < dest.height; y++) for (int x = 0; x < dest.width; x++)
+                dest.pixels[y * dest.width + x] = source.Bilinear((x + 0.5f) / dest.width, (y + 0.5f) / dest.height);
+        }
     }
 
     public class MaterialPropertyBlock { }

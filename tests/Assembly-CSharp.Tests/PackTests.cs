@@ -4,6 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using PolyMap;
+using SimpleFileBrowser;
+using StbImageWriteSharp;
 using UnityEngine;
 using Xunit;
 using static Tests.EditorUI;
@@ -64,6 +66,44 @@ namespace Tests
 		}
 
 		static T Settings<T>(params string[] path) => JsonUtility.FromJson<T>(File.ReadAllText(Path.Combine(path.Append("settings.data").ToArray())));
+
+		static void AssertScaled(Texture2D image, Color32[] colours)
+		{
+			Assert.Equal((854, 480), (image.width, image.height));
+			for (int i = 0; i < 6; i++)
+			{
+				Color32 pixel = image.GetPixel(142 + i % 3 * 285, 360 - i / 3 * 240);
+				Assert.True(Math.Abs(pixel.r - colours[i].r) + Math.Abs(pixel.g - colours[i].g) + Math.Abs(pixel.b - colours[i].b) <= 6, $"{i}: {pixel}");
+			}
+		}
+
+		[Fact]
+		public void ACustomPngOrJpgPackImageIsStoredScaledAndShownInThePackList()
+		{
+			string pack = NewPack();
+			Color32[] colours = { new Color32(255, 0, 0, 255), new Color32(0, 255, 0, 255), new Color32(0, 0, 255, 255), new Color32(255, 255, 0, 255), new Color32(0, 255, 255, 255), new Color32(255, 0, 255, 255) };
+			byte[] rgba = colours.SelectMany(c => new[] { c.r, c.g, c.b, c.a }).ToArray();
+			Click("Room Settings Button");
+			foreach (string file in new[] { "Image.png", "Image.jpg" })
+			{
+				using (FileStream stream = File.Create(FileBrowser.NextResult = Path.Combine(Boot.Root, file)))
+					if (file.EndsWith(".png")) new ImageWriter().WritePng(rgba, 3, 2, ColorComponents.RedGreenBlueAlpha, stream);
+					else new ImageWriter().WriteJpg(rgba, 3, 2, ColorComponents.RedGreenBlueAlpha, stream, 100);
+				Click("Pack Image Button");
+				EngineHost.Step(2);
+				Click("Set Custom Image Button", "Pack Image UI Canvas(Clone)");
+				EngineHost.Step(5);
+				Texture2D stored = new Texture2D(2, 2);
+				Assert.True(stored.LoadImage(Convert.FromBase64String(Settings<WorldPackSettings.Settings>(pack).featureImage)));
+				AssertScaled(stored, colours);
+			}
+			Exit();
+			Click("Edit Button");
+			EngineHost.Step(70);
+			Click("Load Pack Button");
+			EngineHost.Step(30);
+			AssertScaled(Last("List UI Canvas(Clone)").transform.Find("List UI/Scroll View/Viewport/Buttons/My Pack/Content/Top/Feature/Feature Image").GetComponent<UnityEngine.UI.Image>().sprite.texture, colours);
+		}
 
 		[Fact]
 		public void APlaytestedPackIsExportedAndImportsFromTheInbox()
