@@ -6,7 +6,7 @@ using static Host.Wire;
 
 namespace Host
 {
-	/// <summary>The game canvas prefab (LevelLoadManager's gameUIPrefab): health indicators, companion health, death fade and the mobile pause button.</summary>
+	/// <summary>The game canvas prefab (LevelLoadManager's gameUIPrefab): health indicators, companion health, death fade, the speedrun time indicator and the mobile pause button.</summary>
 	public static class GameCanvas
 	{
 		public static GameObject Build()
@@ -27,6 +27,9 @@ namespace Host
 				"companionHealthIndicator", companionHealth, "healthIndicators", indicators,
 				"deathFade", fade.Add<UIMovement>("openAnimation", UIMovement.AnimationTypes.FadeIn, "closeAnimation", UIMovement.AnimationTypes.FadeOut, "closeOnStartup", true, "ignoreParentCalls", true),
 				"speedrunStartCountdown", Speedrun.StartCountdown());
+			RectTransform timer = Obj("Speedrun Time Indicator", prefab.transform, true).GetComponent<RectTransform>();
+			timer.gameObject.Add<SpeedrunTimeIndicator>("parent", timer, "currentTimeText", Label("Current Time", timer), "comparisonToPreviousText", Label("Comparison To Previous", timer),
+				"green", Color.green, "red", Color.red);
 			Guides.GameCanvas(prefab.transform);
 			Menus.PauseScreen(prefab.transform);
 			return prefab;

@@ -227,7 +227,7 @@ namespace Host
 			return prefab;
 		}
 
-		static GameObject Explosion()
+		public static GameObject Explosion()
 		{
 			GameObject prefab = Prefab("Explosion");
 			Sprite(prefab, "Sprite");

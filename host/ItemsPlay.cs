@@ -6,7 +6,7 @@ using static Host.Wire;
 
 namespace Host
 {
-	/// <summary>Play items: 1 toggle-platform shape, 14 floating platform, 15 dash target, 16 breakable item, 17 spore, 20 toggle platform,
+	/// <summary>Play items: 1 toggle-platform shape, 6 light crate, 14 floating platform, 15 dash target, 16 breakable item, 17 spore, 20 toggle platform,
 	/// 21 falling block, 22 hidden platform, 23 and 48 buttons, 24 jump pad, 25 the tract (MovingItemLine), 26 orbit, 27 story box trigger,
 	/// 28 tutorial shape, 29 viewport hint, 53 two-point line.</summary>
 	public static partial class Items
@@ -25,6 +25,17 @@ namespace Host
 				hit.Add<PassCollisionToTogglePlatform>();
 				GameObject prefab = PlayShape("Toggle Platform Shape", false, block);
 				return PlayItem(prefab, prefab.GetComponent<Shape>(), prefab.Add<TogglePlatform>("active", true));
+			});
+			Register(6, () =>
+			{
+				GameObject prefab = Prefab("Light Crate");
+				prefab.layer = 9;
+				prefab.Add<SpriteRenderer>();
+				prefab.Add<BoxCollider2D>();
+				GameObject beams = Prefab("Light Crate Beams");
+				beams.Add<SpriteRenderer>();
+				beams.Add<SelfDestruct>();
+				return PlayItem(prefab, prefab.Add<LightCrate>("explosionPrefab", HazardParts.Explosion(), "beamsPrefab", beams));
 			});
 			Register(14, () =>
 			{

@@ -31,10 +31,10 @@ namespace Tests
 		internal static void BootWithRoom(RoomSettings.Settings settings, string[] items)
 		{
 			Boot.Prepare();
-			settings.roomGUID = "room-1";
+			settings.roomGUID = "10000000-0000-4000-8000-000000000001";
 			settings.roomName = "Room 1";
 			settings.availableFriends ??= new int[3];
-			Worlds.World(1, null, "Room 1", "room-1");
+			Worlds.World(1, null, "Room 1", "10000000-0000-4000-8000-000000000001");
 			Worlds.WriteRoom(Path.Combine(Worlds.WorldFolder(1), "Room 1"), settings, items.Prepend(Worlds.Spawnpoint(Vector2.zero)).ToArray());
 			Boot.Start(300, fresh: false);
 		}

@@ -23,8 +23,8 @@ namespace Tests
 			for (int r = 0; r < W3Rooms.Length; r++)
 				Worlds.Room(3, r + 1, W3Rooms[r], Worlds.Spawnpoint(Vector2.zero), Worlds.Item(30, new Vector2(0, 12)),
 					Worlds.Door(new Vector2(6, 0), r < W3Rooms.Length - 1 ? $"Room {r + 2}" : "!World 4"));
-			Worlds.World(4, null, "Room 1", "w4-room-1");
-			Worlds.Room(4, 1, "w4-room-1", Worlds.Spawnpoint(Vector2.zero));
+			Worlds.World(4, null, "Room 1", "10000000-0000-4000-8000-000000000041");
+			Worlds.Room(4, 1, "10000000-0000-4000-8000-000000000041", Worlds.Spawnpoint(Vector2.zero));
 		}
 
 		/// <summary>Boots on the prepared root as a new process would: no challenge active, the save systems on this root's playerdata.db.</summary>
@@ -76,7 +76,7 @@ namespace Tests
 				Assert.Equal(W3Rooms, JsonUtility.FromJson<World3Challenge>(Row.data).successfulRooms);
 				Assert.Equal(1, Row.complete);
 				Assert.Equal(new[] { 3 }, completed);
-				Assert.Equal("w4-room-1", RSSystem.RoomSettings.CurrentRoomSettings.roomGUID);
+				Assert.Equal("10000000-0000-4000-8000-000000000041", RSSystem.RoomSettings.CurrentRoomSettings.roomGUID);
 				Assert.Equal(Vector3.one, GameObject.Find("Challenge Toast").transform.localScale);
 			}
 			finally
@@ -115,6 +115,46 @@ namespace Tests
 			for (int r = 2; r < W3Rooms.Length; r++) TakeDoor();
 			Assert.Equal(W3Rooms.Skip(1), JsonUtility.FromJson<World3Challenge>(Row.data).successfulRooms);
 			Assert.Equal(0, Row.complete);
+		}
+
+		[Fact]
+		public void CratesThatTheCatsLightTouchesBreakAndCountForWorld9sChallenge()
+		{
+			RoomTests.Prepare();
+			const string crateGame = "89795b0a-b3b4-4890-8c1b-440c356e2463";
+			Worlds.World(9, null, "Room 1", crateGame);
+			object plain = new { explode = false, beams = false, hurtPlayer = false };
+			Worlds.WriteRoom(Path.Combine(Worlds.WorldFolder(9), "Room 1"), new RSSystem.RoomSettings.Settings { roomGUID = crateGame, roomName = "Room 1", availableFriends = new int[3],
+				abilityID = (int)Cat.CatControls.Ability.Light }, CatTests.Floor, Worlds.Spawnpoint(Vector2.zero), Worlds.Item(6, new Vector2(2, 0.5f), "LightCrate", plain),
+				Worlds.Item(6, new Vector2(-2.5f, 0.5f), "LightCrate", plain));
+			StartGame();
+			LevelLoadManager.LoadLevel("Official Maps/World 9/Room 1");
+			EngineHost.Step(60);
+			int broken = 0;
+			System.Action<bool, bool, bool> count = (explode, beams, hurt) => broken++;
+			LightCrate.CrateDestroyedAction += count;
+			try
+			{
+				CatTests.Input.SetButton("Action", true);
+				EngineHost.Step(2);
+				Collider2D light = Object.FindObjectOfType<Cat.CatLight>().GetComponent<Collider2D>();
+				List<LightCrate> crates = Object.FindObjectsOfType<LightCrate>().ToList();
+				for (int frame = 0; frame < 60 && crates.Count > 0; frame++)
+				{
+					EngineHost.Step(1);
+					foreach (LightCrate crate in crates.Where(c => light.Distance(c.GetComponent<Collider2D>()).distance <= 0f).ToList())
+					{
+						crate.SendMessage("OnTriggerEnter2D", light);
+						crates.Remove(crate);
+					}
+				}
+				CatTests.Input.SetButton("Action", false);
+			}
+			finally { LightCrate.CrateDestroyedAction -= count; }
+			Assert.Equal(2, broken);
+			Assert.Empty(Object.FindObjectsOfType<LightCrate>());
+			object challenge = typeof(ChallengeManager).GetField("currentActiveChallenge", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			Assert.Equal(2, Host.Wire.Get(challenge, "validDestroyedCrates"));
 		}
 
 		[Fact]

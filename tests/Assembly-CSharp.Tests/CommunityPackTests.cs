@@ -24,9 +24,9 @@ namespace Tests
 				{ worldPackGUID = Guid, worldPackName = "Pack", startingWorld = "World 1", creator = "Ada", timestamp = 1700000000, worldProgression = new List<string> { "world-1", "world-2" } }));
 			for (int w = 1; w <= 2; w++)
 			{
-				string world = Worlds.WriteWorld(Path.Combine(source, $"World {w}"), $"world-{w}", $"World {w}", "Room 1", $"w{w}-room-1", $"w{w}-room-2");
-				Worlds.WriteRoom(Path.Combine(world, "Room 1"), new RSSystem.RoomSettings.Settings { roomGUID = $"w{w}-room-1", availableFriends = new int[3] }, Worlds.Spawnpoint(Vector2.zero), Worlds.Door(new Vector2(6, 0), "Room 2"));
-				Worlds.WriteRoom(Path.Combine(world, "Room 2"), new RSSystem.RoomSettings.Settings { roomGUID = $"w{w}-room-2", availableFriends = new int[3] }, Worlds.Spawnpoint(Vector2.zero),
+				string world = Worlds.WriteWorld(Path.Combine(source, $"World {w}"), $"world-{w}", $"World {w}", "Room 1", $"10000000-0000-4000-8000-0000000000{w}1", $"10000000-0000-4000-8000-0000000000{w}2");
+				Worlds.WriteRoom(Path.Combine(world, "Room 1"), new RSSystem.RoomSettings.Settings { roomGUID = $"10000000-0000-4000-8000-0000000000{w}1", availableFriends = new int[3] }, Worlds.Spawnpoint(Vector2.zero), Worlds.Door(new Vector2(6, 0), "Room 2"));
+				Worlds.WriteRoom(Path.Combine(world, "Room 2"), new RSSystem.RoomSettings.Settings { roomGUID = $"10000000-0000-4000-8000-0000000000{w}2", availableFriends = new int[3] }, Worlds.Spawnpoint(Vector2.zero),
 					w == 1 ? Worlds.Door(new Vector2(6, 0), "!World 2") : Worlds.Door(new Vector2(6, 0), "", endPack: true));
 			}
 			string inbox = Path.Combine(Boot.Root, "persistent", "Inbox");
@@ -73,10 +73,10 @@ namespace Tests
 			Click("W1R1");
 			EngineHost.Step(60);
 			Assert.Null(GameObject.Find("Community Level Select Screen Canvas(Clone)"));
-			Assert.Equal("w1-room-1", RSSystem.RoomSettings.CurrentRoomSettings.roomGUID);
+			Assert.Equal("10000000-0000-4000-8000-000000000011", RSSystem.RoomSettings.CurrentRoomSettings.roomGUID);
 			Item door() => ItemManager.Items.Single(i => i.data.id == 4);
 			PackTests.Touch(door());
-			Assert.Equal("w1-room-2", RSSystem.RoomSettings.CurrentRoomSettings.roomGUID);
+			Assert.Equal("10000000-0000-4000-8000-000000000012", RSSystem.RoomSettings.CurrentRoomSettings.roomGUID);
 			Assert.False(ProgressionSystem.CheckIfCommunityRoomLocked("", -1, "world-1", 2));
 			for (int i = 0; i < 3; i++) PackTests.Touch(door());
 			EngineHost.RunSeconds(1f);

@@ -42,21 +42,21 @@ namespace Tests
 		{
 			Prepare();
 			TwoRoomWorld();
-			Worlds.World(2, null, "Room 1", "w2-room-1");
-			Worlds.Room(2, 1, "w2-room-1", Worlds.Spawnpoint(new Vector2(30, -5)));
+			Worlds.World(2, null, "Room 1", "10000000-0000-4000-8000-000000000021");
+			Worlds.Room(2, 1, "10000000-0000-4000-8000-000000000021", Worlds.Spawnpoint(new Vector2(30, -5)));
 			Boot.Start(300, fresh: false);
 			Play("W1R1");
 
 			Touch("item-4-12.0-3.0");
 			Assert.Equal(Path.Combine(Worlds.CacheFolder(1), "Room 2"), MapManager.LastLoadedPolyMapPath);
-			Assert.Equal("room-2", RSSystem.RoomSettings.CurrentRoomSettings.roomGUID);
+			Assert.Equal("10000000-0000-4000-8000-000000000002", RSSystem.RoomSettings.CurrentRoomSettings.roomGUID);
 			Assert.Equal(new[] { 2, 3, 4 }, ItemManager.Items.Select(i => i.data.id));
 			Assert.True(Vector2.Distance(CatPosition, new Vector2(-4, 1)) < 1f, $"cat at {CatPosition}");
 			Assert.Equal(1, Saved(1));
 
 			Touch("item-4-20.0-1.0");
 			Assert.Equal(Worlds.CacheFolder(2), MapManager.PolyMapProjectFolder);
-			Assert.Equal("w2-room-1", RSSystem.RoomSettings.CurrentRoomSettings.roomGUID);
+			Assert.Equal("10000000-0000-4000-8000-000000000021", RSSystem.RoomSettings.CurrentRoomSettings.roomGUID);
 			Assert.Equal(Worlds.OfficialGuids[1], WorldSettings.CurrentWorldSettings.worldGUID);
 			Assert.Equal(new[] { 3 }, ItemManager.Items.Select(i => i.data.id));
 			Assert.Equal(2, Saved(1));
@@ -72,10 +72,10 @@ namespace Tests
 		public void ADoorAndADeathApplyTheRoomsAbilityAndTheme()
 		{
 			Prepare();
-			Worlds.World(1, null, "Room 1", "room-1", "room-2");
-			Worlds.WriteRoom(Path.Combine(Worlds.WorldFolder(1), "Room 1"), new RSSystem.RoomSettings.Settings { roomGUID = "room-1", roomName = "Room 1", availableFriends = new[] { 1, 1, 1 },
+			Worlds.World(1, null, "Room 1", "10000000-0000-4000-8000-000000000001", "10000000-0000-4000-8000-000000000002");
+			Worlds.WriteRoom(Path.Combine(Worlds.WorldFolder(1), "Room 1"), new RSSystem.RoomSettings.Settings { roomGUID = "10000000-0000-4000-8000-000000000001", roomName = "Room 1", availableFriends = new[] { 1, 1, 1 },
 				abilityID = (int)Cat.CatControls.Ability.SwitchCharacter, themeID = 2 }, CatTests.Floor, Worlds.Spawnpoint(new Vector2(2, 3)), Worlds.Door(new Vector2(12, 3), "Room 2"));
-			Worlds.WriteRoom(Path.Combine(Worlds.WorldFolder(1), "Room 2"), new RSSystem.RoomSettings.Settings { roomGUID = "room-2", roomName = "Room 2", availableFriends = new[] { 1, 1, 1 },
+			Worlds.WriteRoom(Path.Combine(Worlds.WorldFolder(1), "Room 2"), new RSSystem.RoomSettings.Settings { roomGUID = "10000000-0000-4000-8000-000000000002", roomName = "Room 2", availableFriends = new[] { 1, 1, 1 },
 				abilityID = (int)Cat.CatControls.Ability.Float, themeID = 5 }, CatTests.Floor, Worlds.Spawnpoint(new Vector2(-4, 1)));
 			Boot.Start(300, fresh: false);
 			List<string> log = new List<string>();
@@ -100,15 +100,15 @@ namespace Tests
 		public void AnEarlierRoomKeepsTheHigherProgressAndTheCreditsDoorEndsTheGame()
 		{
 			Prepare();
-			Worlds.World(1, null, "Room 1", "room-1", "room-2");
-			Worlds.Room(1, 1, "room-1", Worlds.Spawnpoint(new Vector2(2, 3)), Worlds.Door(new Vector2(12, 3), "Room 2"));
-			Worlds.Room(1, 2, "room-2", Worlds.Spawnpoint(new Vector2(-4, 1)), Worlds.Door(new Vector2(20, 1), "!CREDITS"));
+			Worlds.World(1, null, "Room 1", "10000000-0000-4000-8000-000000000001", "10000000-0000-4000-8000-000000000002");
+			Worlds.Room(1, 1, "10000000-0000-4000-8000-000000000001", Worlds.Spawnpoint(new Vector2(2, 3)), Worlds.Door(new Vector2(12, 3), "Room 2"));
+			Worlds.Room(1, 2, "10000000-0000-4000-8000-000000000002", Worlds.Spawnpoint(new Vector2(-4, 1)), Worlds.Door(new Vector2(20, 1), "!CREDITS"));
 			Boot.Start(300, fresh: false);
 			SaveSystem.SetProgress(Worlds.OfficialGuids[0], 5);
 			Play("W1R1");
 
 			Touch("item-4-12.0-3.0");
-			Assert.Equal("room-2", RSSystem.RoomSettings.CurrentRoomSettings.roomGUID);
+			Assert.Equal("10000000-0000-4000-8000-000000000002", RSSystem.RoomSettings.CurrentRoomSettings.roomGUID);
 			Assert.Equal(5, Saved(1));
 			Assert.Equal(5, ProgressionSystem.Instance.progress[ProgressionSystem.Instance.worldGUIDs.IndexOf(Worlds.OfficialGuids[0])]);
 
@@ -126,8 +126,8 @@ namespace Tests
 		{
 			Prepare();
 			Boot.Start(300, fresh: false);
-			string world = Worlds.WriteWorld(Path.Combine(Application.persistentDataPath, "Packs", "Pack", "World"), Guid.NewGuid().ToString(), "World", "Room", "pack-room");
-			string room = Worlds.WriteRoom(Path.Combine(world, "Room"), new RSSystem.RoomSettings.Settings { roomGUID = "pack-room", roomName = "Room" },
+			string world = Worlds.WriteWorld(Path.Combine(Application.persistentDataPath, "Packs", "Pack", "World"), Guid.NewGuid().ToString(), "World", "Room", "10000000-0000-4000-8000-0000000000a1");
+			string room = Worlds.WriteRoom(Path.Combine(world, "Room"), new RSSystem.RoomSettings.Settings { roomGUID = "10000000-0000-4000-8000-0000000000a1", roomName = "Room" },
 				Worlds.Spawnpoint(new Vector2(0, 0)), Worlds.Door(new Vector2(8, 0), "", endPack: true));
 			int completed = 0;
 			Action complete = () => completed++;

@@ -184,9 +184,9 @@ namespace Tests
 			string source = Path.Combine(Boot.Root, "Source"), guid = Guid.NewGuid().ToString();
 			File.WriteAllText(Path.Combine(Directory.CreateDirectory(source).FullName, "settings.data"),
 				JsonUtility.ToJson(new WorldPackSettings.Settings { worldPackGUID = guid, worldPackName = "Pack", startingWorld = "World", worldProgression = new List<string>() }));
-			string world = Worlds.WriteWorld(Path.Combine(source, "World"), "world-guid", "World", "Room 1", "room-1", "room-2");
-			Worlds.WriteRoom(Path.Combine(world, "Room 1"), new RSSystem.RoomSettings.Settings { roomGUID = "room-1" }, Worlds.Spawnpoint(Vector2.zero));
-			Worlds.WriteRoom(Path.Combine(world, "Room 2"), new RSSystem.RoomSettings.Settings { roomGUID = "room-2" }, Worlds.Spawnpoint(Vector2.zero));
+			string world = Worlds.WriteWorld(Path.Combine(source, "World"), "world-guid", "World", "Room 1", "10000000-0000-4000-8000-000000000001", "10000000-0000-4000-8000-000000000002");
+			Worlds.WriteRoom(Path.Combine(world, "Room 1"), new RSSystem.RoomSettings.Settings { roomGUID = "10000000-0000-4000-8000-000000000001" }, Worlds.Spawnpoint(Vector2.zero));
+			Worlds.WriteRoom(Path.Combine(world, "Room 2"), new RSSystem.RoomSettings.Settings { roomGUID = "10000000-0000-4000-8000-000000000002" }, Worlds.Spawnpoint(Vector2.zero));
 			string packed = Path.Combine(Boot.Root, "Pack.worldpack"), inbox = Path.Combine(Application.persistentDataPath, "Inbox");
 			WorldPacker.PackToFile(source, packed);
 			string good = File.ReadAllText(packed), imported = Path.Combine(Application.persistentDataPath, "Packs", "Imported");

@@ -12,8 +12,8 @@ namespace Tests
 		internal static List<string> Play(params string[] items)
 		{
 			Boot.Prepare();
-			Worlds.World(1, null, "Room 1", "room-1");
-			Worlds.Room(1, 1, "room-1", new[] { Worlds.Spawnpoint(new Vector2(-20, 0)) }.Concat(items).ToArray());
+			Worlds.World(1, null, "Room 1", "10000000-0000-4000-8000-000000000001");
+			Worlds.Room(1, 1, "10000000-0000-4000-8000-000000000001", new[] { Worlds.Spawnpoint(new Vector2(-20, 0)) }.Concat(items).ToArray());
 			Boot.Start(300, fresh: false);
 			RSSystem.RoomSettings.CurrentRoomSettings = new RSSystem.RoomSettings.Settings();
 			List<string> log = new List<string>();

@@ -15,9 +15,9 @@ namespace Tests
 
 		internal static void TwoRoomWorld()
 		{
-			Worlds.World(1, null, "Room 1", "room-1", "room-2");
-			Worlds.Room(1, 1, "room-1", CatTests.Floor, Worlds.Spawnpoint(new Vector2(2, 3)), Worlds.Door(new Vector2(12, 3), "Room 2"));
-			Worlds.Room(1, 2, "room-2", CatTests.Floor, Worlds.Spawnpoint(new Vector2(-4, 1)), Worlds.Door(new Vector2(20, 1), "!World 2"));
+			Worlds.World(1, null, "Room 1", "10000000-0000-4000-8000-000000000001", "10000000-0000-4000-8000-000000000002");
+			Worlds.Room(1, 1, "10000000-0000-4000-8000-000000000001", CatTests.Floor, Worlds.Spawnpoint(new Vector2(2, 3)), Worlds.Door(new Vector2(12, 3), "Room 2"));
+			Worlds.Room(1, 2, "10000000-0000-4000-8000-000000000002", CatTests.Floor, Worlds.Spawnpoint(new Vector2(-4, 1)), Worlds.Door(new Vector2(20, 1), "!World 2"));
 		}
 
 		/// <summary>A fresh data root with the game out of the editor, as a new process starts it (statics outlive a boot).</summary>
@@ -54,10 +54,10 @@ namespace Tests
 			Item door = Find("item-4-12.0-3.0");
 			Assert.Equal(new Vector2(12, 3), door.data.position);
 			Assert.Equal("Room 2", door.GetComponent<Door>().roomToLoad);
-			Assert.Equal("room-1", RoomSettings.CurrentRoomSettings.roomGUID);
+			Assert.Equal("10000000-0000-4000-8000-000000000001", RoomSettings.CurrentRoomSettings.roomGUID);
 			Assert.Equal("Room 1", RoomSettings.CurrentRoomSettings.roomName);
 			Assert.Equal(Worlds.OfficialGuids[0], WorldSettings.CurrentWorldSettings.worldGUID);
-			Assert.Equal(new[] { "room-1", "room-2" }, WorldSettings.CurrentWorldSettings.roomProgression);
+			Assert.Equal(new[] { "10000000-0000-4000-8000-000000000001", "10000000-0000-4000-8000-000000000002" }, WorldSettings.CurrentWorldSettings.roomProgression);
 			Vector3 cat = GameObject.Find("Cat").GetComponent<Cat.CatPartManager>().Head.transform.position;
 			Assert.True(Vector2.Distance(cat, new Vector2(2, 3)) < 1f, $"cat at {cat}");
 			Assert.Equal(Vector3.one, GameObject.Find("Game Canvas(Clone)").transform.localScale);

@@ -25,8 +25,8 @@ namespace Tests
 			Worlds.World(1, null, "Room 1", Rooms);
 			for (int r = 0; r < Rooms.Length; r++)
 				Worlds.Room(1, r + 1, Rooms[r], Worlds.Spawnpoint(Vector2.zero), Worlds.Door(new Vector2(6, 0), r < Rooms.Length - 1 ? $"Room {r + 2}" : "!World 2"));
-			Worlds.World(2, null, "Room 1", "w2-room-1");
-			Worlds.Room(2, 1, "w2-room-1", Worlds.Spawnpoint(Vector2.zero));
+			Worlds.World(2, null, "Room 1", "10000000-0000-4000-8000-000000000021");
+			Worlds.Room(2, 1, "10000000-0000-4000-8000-000000000021", Worlds.Spawnpoint(Vector2.zero));
 			SpeedrunMode.Cleanup();
 			ChallengeTests.StartGame();
 			SaveSystem.SetProgress(Worlds.OfficialGuids[11], 10);
@@ -51,16 +51,22 @@ namespace Tests
 			EngineHost.RunSeconds(1.5f);
 		}
 
-		/// <summary>A world run sleeping the given time in each room; returns the wall time spent in each room.</summary>
-		static long[] Run(int sleepMs)
+		/// <summary>A world run sleeping the given time in each room; returns the wall time spent in each room and the room's
+		/// speedrun time indicator (elapsed time, comparison or null where hidden, its colour) just before its door.</summary>
+		static long[] Run(int sleepMs, out (string time, string comparison, Color color)[] shown)
 		{
 			StartWorld1Run();
 			long[] spent = new long[Rooms.Length];
+			shown = new (string, string, Color)[Rooms.Length];
 			for (int r = 0; r < Rooms.Length; r++)
 			{
 				Stopwatch watch = Stopwatch.StartNew();
 				EngineHost.RunSeconds(0.6f);
 				Thread.Sleep(sleepMs);
+				EngineHost.Step(1);
+				Transform timer = GameObject.Find("Speedrun Time Indicator").transform;
+				Text comparison = timer.Find("Comparison To Previous").GetComponent<Text>();
+				shown[r] = (timer.Find("Current Time").GetComponent<Text>().text, comparison.enabled ? comparison.text : null, comparison.color);
 				TakeDoor();
 				spent[r] = watch.ElapsedMilliseconds;
 			}
@@ -78,7 +84,9 @@ namespace Tests
 		public void AWorldRunSavesItsRoomTimesKeepsThemAfterASlowerRunAndTakesAFasterOnes()
 		{
 			StartGame();
-			long[] spent = Run(600);
+			long[] spent = Run(600, out var shown);
+			Assert.All(shown.Zip(spent), s => Assert.InRange(System.TimeSpan.Parse(s.First.time).TotalMilliseconds, 600, s.Second));
+			Assert.All(shown, s => Assert.Null(s.comparison));
 			List<SpeedrunMode.RoomTime> rows = SpeedrunSaveSystem.GetTimes("speedruns_world");
 			Assert.Equal(Rooms, rows.Select(t => t.room));
 			Assert.All(rows, t => Assert.Equal((Worlds.OfficialGuids[0], Pack, 0), (t.world, t.pack, t.version)));
@@ -87,11 +95,13 @@ namespace Tests
 			Assert.Equal(new[] { "World 1", "Room 1", "Room 2" }, Listed(0));
 			Assert.Empty(SpeedrunSaveSystem.GetTimes("speedruns_full"));
 
-			Run(1200);
+			Run(1200, out shown);
+			Assert.All(shown, s => Assert.Equal(('+', Color.red), (s.comparison[0], s.color)));
 			Assert.Equal(first, Saved());
 			Assert.All(Listed(2).Skip(1), d => Assert.StartsWith("[+", d));
 
-			Run(0);
+			Run(0, out shown);
+			Assert.All(shown, s => Assert.Equal(('-', Color.green), (s.comparison[0], s.color)));
 			Assert.All(Saved().Zip(first), t => Assert.True(t.First < t.Second, $"{t.First} ms not under {t.Second} ms"));
 			Assert.All(Listed(2).Skip(1), d => Assert.StartsWith("[-", d));
 		}
