@@ -96,6 +96,7 @@ namespace Host
 				collider.Add<BoxCollider2D>();
 				prefab.Add<Rigidbody2D>();
 				prefab.Add<AudioSource>();
+				prefab.Add<Item>("componentsToDisableInPlayMode", new Component[] { EditorCollider<BoxCollider2D>(prefab) });
 				return PlayItem(prefab, prefab.Add<FallingBlock>("groundHitParticleEffect", Prefab("Falling Block Hit Particles"), "spriteTransform", sprite,
 					"playerCheckLayerMask", CatLayers, "groundCheckLayerMask", 1 << 9, "ceilingCheckLayerMask", 1 << 9, "shakeSound", new AudioClip(), "hitSound", new AudioClip()));
 			});
@@ -115,6 +116,7 @@ namespace Host
 			{
 				GameObject prefab = Prefab("Jump Pad");
 				prefab.Add<SpriteRenderer>();
+				prefab.Add<Item>("componentsToDisableInPlayMode", new Component[] { EditorCollider<BoxCollider2D>(prefab) });
 				return PlayItem(prefab, prefab.Add<Jumper>("audioSource", prefab.Add<AudioSource>(), "objectCheckMask", CatLayers, "companionLayer", 0));
 			});
 			Register(25, () =>
@@ -128,13 +130,14 @@ namespace Host
 				GameObject prefab = PlayShape("Tract", true, null);
 				GameObject guide = Obj("Editor Guide", prefab.transform);
 				MovingItemLine line = prefab.Add<MovingItemLine>("movementIndicatorPrefab", indicator, "playerLayerMask", CatLayers,
-					"playModeLineRenderer", prefab.GetComponent<LineRenderer>(), "editorGuideLineRenderer", guide.Add<LineRenderer>(), "editorGuideParticleSystem", Prefab("Guide Particles"));
+					"playModeLineRenderer", prefab.GetComponent<LineRenderer>(), "editorGuideLineRenderer", guide.Add<LineRenderer>(), "editorGuideParticleSystem", GuideParticles());
 				return PlayItem(prefab, prefab.GetComponent<Shape>(), line);
 			});
 			Register(26, () =>
 			{
 				GameObject prefab = Prefab("Orbit");
 				prefab.Add<SpriteRenderer>();
+				prefab.Add<Item>("componentsToDisableInPlayMode", new Component[] { EditorCollider<CircleCollider2D>(prefab) });
 				GameObject lineRenderer = Prefab("Orbit Line");
 				lineRenderer.Add<LineRenderer>();
 				GameObject particles = Obj("Editor Guide Particles", prefab.transform);
@@ -198,6 +201,13 @@ namespace Host
 			return PlayItem(prefab, prefab.Add<InteractableButton>("companionLayer", 0, "catLayer", CatLayers, "audioSource", prefab.Add<AudioSource>(),
 				"timerIndicator", timer, "defaultClip", new AudioClip(), "timerClip", new AudioClip(),
 				"connectionIndicationLineRenderer", connection));
+		}
+
+		static GameObject GuideParticles()
+		{
+			GameObject prefab = Prefab("Guide Particles");
+			prefab.Add<ParticleSystem>();
+			return prefab;
 		}
 
 		static GameObject SporeExplosion()

@@ -29,7 +29,7 @@ namespace Host
 				GameObject prefab = Prefab("Spawnpoint");
 				prefab.Add<SpriteRenderer>();
 				prefab.Add<Spawnpoint>();
-				prefab.Add<Item>("allowOnlyOne", true, "canDestroyWithMouseClick", false);
+				prefab.Add<Item>("allowOnlyOne", true, "canDestroyWithMouseClick", false, "componentsToDisableInPlayMode", new Component[] { EditorCollider<BoxCollider2D>(prefab) });
 				return prefab;
 			});
 			Register(4, () =>
@@ -62,6 +62,14 @@ namespace Host
 				prefab.Add<Item>("additionalComponents", new Component[] { prefab.GetComponent<Shape>(), water });
 				return prefab;
 			});
+		}
+
+		/// <summary>The trigger by which the editor's pointer selects an item that has no collider of its own in play.</summary>
+		static T EditorCollider<T>(GameObject prefab) where T : Collider2D
+		{
+			T collider = prefab.Add<T>();
+			collider.isTrigger = true;
+			return collider;
 		}
 
 		static GameObject ShapePoint<T>(string name) where T : Component

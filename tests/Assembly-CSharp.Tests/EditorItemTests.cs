@@ -96,6 +96,33 @@ namespace Tests
 		}
 	
 		[Fact]
+		public void TheSpawnPointAndATractAreSelectedAndDraggedByTheMouse()
+		{
+			NewPack();
+			System.Collections.Generic.List<string> errors = new System.Collections.Generic.List<string>();
+			Application.logMessageReceived += (m, s, t) => { if (t == LogType.Exception || t == LogType.Error) errors.Add(m); };
+			Click("Selector Group 2 Button");
+			EngineHost.Step(1);
+			Camera.main.transform.position += new Vector3(10, 0, 0);
+			Item tract = Created("Item 25 Button");
+			Item spawn = ItemManager.Items.Single(i => i.data.id == 3);
+			Vector2 tractStart = tract.GetComponent<Shape>().Points[0].transform.position;
+			foreach ((Item item, Vector2 at) in new[] { (spawn, Pos(spawn)), (tract, Vector2.Lerp(tractStart, tract.GetComponent<Shape>().Points[1].transform.position, 0.3f)) })
+			{
+				ItemManager.DeselectAllItems();
+				PointAt(at);
+				Press(0, true);
+				Input.mousePosition = Screen(at + new Vector2(2, 1));
+				EngineHost.Step(2);
+				Press(0, false);
+				Assert.Equal(new[] { item }, ItemManager.SelectedItems);
+			}
+			Assert.Equal(new Vector2(2, 1), Pos(spawn));
+			Assert.Equal(tractStart + new Vector2(2, 1), (Vector2)tract.GetComponent<Shape>().Points[0].transform.position);
+			Assert.Empty(errors);
+		}
+
+		[Fact]
 		public void TriangulatorNeedsThreePointsAndSplitsAQuadInTwo()
 		{
 			Assert.Empty(new Triangulator(new[] { Vector2.zero, Vector2.one }).Triangulate());

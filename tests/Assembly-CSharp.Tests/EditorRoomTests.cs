@@ -98,11 +98,13 @@ namespace Tests
 			Assert.True(Directory.Exists(Path.Combine(pack, "World 1", "Room 2")));
 			Assert.Equal("Room 2", RoomEditor.RoomNameDisplay.text);
 			Assert.DoesNotContain(ItemManager.Items, i => i.data.id == 4);
+			Item spawnpoint = Assert.Single(ItemManager.Items, i => i.data.id == 3);
 			Click("Room Settings Button");
 			GameObject.Find("Theme Dropdown").GetComponent<Dropdown>().value = 3;
 			GameObject.Find("Room Settings UI").transform.Find("Room Settings Close Button").GetComponent<Button>().onClick.Invoke();
 			Assert.Equal(3, JsonUtility.FromJson<RSSystem.RoomSettings.Settings>(File.ReadAllText(Path.Combine(pack, "World 1", "Room 2", "settings.data"))).themeID);
 			Click("Save Room Button");
+			Assert.Contains("\"guid\":\"" + spawnpoint.data.guid + "\"", File.ReadAllText(Path.Combine(pack, "World 1", "Room 2", "polymap.data")));
 			Click("Close Button", "Room Editor Canvas(Clone)");
 			EngineHost.Step(120);
 
