@@ -104,17 +104,20 @@ namespace Host
 			GameObject npcAudio = Prefab("NPC Audio Source");
 			npcAudio.Add<AudioSource>();
 
+			GameObject dashCooldown = Sprite("Dash Cooldown Visualizer").gameObject;
+			dashCooldown.Add<DashCooldownVisualizer>();
+
 			cat.Add<CatControls>("playerControlled", !npc, "liquidOneShots", new[] { new AudioClip(), new AudioClip() }, "jumpSFX", new AudioClip(),
 				"audioSource", audio, "audioSourceNPCPrefab", npcAudio, "liquidLoopAudioSource", Audio("Liquid Loop Audio Source", t),
 				"liquidOneShotAudioSource", Audio("Liquid One Shot Audio Source", t), "oneShotAudioSource", Audio("One Shot Audio Source", t),
 				"floatClip", new AudioClip(), "hookshotClip", new AudioClip(), "iceSpawnFailClip", new AudioClip(),
 				"bottomRaycastLayerMask", Environment, "dashLayerMask", ~0, "dashLOSCheckLayerMask", Environment, "companionReturnCheckLayerMask", 1 << CompanionLayer,
 				"floatGrateSplitCheckLayerMask", 1 << 9, "catPartSpawnYCheckLayerMask", Environment, "catIcePrefabSpawnCheckLayerMask", Environment & ~(1 << 16),
-				"dashCooldownVisualizerPrefab", Sprite("Dash Cooldown Visualizer", typeof(DashCooldownVisualizer)),
-				"turboFreezeAreaIndicatorPrefab", Sprite("Turbo Freeze Area Indicator"), "turboFreezeAreaPrefab", freezeArea,
+				"dashCooldownVisualizerPrefab", dashCooldown,
+				"turboFreezeAreaIndicatorPrefab", Sprite("Turbo Freeze Area Indicator").gameObject, "turboFreezeAreaPrefab", freezeArea,
 				"companionPrefab", companion, "catHookshotPrefab", hookshot, "stateSwitchEffect", stateSwitch,
 				"liquidParticleMaterial", particleMaterial, "liquidTrailMaterial", trailMaterial,
-				"directionGuideArrowPrefab", Sprite("Direction Guide Arrow"), "catLightPrefab", light, "catIcePrefab", ice);
+				"directionGuideArrowPrefab", Sprite("Direction Guide Arrow").gameObject, "catLightPrefab", light, "catIcePrefab", ice);
 
 			cat.Add<CharacterSwitcher>("defaultCharacterConfiguration", Config(Color.white, normal, liquid, tail),
 				"redCharacterConfiguration", Config(Red, red, liquid, tail), "greenCharacterConfiguration", Config(Green, green, liquid, tail),
@@ -136,16 +139,6 @@ namespace Host
 		}
 
 		static RenderTexture Texture() => new RenderTexture(new RenderTextureDescriptor(64, 64));
-
-		static AudioSource Audio(string name, Transform parent) => Obj(name, parent).Add<AudioSource>();
-
-		static GameObject Sprite(string name, Type component = null)
-		{
-			GameObject prefab = Prefab(name);
-			prefab.Add<SpriteRenderer>();
-			if (component != null) prefab.AddComponent(component);
-			return prefab;
-		}
 
 		static CharacterConfiguration Config(Color color, GameObject features, GameObject liquid, GameObject secondary) =>
 			new CharacterConfiguration { color = color, featuresPrefab = features, liquidFeaturesPrefab = liquid, secondaryFeaturesPrefab = secondary };

@@ -26,8 +26,6 @@ namespace Host
 	/// <summary>The room editor's prefabs: editor menu, create, picker, list, rename and dialog boxes, the room editor canvas and the data editor.</summary>
 	public static class Editor
 	{
-		static UIMovement Movement(GameObject g, bool closeOnStartup = false) => g.Add<UIMovement>("closeOnStartup", closeOnStartup);
-
 		static Button Relayed(string name, Transform parent, UnityAction call, UnityAction<int> intCall = null, int value = 0)
 		{
 			Button b = Button(name, parent);

@@ -13,7 +13,7 @@ namespace Host
 	{
 		static Sprite Glyph(string name)
 		{
-			Sprite s = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+			Sprite s = UnityEngine.Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
 			s.name = name;
 			return s;
 		}

@@ -52,9 +52,7 @@ namespace Host
 			return r;
 		}
 
-		static SpriteRenderer Sprite(GameObject parent, string name) => R<SpriteRenderer>(Obj(name, parent.transform));
 		static LineRenderer Line(GameObject parent, string name) => R<LineRenderer>(Obj(name, parent.transform));
-		static AudioSource Audio(GameObject parent, string name) => Obj(name, parent.transform).AddComponent<AudioSource>();
 		static ParticleSystem Particles(GameObject parent, string name) => Obj(name, parent.transform).AddComponent<ParticleSystem>();
 
 		static T Col<T>(GameObject g, bool trigger = false, string tag = null) where T : Collider2D
@@ -119,7 +117,7 @@ namespace Host
 		{
 			GameObject prefab = ItemPrefab("Lava Fall");
 			Col<BoxCollider2D>(prefab, true);
-			prefab.Add<LavaFall>("holeSpriteTransform", Sprite(prefab, "Hole").transform);
+			prefab.Add<LavaFall>("holeSpriteTransform", Sprite("Hole", prefab.transform).transform);
 			return prefab;
 		}
 
@@ -127,7 +125,7 @@ namespace Host
 		{
 			GameObject prefab = Prefab("Lava Fall Drop");
 			prefab.layer = LayerMask.NameToLayer("Ignore Raycast");
-			Sprite(prefab, "Sprite");
+			Sprite("Sprite", prefab.transform);
 			prefab.AddComponent<Rigidbody2D>();
 			Col<CircleCollider2D>(prefab, true, "Damage");
 			prefab.AddComponent<LavaFallDrop>();
@@ -137,7 +135,7 @@ namespace Host
 		public static GameObject JumpingSpike()
 		{
 			GameObject prefab = ItemPrefab("Jumping Spike");
-			Sprite(prefab, "Sprite");
+			Sprite("Sprite", prefab.transform);
 			Col<BoxCollider2D>(Obj("Jump Trigger", prefab.transform), true);
 			Col<BoxCollider2D>(prefab, false, "Damage");
 			prefab.Add<JumpingSpike>("rb", prefab.AddComponent<Rigidbody2D>(), "audioSource", prefab.AddComponent<AudioSource>());
@@ -147,7 +145,7 @@ namespace Host
 		public static GameObject FireDispenser()
 		{
 			GameObject prefab = ItemPrefab("Fire Dispenser");
-			Sprite(prefab, "Sprite");
+			Sprite("Sprite", prefab.transform);
 			Col<BoxCollider2D>(prefab, true);
 			Saved(prefab, prefab.Add<FireDispenser>("audioSource", prefab.AddComponent<AudioSource>()));
 			return prefab;
@@ -157,7 +155,7 @@ namespace Host
 		{
 			GameObject prefab = Prefab("Fire Object");
 			prefab.layer = LayerMask.NameToLayer("Ignore Raycast");
-			Transform[] sprites = { Sprite(prefab, "Flame").transform, Sprite(prefab, "Flame Core").transform };
+			Transform[] sprites = { Sprite("Flame", prefab.transform).transform, Sprite("Flame Core", prefab.transform).transform };
 			Col<CircleCollider2D>(prefab, true, "Damage");
 			prefab.Add<FireObject>("spriteTransforms", sprites, "hitLayers", Cats | Walls | Ice, "catHitLayers", Cats, "iceHitLayers", Ice);
 			return prefab;
@@ -167,9 +165,9 @@ namespace Host
 		{
 			GameObject prefab = ItemPrefab("Boiler");
 			GameObject sprites = Obj("Sprites", prefab.transform);
-			SpriteRenderer main = Sprite(sprites, "Boiler Sprite");
+			SpriteRenderer main = Sprite("Boiler Sprite", sprites.transform);
 			GameObject cover = Obj("Cat Cover", prefab.transform);
-			Sprite(cover, "Sprite");
+			Sprite("Sprite", cover.transform);
 			GameObject camera = Obj("Boiler Cinemachine Virtual Camera", prefab.transform);
 			CinemachineVirtualCamera vcam = camera.AddComponent<CinemachineVirtualCamera>();
 			vcam.enabled = false;
@@ -184,13 +182,13 @@ namespace Host
 		public static GameObject BeamEmitter()
 		{
 			GameObject prefab = ItemPrefab("Beam Emitter");
-			Sprite(prefab, "Sprite");
+			Sprite("Sprite", prefab.transform);
 			Col<BoxCollider2D>(prefab);
 			GameObject beam = Obj("Beam", prefab.transform);
 			EdgeCollider2D edge = Col<EdgeCollider2D>(beam, true, "Damage");
 			Spinner spinner = prefab.Add<Spinner>();
 			Saved(prefab, prefab.Add<BeamEmitter>("beamHitMask", Cats | Walls | Ice, "line", R<LineRenderer>(beam), "edgeCollider", edge, "hitEffect", Obj("Hit Effect", prefab.transform),
-				"idleAudioSource", Audio(prefab, "Idle Audio"), "hitAudioSource", Audio(prefab, "Hit Audio"), "normalIdleClip", new AudioClip(), "iceIdleClip", new AudioClip(),
+				"idleAudioSource", Audio("Idle Audio", prefab.transform), "hitAudioSource", Audio("Hit Audio", prefab.transform), "normalIdleClip", new AudioClip(), "iceIdleClip", new AudioClip(),
 				"normalHitClip", new AudioClip(), "iceHitClip", new AudioClip()), spinner);
 			return prefab;
 		}
@@ -198,7 +196,7 @@ namespace Host
 		public static GameObject ProjectileDispenser()
 		{
 			GameObject prefab = ItemPrefab("Projectile Dispenser");
-			Sprite(prefab, "Sprite");
+			Sprite("Sprite", prefab.transform);
 			Col<BoxCollider2D>(prefab);
 			Saved(prefab, prefab.Add<RoomEditorLib.ProjectileDispenser>("projectilePrefabs", Projectiles("")));
 			return prefab;
@@ -221,7 +219,7 @@ namespace Host
 			prefab.AddComponent<Rigidbody2D>();
 			Col<CircleCollider2D>(prefab, false, "Damage");
 			R<TrailRenderer>(prefab);
-			Sprite(prefab, "Sprite");
+			Sprite("Sprite", prefab.transform);
 			prefab.Add<Projectile>("impulseMode", impulse, "acceleration", acceleration, "rotateTowardsPlayer", homing, "collisionFilter", Cats | Walls,
 				"spawnOnSpawn", new GameObject[0], "spawnOnDeath", spawnOnDeath ? new[] { spawnOnDeath } : new GameObject[0]);
 			return prefab;
@@ -230,7 +228,7 @@ namespace Host
 		public static GameObject Explosion()
 		{
 			GameObject prefab = Prefab("Explosion");
-			Sprite(prefab, "Sprite");
+			Sprite("Sprite", prefab.transform);
 			Col<CircleCollider2D>(prefab, true, "Damage");
 			prefab.AddComponent<Explosion>();
 			return prefab;
@@ -240,8 +238,8 @@ namespace Host
 		{
 			GameObject prefab = ItemPrefab(name);
 			GameObject body = Obj("Throwable", prefab.transform);
-			Sprite(body, "Sprite").transform.localScale = Vector3.one * 8;
-			SpriteRenderer glow = Sprite(body, "Glow");
+			Sprite("Sprite", body.transform).transform.localScale = Vector3.one * 8;
+			SpriteRenderer glow = Sprite("Glow", body.transform);
 			glow.color = Color.clear;
 			body.AddComponent<Rigidbody2D>();
 			Col<CircleCollider2D>(body, false, "Pickup Item");
@@ -259,7 +257,7 @@ namespace Host
 			GameObject prefab = ItemPrefab("Enemy");
 			prefab.AddComponent<Rigidbody2D>();
 			Col<BoxCollider2D>(prefab, false, "Damage");
-			SpriteRenderer sprite = Sprite(prefab, "Sprite");
+			SpriteRenderer sprite = Sprite("Sprite", prefab.transform);
 			GameObject weakPoint = Obj("Weak Point", prefab.transform);
 			weakPoint.transform.localPosition = new Vector3(0f, 0.6f, 0f);
 			Col<BoxCollider2D>(weakPoint, true);
@@ -279,8 +277,8 @@ namespace Host
 			R<SpriteRenderer>(corner);
 			GameObject cap = Prefab("Pipe End Point");
 			cap.layer = LayerMask.NameToLayer("Static Environment");
-			Sprite(cap, "Cap");
-			Sprite(cap, "Auto Pipe Arrow");
+			Sprite("Cap", cap.transform);
+			Sprite("Auto Pipe Arrow", cap.transform);
 			Col<BoxCollider2D>(cap);
 			cap.AddComponent<PipeEndPoint>();
 
@@ -288,7 +286,7 @@ namespace Host
 			Saved(prefab, shape, prefab.Add<Pipe>("cornerObjects", new List<GameObject>(), "catRepresentationPrefab", PipeCat(), "cornerObjectPrefab", corner,
 				"lineRenderer", prefab.GetComponent<LineRenderer>(), "editorLineRenderer", Line(prefab, "Editor Line"), "edgeCollider", edge, "capObjectPrefab", cap,
 				"autoPipeLineRenderers", new List<LineRenderer> { Line(prefab, "Auto Pipe Line") }, "pipeFlashLineRenderer", Line(prefab, "Flash Line"),
-				"pipeFlashWarningLineRenderer", Line(prefab, "Flash Warning Line"), "audioSource", audio.AddComponent<AudioSource>(), "loopAudioSource", Audio(prefab, "Loop Audio"),
+				"pipeFlashWarningLineRenderer", Line(prefab, "Flash Warning Line"), "audioSource", audio.AddComponent<AudioSource>(), "loopAudioSource", Audio("Loop Audio", prefab.transform),
 				"activationClip", new AudioClip(), "buildupClip", new AudioClip(), "flashClip", new AudioClip(),
 				"pipeJunctionCheckLayerMask", (LayerMask)LayerMask.GetMask("Default"), "pipeCheckLayerMask", (LayerMask)Walls));
 			return prefab;
@@ -298,7 +296,7 @@ namespace Host
 		{
 			GameObject prefab = Prefab("Pipe Cat Representation");
 			GameObject face = Obj("Face", prefab.transform);
-			SpriteRenderer eyes = Sprite(face, "Eyes");
+			SpriteRenderer eyes = Sprite("Eyes", face.transform);
 			Expressions(face);
 			Particles(prefab, "Liquid Particles");
 			Particles(prefab, "Splash Particles");
@@ -310,7 +308,7 @@ namespace Host
 		public static GameObject PipeJunction()
 		{
 			GameObject prefab = ItemPrefab("Pipe Junction");
-			Sprite(prefab, "Sprite");
+			Sprite("Sprite", prefab.transform);
 			Col<BoxCollider2D>(prefab);
 			LineRenderer[] lines = { Line(prefab, "Up"), Line(prefab, "Down"), Line(prefab, "Left"), Line(prefab, "Right") };
 			prefab.Add<PipeJunction>("pipeCatRepresentationPrefab", PipeCat(), "pipeEndPointCheckLayerMask", (LayerMask)Walls, "pipeConnectionVisualizations", lines);
@@ -321,7 +319,7 @@ namespace Host
 		{
 			GameObject prefab = ItemPrefab("Pipe Enemy");
 			GameObject enemy = Obj("Pipe Enemy", prefab.transform);
-			Sprite(enemy, "Sprite");
+			Sprite("Sprite", enemy.transform);
 			enemy.AddComponent<Rigidbody2D>();
 			Col<CircleCollider2D>(enemy, false, "Damage");
 			enemy.AddComponent<PipeEnemy>();
@@ -338,7 +336,7 @@ namespace Host
 			target.layer = LayerMask.NameToLayer("Static Environment");
 			target.transform.localScale = new Vector3(0.2f, 0.2f, 0.2f);
 			R<SpriteRenderer>(target);
-			Transform[] targetSprites = { Sprite(target, "Ring").transform, Sprite(target, "Dot").transform };
+			Transform[] targetSprites = { Sprite("Ring", target.transform).transform, Sprite("Dot", target.transform).transform };
 			Col<CircleCollider2D>(target).radius = 5f;
 			Saved(prefab, shape, prefab.Add<HookshotWall>("activeColor", Color.white, "almostActiveColor", Color.gray, "inactiveColor", Color.clear, "shape", shape,
 				"dashTarget", target, "dashTargetSpriteTransforms", targetSprites, "wallCollider", wall, "wallLines", new[] { Line(prefab, "Wall Line") },
@@ -354,11 +352,11 @@ namespace Host
 			Shape shape = LineShape(prefab, edge);
 			GameObject indicator = Prefab("Movement Indicator");
 			indicator.AddComponent<AudioSource>();
-			SpriteRenderer ring = Sprite(indicator, "Ring");
-			Sprite(ring.gameObject, "Arrow");
+			SpriteRenderer ring = Sprite("Ring", indicator.transform);
+			Sprite("Arrow", ring.transform);
 			ring.gameObject.AddComponent<Spinner>();
 			GameObject returnIndicator = Prefab("Return Indicator");
-			Sprite(returnIndicator, "Sprite").gameObject.AddComponent<SimpleScaleAnimation>();
+			Sprite("Sprite", returnIndicator.transform).gameObject.AddComponent<SimpleScaleAnimation>();
 			Saved(prefab, shape, prefab.Add<HookshotItemLine>("movementIndicatorPrefab", indicator, "returnIndicatorPrefab", returnIndicator));
 			return prefab;
 		}
@@ -367,13 +365,13 @@ namespace Host
 		{
 			GameObject prefab = ItemPrefab(name);
 			prefab.layer = LayerMask.NameToLayer("Static Environment");
-			Sprite(prefab, "Sprite");
+			Sprite("Sprite", prefab.transform);
 			foreach (string side in new[] { "Left Target", "Right Target" })
 			{
 				GameObject t = Obj(side, prefab.transform);
 				t.layer = LayerMask.NameToLayer("Static Environment");
 				t.transform.localPosition = new Vector3(side[0] == 'L' ? -0.6f : 0.6f, 0f, 0f);
-				Sprite(t, "Sprite");
+				Sprite("Sprite", t.transform);
 				t.Add<HookshotItemTarget>("collider", Col<BoxCollider2D>(t), "hookshotLayers", (LayerMask)(1 << HookshotLayer), "playerLayers", (LayerMask)Cats);
 			}
 			Col<BoxCollider2D>(prefab);
@@ -383,10 +381,10 @@ namespace Host
 		public static GameObject Grabber()
 		{
 			GameObject prefab = ItemPrefab("Grabber");
-			Sprite(prefab, "Sprite");
+			Sprite("Sprite", prefab.transform);
 			Col<CircleCollider2D>(prefab, true);
 			GameObject hand = Obj("Hand", prefab.transform);
-			Sprite(hand, "Sprite");
+			Sprite("Sprite", hand.transform);
 			prefab.Add<Grabber>("hand", hand, "audioSource", prefab.AddComponent<AudioSource>(), "lineRenderer", Line(prefab, "Arm"),
 				"itemDetectionMask", (LayerMask)LayerMask.GetMask("Default"), "lineOfSightMask", (LayerMask)Walls);
 			return prefab;

@@ -9,10 +9,6 @@ namespace Host
 	/// <summary>The menu prefabs: screens under "Canvas Manager" as the game's scripts instantiate them.</summary>
 	public static class Menus
 	{
-		static UIMovement Movement(GameObject g, bool closeOnStartup = false)
-		{
-			return g.Add<UIMovement>("closeOnStartup", closeOnStartup);
-		}
 		static T Translated<T>(T c, string key) where T : Component
 		{
 			(c is Text ? c.gameObject : c.GetComponentInChildren<Text>().gameObject).Add<UILanguageSetter>("key", key);

@@ -9,9 +9,6 @@ namespace Host
 	/// <summary>World packs: the share screens, the pack image menus, the community level select and the import notices.</summary>
 	public static class Packs
 	{
-		static UIMovement Movement(GameObject g, bool closeOnStartup = true, bool ignoreParentCalls = false) =>
-			g.Add<UIMovement>("closeOnStartup", closeOnStartup, "ignoreParentCalls", ignoreParentCalls);
-
 		static UIMovement Panel(string name, Transform parent) => Movement(Obj(name, parent, true), true, true);
 
 		static UILanguageSetter Translated(string name, Transform parent) => Label(name, parent).gameObject.Add<UILanguageSetter>();
@@ -20,13 +17,13 @@ namespace Host
 		{
 			Obj("World Packer", managers).Add<WorldPacker>();
 			GameObject updated = Obj("Community Pack List Updated Screen", canvasManager, true);
-			Movement(updated);
+			Movement(updated, true);
 			CommunityPackListUpdatedScreen screen = updated.Add<CommunityPackListUpdatedScreen>("titleTranslation", Translated("Title", updated.transform),
 				"messageTranslation", Translated("Message", updated.transform));
 			Button("Open Pack List Button", updated.transform).onClick.AddListener(screen.OpenPackList);
 			Button("Close Button", updated.transform).onClick.AddListener(screen.Hide);
 			GameObject failed = Obj("Community Pack Import Failed Notification", canvasManager, true);
-			Movement(failed);
+			Movement(failed, true);
 			Label("Message", failed.transform);
 			Button("Close Button", failed.transform).onClick.AddListener(failed.Add<CommunityPackImportFailedNotification>().Hide);
 			levelSelect.GetComponent<LevelSelect>().Set("communityPacksScreenPrefab", CommunityLevelSelect(levelSelect, gameUI, touchControls));
@@ -35,7 +32,7 @@ namespace Host
 		public static GameObject ShareUI()
 		{
 			GameObject prefab = Prefab("Share UI Canvas", true);
-			Movement(prefab);
+			Movement(prefab, true);
 			Transform root = prefab.transform;
 			UIMovement success = Panel("Success UI", root), fail = Panel("Fail UI", root), checks = Panel("Pack Failed Checks UI", root);
 			UIMovement workshop = Panel("Workshop UI", root), workshopSuccess = Panel("Workshop Success UI", root), workshopFail = Panel("Workshop Fail UI", root);
@@ -60,7 +57,7 @@ namespace Host
 		public static GameObject PlaytestExplanation()
 		{
 			GameObject prefab = Prefab("Playtest Explanation Canvas", true);
-			PlaytestExplanationUI explanation = prefab.Add<PlaytestExplanationUI>("uiMovement", Movement(prefab));
+			PlaytestExplanationUI explanation = prefab.Add<PlaytestExplanationUI>("uiMovement", Movement(prefab, true));
 			Label("Message", prefab.transform);
 			Button("Start Playtest Button", prefab.transform).onClick.AddListener(explanation.StartPlaytest);
 			Button("Close Button", prefab.transform).onClick.AddListener(explanation.Close);
@@ -74,7 +71,7 @@ namespace Host
 				"topNoticeMobile", Label("Top Notice Mobile", screenshot.transform).gameObject);
 			Button("Pack Screenshot Button", screenshot.transform).onClick.AddListener(take.TakeScreenshot);
 			GameObject prefab = Prefab(name, true);
-			PackScreenshotMenu menu = prefab.Add<PackScreenshotMenu>("UIMovement", Movement(prefab), "packScreenshotUIPrefab", screenshot);
+			PackScreenshotMenu menu = prefab.Add<PackScreenshotMenu>("UIMovement", Movement(prefab, true), "packScreenshotUIPrefab", screenshot);
 			Button("Take Screenshot Button", prefab.transform).onClick.AddListener(menu.TakeScreenshotButton);
 			Button("Set Custom Image Button", prefab.transform).onClick.AddListener(menu.SetCustomImageButton);
 			Button("Close Button", prefab.transform).onClick.AddListener(menu.CloseButton);
