@@ -3,9 +3,9 @@ using System;
 
 namespace Discord
 {
-    public enum Result { Ok = 0, ServiceUnavailable = 1, InternalError = 4, NotInstalled = 26, NotRunning = 27 }
+    public enum Result { Ok = 0, NotRunning = 27 }
 
-    public enum CreateFlags { Default = 0, NoRequireDiscord = 1 }
+    public enum CreateFlags { NoRequireDiscord = 1 }
 
     public class ResultException : Exception
     {
@@ -16,7 +16,6 @@ namespace Discord
     public struct ActivityTimestamps
     {
         public long Start;
-        public long End;
     }
 
     public struct Activity
@@ -29,10 +28,8 @@ namespace Discord
     public class ActivityManager
     {
         public delegate void UpdateActivityHandler(Result result);
-        public delegate void ClearActivityHandler(Result result);
 
         public void UpdateActivity(Activity activity, UpdateActivityHandler callback) { Discord.LastActivity = activity; callback?.Invoke(Result.Ok); }
-        public void ClearActivity(ClearActivityHandler callback) { Discord.LastActivity = null; callback?.Invoke(Result.Ok); }
     }
 
     public class Discord : IDisposable

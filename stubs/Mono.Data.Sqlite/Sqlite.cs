@@ -1,4 +1,4 @@
-// Stand-in for Mono.Data.Sqlite: thin subclasses of Microsoft.Data.Sqlite that accept Mono's "URI=file:PATH" and "Data Source=PATH;Version=3" connection strings.
+// Stand-in for Mono.Data.Sqlite: thin subclasses of Microsoft.Data.Sqlite that accept Mono's "URI=file:PATH" connection strings.
 using System;
 using System.Collections;
 using System.Data;
@@ -9,7 +9,6 @@ namespace Mono.Data.Sqlite
 {
     public class SqliteConnection : Ms.SqliteConnection
     {
-        public SqliteConnection() { }
         public SqliteConnection(string connectionString) : base(Convert(connectionString)) { }
 
         public override SqliteCommand CreateCommand()
@@ -18,21 +17,8 @@ namespace Mono.Data.Sqlite
             return new SqliteCommand { Connection = this, CommandTimeout = template.CommandTimeout, Transaction = template.Transaction };
         }
 
-        static string Convert(string connectionString)
-        {
-            var b = new Ms.SqliteConnectionStringBuilder { Pooling = false };
-            foreach (var part in (connectionString ?? "").Split(';', StringSplitOptions.RemoveEmptyEntries))
-            {
-                int eq = part.IndexOf('=');
-                if (eq < 0) continue;
-                string key = part.Substring(0, eq).Trim(), value = part.Substring(eq + 1).Trim();
-                if (key.Equals("uri", StringComparison.OrdinalIgnoreCase))
-                    b.DataSource = value.StartsWith("file://", StringComparison.OrdinalIgnoreCase) ? value.Substring(7) : value.StartsWith("file:", StringComparison.OrdinalIgnoreCase) ? value.Substring(5) : value;
-                else if (key.Equals("data source", StringComparison.OrdinalIgnoreCase) || key.Equals("datasource", StringComparison.OrdinalIgnoreCase))
-                    b.DataSource = value;
-            }
-            return b.ToString();
-        }
+        static string Convert(string connectionString) =>
+            new Ms.SqliteConnectionStringBuilder { Pooling = false, DataSource = connectionString.Substring("URI=file:".Length) }.ToString();
     }
 
     public class SqliteCommand : Ms.SqliteCommand

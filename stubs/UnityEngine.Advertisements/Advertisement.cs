@@ -1,9 +1,9 @@
-// Stand-in for Unity Ads (UnityEngine.Advertisements): the ad service can't be reached, so no ad is ever ready and Show tells its listeners at once that it failed.
+// Stand-in for Unity Ads (UnityEngine.Advertisements): the ad service can't be reached, so Show tells its listeners at once that it failed.
 using System.Collections.Generic;
 
 namespace UnityEngine.Advertisements
 {
-    public enum ShowResult { Failed, Skipped, Finished }
+    public enum ShowResult { Failed }
 
     public interface IUnityAdsListener
     {
@@ -17,10 +17,6 @@ namespace UnityEngine.Advertisements
     {
         static readonly List<IUnityAdsListener> listeners = new List<IUnityAdsListener>();
 
-        public static bool isSupported => false;
-        public static bool isInitialized => false;
-        public static void Initialize(string gameId, bool testMode = false) { }
-        public static bool IsReady(string placementId = null) => false;
         public static void AddListener(IUnityAdsListener listener) { if (!listeners.Contains(listener)) listeners.Add(listener); }
         public static void RemoveListener(IUnityAdsListener listener) => listeners.Remove(listener);
 

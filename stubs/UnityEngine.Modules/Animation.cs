@@ -16,8 +16,6 @@ namespace UnityEngine
         [SerializeField] private Keyframe[] m_Keys;
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys ?? new Keyframe[0]; }
         public Keyframe[] keys { get => (Keyframe[])m_Keys.Clone(); set { m_Keys = (Keyframe[])value.Clone(); Array.Sort(m_Keys, (a, b) => a.time.CompareTo(b.time)); } }
-        public int length => m_Keys.Length;
-        public Keyframe this[int index] => m_Keys[index];
         public float Evaluate(float time)
         {
             var k = m_Keys;
@@ -39,7 +37,6 @@ namespace UnityEngine
     {
         public GradientColorKey[] colorKeys { get; set; } = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
         public GradientAlphaKey[] alphaKeys { get; set; } = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
-        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys) { this.colorKeys = colorKeys; this.alphaKeys = alphaKeys; }
         private static T Eval<T>(float t, int n, Func<int, float> time, Func<int, T> val, Func<T, T, float, T> lerp)
         {
             if (n == 0) return default;
@@ -59,11 +56,7 @@ namespace UnityEngine
 
     public class Animation : Behaviour
     {
-        private bool m_Playing;
-        public bool isPlaying => m_Playing;
-        public bool Play() { m_Playing = true; return true; }
-        public bool Play(string animation) { m_Playing = true; return true; }
-        public void Stop() { m_Playing = false; }
+        public bool Play() => true;
     }
 }
 

@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine (AudioSource, AudioClip, AudioListener) and UnityEngine.Audio: plain engine replacement so the game's scripts run on .NET.
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -17,7 +16,6 @@ namespace UnityEngine
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
         public bool mute { get; set; }
-        public bool playOnAwake { get; set; } = true;
         public float maxDistance { get; set; } = 500f;
         public float time { get; set; }
         public bool isPlaying => m_Playing && !m_Paused && isActiveAndEnabled && (loop || clip == null || clip.length <= 0f || pitch == 0f || Time.unscaledTime - m_Start < clip.length / Mathf.Abs(pitch));
@@ -26,7 +24,6 @@ namespace UnityEngine
         public void Pause() { if (m_Playing) m_Paused = true; }
         public void UnPause() { m_Paused = false; }
         public void PlayOneShot(AudioClip clip) { }
-        public void PlayOneShot(AudioClip clip, float volumeScale) { }
     }
 
     public class AudioListener : Behaviour
@@ -38,10 +35,5 @@ namespace UnityEngine
 
 namespace UnityEngine.Audio
 {
-    public class AudioMixer : Object
-    {
-        private readonly Dictionary<string, float> values = new Dictionary<string, float>();
-        public bool SetFloat(string name, float value) { values[name] = value; return true; }
-        public bool GetFloat(string name, out float value) => values.TryGetValue(name, out value);
-    }
+    public class AudioMixer : Object { }
 }

@@ -57,21 +57,6 @@ namespace UnityEngine
         internal override Physics2D.Prim[] WorldPrims() { Begin(); return new[] { new Physics2D.Prim { p = new[] { W(Vector2.zero) }, r = Mathf.Abs(radius) * WScale } }; }
     }
 
-    public class CapsuleCollider2D : Collider2D
-    {
-        public Vector2 size { get; set; } = new Vector2(0.5f, 1f);
-        public CapsuleDirection2D direction { get; set; }
-        internal override Physics2D.Prim[] WorldPrims()
-        {
-            Begin();
-            var s = transform.lossyScale; var sz = new Vector2(Mathf.Abs(size.x * s.x), Mathf.Abs(size.y * s.y));
-            bool v = direction == CapsuleDirection2D.Vertical;
-            float r = (v ? sz.x : sz.y) * 0.5f, half = Mathf.Max(0f, (v ? sz.y : sz.x) * 0.5f - r);
-            Vector2 c = W(Vector2.zero), axis = (W(v ? Vector2.up : Vector2.right) - c).normalized;
-            return new[] { new Physics2D.Prim { p = new[] { c + axis * half, c - axis * half }, r = r } };
-        }
-    }
-
     public class PolygonCollider2D : Collider2D
     {
         private List<Vector2[]> paths = new List<Vector2[]> { new[] { new Vector2(-0.5f, -0.5f), new Vector2(0.5f, -0.5f), new Vector2(0.5f, 0.5f), new Vector2(-0.5f, 0.5f) } };
@@ -79,7 +64,6 @@ namespace UnityEngine
         public Vector2[] points { get => pathCount > 0 ? GetPath(0) : new Vector2[0]; set { if (pathCount == 0) pathCount = 1; SetPath(0, value); } }
         public Vector2[] GetPath(int index) => (Vector2[])paths[index].Clone();
         public void SetPath(int index, Vector2[] points) { paths = new List<Vector2[]>(paths); paths[index] = (Vector2[])points.Clone(); }
-        public void SetPath(int index, List<Vector2> points) => SetPath(index, points.ToArray());
         private Vector2[] World(Vector2[] path) { var w = new Vector2[path.Length]; for (int i = 0; i < w.Length; i++) w[i] = W(path[i]); return w; }
         private static bool Convex(Vector2[] p)
         {

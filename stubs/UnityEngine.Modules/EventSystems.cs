@@ -19,7 +19,6 @@ namespace UnityEngine.EventSystems
     {
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
         public int pointerId { get; set; } = -1;
-        public Vector2 position { get; set; }
     }
 
     public class EventSystem : UIBehaviour
@@ -33,7 +32,6 @@ namespace UnityEngine.EventSystems
         }
         private GameObject m_Selected;
         private bool m_Selecting;
-        public GameObject firstSelectedGameObject;
         public GameObject currentSelectedGameObject => m_Selected != null ? m_Selected : null;
         public bool IsPointerOverGameObject() => PointerOverGameObject;
         public bool IsPointerOverGameObject(int pointerId) => PointerOverGameObject;
@@ -50,6 +48,5 @@ namespace UnityEngine.EventSystems
         }
         private void OnEnable() { if (!systems.Contains(this)) systems.Add(this); }
         private void OnDisable() { systems.Remove(this); }
-        private void Start() { if (m_Selected == null && firstSelectedGameObject != null) SetSelectedGameObject(firstSelectedGameObject); }
     }
 }

@@ -5,11 +5,11 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     public enum RigidbodyType2D { Dynamic = 0, Kinematic = 1, Static = 2 }
-    public enum CollisionDetectionMode2D { None = 0, Discrete = 0, Continuous = 1 }
-    public enum RigidbodyInterpolation2D { None = 0, Interpolate = 1, Extrapolate = 2 }
+    public enum CollisionDetectionMode2D { Discrete = 0 }
+    public enum RigidbodyInterpolation2D { None = 0, Interpolate = 1 }
     public enum ForceMode2D { Force = 0, Impulse = 1 }
-    public enum CapsuleDirection2D { Vertical = 0, Horizontal = 1 }
-    [Flags] public enum RigidbodyConstraints2D { None = 0, FreezePositionX = 1, FreezePositionY = 2, FreezeRotation = 4, FreezePosition = 3, FreezeAll = 7 }
+    public enum CapsuleDirection2D { Vertical = 0 }
+    [Flags] public enum RigidbodyConstraints2D { None = 0, FreezePositionX = 1, FreezePositionY = 2, FreezeRotation = 4, FreezeAll = 7 }
 
     public struct RaycastHit2D
     {
@@ -37,7 +37,6 @@ namespace UnityEngine
     public struct ContactPoint2D
     {
         public Vector2 point { get; set; }
-        public Vector2 normal { get; set; }
     }
 
     public class Collision2D
@@ -111,11 +110,10 @@ namespace UnityEngine
             var q = Quaternion.Euler(0f, 0f, angle); var h = size * 0.5f;
             return new[] { new Prim { p = new Vector2[] { q * new Vector2(-h.x, -h.y), q * new Vector2(h.x, -h.y), q * new Vector2(h.x, h.y), q * new Vector2(-h.x, h.y) } } };
         }
-        private static Prim[] Capsule(Vector2 size, CapsuleDirection2D dir, float angle)
+        private static Prim[] Capsule(Vector2 size, float angle)
         {
-            float r = (dir == CapsuleDirection2D.Vertical ? size.x : size.y) * 0.5f;
-            float half = Mathf.Max(0f, (dir == CapsuleDirection2D.Vertical ? size.y : size.x) * 0.5f - r);
-            Vector2 axis = Quaternion.Euler(0f, 0f, angle) * (dir == CapsuleDirection2D.Vertical ? Vector2.up : Vector2.right);
+            float r = size.x * 0.5f, half = Mathf.Max(0f, size.y * 0.5f - r);
+            Vector2 axis = Quaternion.Euler(0f, 0f, angle) * Vector2.up;
             return new[] { new Prim { p = new[] { axis * half, -axis * half }, r = r } };
         }
 
@@ -167,7 +165,7 @@ namespace UnityEngine
         public static int CircleCastNonAlloc(Vector2 origin, float radius, Vector2 direction, RaycastHit2D[] results, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) => Fill(CastAll(Circle(radius), origin, direction, distance, layerMask, null, true), results);
         public static RaycastHit2D BoxCast(Vector2 origin, Vector2 size, float angle, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) => First(CastAll(Box(size, angle), origin, direction, distance, layerMask, null, true));
         public static RaycastHit2D[] BoxCastAll(Vector2 origin, Vector2 size, float angle, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) => CastAll(Box(size, angle), origin, direction, distance, layerMask, null, true).ToArray();
-        public static RaycastHit2D CapsuleCast(Vector2 origin, Vector2 size, CapsuleDirection2D capsuleDirection, float angle, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) => First(CastAll(Capsule(size, capsuleDirection, angle), origin, direction, distance, layerMask, null, true));
+        public static RaycastHit2D CapsuleCast(Vector2 origin, Vector2 size, CapsuleDirection2D capsuleDirection, float angle, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) => First(CastAll(Capsule(size, angle), origin, direction, distance, layerMask, null, true));
         public static Collider2D[] OverlapBoxAll(Vector2 point, Vector2 size, float angle, int layerMask = DefaultRaycastLayers) => Cols(CastAll(Box(size, angle), point, Vector2.zero, 0f, layerMask, null, true));
         private static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask = DefaultRaycastLayers) => Cols(CastAll(Circle(radius), point, Vector2.zero, 0f, layerMask, null, true));
         public static int OverlapCircleNonAlloc(Vector2 point, float radius, Collider2D[] results, int layerMask = DefaultRaycastLayers)

@@ -21,9 +21,6 @@ namespace UnityEngine
 
     public static class Resources
     {
-        private static readonly Dictionary<string, Object> assets = new Dictionary<string, Object>();
-        public static void Register(string path, Object asset) { assets[path] = asset; }
-        public static T Load<T>(string path) where T : Object => assets.TryGetValue(path, out var a) ? a as T : null;
         public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation();
     }
 

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -26,17 +25,10 @@ namespace UnityEngine
         static readonly List<Object> pendingDestroy = new List<Object>();
         static readonly List<(Object obj, double time)> delayedDestroy = new List<(Object, double)>();
         static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
-        internal static readonly List<string> sceneNames = new List<string>();
         internal static string activeScene;
         static string pendingScene;
-        static LoadSceneMode pendingMode;
-        static AsyncOperation pendingOp;
 
-        public static void RegisterScene(string name, Action build)
-        {
-            if (!scenes.ContainsKey(name)) sceneNames.Add(name);
-            scenes[name] = build;
-        }
+        public static void RegisterScene(string name, Action build) => scenes[name] = build;
 
         public static GameObject CreatePrefab(string name)
         {
@@ -49,7 +41,7 @@ namespace UnityEngine
         {
             foreach (var r in roots.ToArray()) DestroyNow(r);
             roots.Clear(); behaviours.Clear(); coroutines.Clear(); invokes.Clear(); pendingStart.Clear(); pendingDestroy.Clear(); delayedDestroy.Clear();
-            defer = 0; fixedSteps = 0; pendingScene = null; pendingOp = null; activeScene = null;
+            defer = 0; fixedSteps = 0; pendingScene = null; activeScene = null;
             Time.Reset(); QuitRequested = false; OpenedUrls.Clear(); ModuleState.Reset(); Rewired.ReInput.Reset();
             dataRoot = Path.GetFullPath(dataRoot);
             Application.persistentDataPath = Path.Combine(dataRoot, "persistent");
@@ -59,9 +51,8 @@ namespace UnityEngine
             foreach (var d in new[] { Application.persistentDataPath, Application.temporaryCachePath, Application.dataPath }) Directory.CreateDirectory(d);
             PlayerPrefs.Load(Path.Combine(dataRoot, "PlayerPrefs.json"));
             var init = InitMethods();
-            foreach (var lt in new[] { RuntimeInitializeLoadType.SubsystemRegistration, RuntimeInitializeLoadType.AfterAssembliesLoaded, RuntimeInitializeLoadType.BeforeSplashScreen, RuntimeInitializeLoadType.BeforeSceneLoad })
-                RunInit(init, lt);
-            LoadSceneNow(firstScene, LoadSceneMode.Single);
+            RunInit(init, RuntimeInitializeLoadType.BeforeSceneLoad);
+            LoadSceneNow(firstScene);
             RunInit(init, RuntimeInitializeLoadType.AfterSceneLoad);
         }
 
@@ -109,7 +100,7 @@ namespace UnityEngine
         static void Frame()
         {
             Time.frameCount++;
-            Time.unscaledDelta = FrameTime; Time.scaledDelta = Math.Min(FrameTime, Time.maximumDeltaTime) * Time.timeScale;
+            Time.unscaledDelta = FrameTime; Time.scaledDelta = FrameTime * Time.timeScale;
             Time.unscaledTime_ += FrameTime; Time.time_ += Time.scaledDelta;
             Input.NextFrame(); Rewired.ReInput.NextFrame();
             RunStarts();
@@ -139,10 +130,10 @@ namespace UnityEngine
             RunStarts();
             foreach (var c in coroutines.Where(c => c.wait is WaitForEndOfFrame).OrderBy(c => c.waitSeq).ToArray()) if (!c.done && c.wait is WaitForEndOfFrame) c.Step();
             coroutines.RemoveAll(c => c.done);
-            if (pendingScene != null && (pendingOp == null || pendingOp.allowSceneActivation))
+            if (pendingScene != null)
             {
-                var (s, m, op) = (pendingScene, pendingMode, pendingOp); pendingScene = null; pendingOp = null;
-                LoadSceneNow(s, m); op?.Complete();
+                var s = pendingScene; pendingScene = null;
+                LoadSceneNow(s);
             }
             behaviours.RemoveAll(b => b.destroyed);
         }
@@ -304,21 +295,17 @@ namespace UnityEngine
         internal static IEnumerable<Object> SceneObjects(Type type, bool inactive) =>
             type == typeof(GameObject) ? SceneGameObjects(inactive) : SceneGameObjects(inactive).SelectMany(g => g.components).Where(type.IsInstanceOfType);
 
-        internal static void RequestScene(string name, LoadSceneMode mode, AsyncOperation op) { pendingScene = name; pendingMode = mode; pendingOp = op; }
-        static void LoadSceneNow(string name, LoadSceneMode mode)
+        internal static void RequestScene(string name) => pendingScene = name;
+        static void LoadSceneNow(string name)
         {
             if (!scenes.TryGetValue(name, out var build)) { Debug.LogError($"Scene '{name}' couldn't be loaded because it has not been registered with EngineHost.RegisterScene"); return; }
-            if (mode == LoadSceneMode.Single)
-            {
-                foreach (var r in roots.ToArray()) if (!r.dontDestroy) DestroyNow(r);
-                pendingDestroy.RemoveAll(o => !Object.Alive(o));
-                activeScene = name; Time.levelLoadTime = Time.time_;
-            }
+            foreach (var r in roots.ToArray()) if (!r.dontDestroy) DestroyNow(r);
+            pendingDestroy.RemoveAll(o => !Object.Alive(o));
+            activeScene = name;
             defer++;
             try { build(); } catch (Exception e) { Debug.LogException(e); }
             finally { defer--; }
             if (defer == 0) foreach (var r in roots.ToArray()) if (r.m_Active) Activate(r);
-            SceneManager.RaiseLoaded(SceneManager.GetSceneByName(name), mode);
         }
     }
 }

@@ -21,7 +21,6 @@ namespace UnityEngine
             get => this is Component c && c.m_GameObject != null ? c.m_GameObject.m_Name : m_Name;
             set { if (this is Component c && c.m_GameObject != null) c.m_GameObject.m_Name = value; else m_Name = value ?? ""; }
         }
-        public int GetInstanceID() => m_InstanceID;
         internal static bool Alive(Object o) => (object)o != null && !o.destroyed;
         public static implicit operator bool(Object o) => Alive(o);
         public static bool operator ==(Object a, Object b) => (object)a == null ? (object)b == null || b.destroyed : (object)b == null ? a.destroyed : ReferenceEquals(a, b);
@@ -32,12 +31,10 @@ namespace UnityEngine
 
         public static Object Instantiate(Object original) => Cloner.Clone(original, null, true, null, null);
         public static Object Instantiate(Object original, Transform parent) => Cloner.Clone(original, parent, false, null, null);
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => Cloner.Clone(original, parent, instantiateInWorldSpace, null, null);
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Cloner.Clone(original, null, true, position, rotation);
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => Cloner.Clone(original, parent, true, position, rotation);
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Instantiate((Object)original, parent);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Instantiate((Object)original, parent, worldPositionStays);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Instantiate((Object)original, position, rotation);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Instantiate((Object)original, position, rotation, parent);
 
@@ -48,11 +45,9 @@ namespace UnityEngine
             if (!(obj is Component c) || c is Transform) return false;
             foreach (var o in c.gameObject.GetComponents<Component>())
                 if (o != c) foreach (RequireComponent r in o.GetType().GetCustomAttributes(typeof(RequireComponent), true))
-                    foreach (var req in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
-                        if (req != null && req.IsInstanceOfType(c)) { Debug.LogError($"Can't remove {c.GetType().Name} because {o.GetType().Name} (Script) depends on it"); return true; }
+                    if (r.m_Type0.IsInstanceOfType(c)) { Debug.LogError($"Can't remove {c.GetType().Name} because {o.GetType().Name} (Script) depends on it"); return true; }
             return false;
         }
-        public static void DestroyImmediate(Object obj) => DestroyImmediate(obj, false);
         public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) { if (Alive(obj)) EngineHost.DestroyNow(obj); }
         public static void DontDestroyOnLoad(Object target)
         {
@@ -61,7 +56,6 @@ namespace UnityEngine
         }
         public static T FindObjectOfType<T>() where T : Object => FindObjectOfType<T>(false);
         public static T FindObjectOfType<T>(bool includeInactive) where T : Object => (T)FindObjectOfType(typeof(T), includeInactive);
-        public static Object FindObjectOfType(Type type) => FindObjectOfType(type, false);
         public static Object FindObjectOfType(Type type, bool includeInactive) => EngineHost.SceneObjects(type, includeInactive).FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType<T>(false);
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => EngineHost.SceneObjects(typeof(T), includeInactive).Cast<T>().ToArray();
