@@ -30,6 +30,7 @@ namespace Host
 
 		static void BuildIntro()
 		{
+			InputSetup.Build();
 			GameObject language = Obj("Language");
 			language.Add<Language.UILanguage>();
 			language.Add<Language.ItemLanguage>();

@@ -38,7 +38,6 @@ namespace Rewired
         static readonly KeyCode[] keys = ((KeyCode[])Enum.GetValues(typeof(KeyCode))).Where(k => k > KeyCode.None && k < KeyCode.Mouse0).Distinct().ToArray();
 
         internal Keyboard() : base(0, "Keyboard", ControllerType.Keyboard, Guid.Empty) { }
-        public void SetKey(KeyCode key, bool pressed) => Input.SetKey(key, pressed);
         internal override string ElementName(int elementId) => ((KeyCode)elementId).ToString();
         internal override Dictionary<int, float> Read() => keys.Where(Input.GetKey).ToDictionary(k => (int)k, k => 1f);
     }
@@ -49,15 +48,13 @@ namespace Rewired
             "Left Shoulder", "Right Shoulder", "Back", "Start", "Left Stick Button", "Right Stick Button", "D-Pad Up", "D-Pad Right", "D-Pad Down", "D-Pad Left" };
 
         internal Joystick(int id, string name, Guid guid) : base(id, name, ControllerType.Joystick, guid) { }
-        public void SetButton(int elementId, bool pressed) => values[elementId] = pressed ? 1f : 0f;
-        public void SetAxis(int elementId, float value) => values[elementId] = value;
         internal override ControllerElementType ElementType(int elementId) => elementId < 6 ? ControllerElementType.Axis : ControllerElementType.Button;
         internal override string ElementName(int elementId) => elementId >= 0 && elementId < names.Length ? names[elementId] : base.ElementName(elementId);
     }
 
     public sealed class CustomController : Controller
     {
-        internal const int AxisCount = 2;
+        public const int AxisCount = 2;
         internal CustomController() : base(0, "Touch Controller", ControllerType.Custom, Guid.Empty) { }
         public void SetAxisValue(int index, float value) => values[index] = value;
         public void SetButtonValue(int index, bool value) => values[AxisCount + index] = value ? 1f : 0f;
@@ -158,38 +155,8 @@ namespace Rewired
         internal static ControllerMap CreateDefault(Controller c, string category)
         {
             var map = new ControllerMap { controller = c, categoryName = category };
-            void Bind(string action, int elementId, Pole pole = Pole.Positive, AxisRange range = AxisRange.Full) => map.Add(ReInput.mapping.GetAction(action).id, elementId, range, pole);
-            void Keys(string action, params KeyCode[] keys) { foreach (var k in keys) Bind(action, (int)k); }
-            void NegKeys(string action, params KeyCode[] keys) { foreach (var k in keys) Bind(action, (int)k, Pole.Negative); }
-            switch (c.type)
-            {
-                case ControllerType.Keyboard when category == "Default":
-                    Keys("Move Horizontal", KeyCode.D, KeyCode.RightArrow); NegKeys("Move Horizontal", KeyCode.A, KeyCode.LeftArrow);
-                    Keys("Move Vertical", KeyCode.W, KeyCode.UpArrow); NegKeys("Move Vertical", KeyCode.S, KeyCode.DownArrow);
-                    Keys("Jump", KeyCode.Space); Keys("Action", KeyCode.E); Keys("Liquid", KeyCode.LeftShift); Keys("Pause", KeyCode.Escape);
-                    Keys("Switch To Default", KeyCode.Alpha1); Keys("Switch To Red", KeyCode.Alpha2); Keys("Switch To Green", KeyCode.Alpha3); Keys("Switch To Blue", KeyCode.Alpha4);
-                    break;
-                case ControllerType.Keyboard:
-                    Keys("UIHorizontal", KeyCode.RightArrow, KeyCode.D); NegKeys("UIHorizontal", KeyCode.LeftArrow, KeyCode.A);
-                    Keys("UIVertical", KeyCode.UpArrow, KeyCode.W); NegKeys("UIVertical", KeyCode.DownArrow, KeyCode.S);
-                    Keys("UISubmit", KeyCode.Return); Keys("UICancel", KeyCode.Escape, KeyCode.Backspace);
-                    break;
-                case ControllerType.Joystick when category == "Default":
-                    Bind("Move Horizontal", 0); Bind("Move Horizontal", 17); Bind("Move Horizontal", 19, Pole.Negative);
-                    Bind("Move Vertical", 1); Bind("Move Vertical", 16); Bind("Move Vertical", 18, Pole.Negative);
-                    Bind("Jump", 6); Bind("Action", 8); Bind("Liquid", 5, Pole.Positive, AxisRange.Positive); Bind("Liquid", 11); Bind("Pause", 13);
-                    Bind("Switch To Default", 9);
-                    break;
-                case ControllerType.Joystick:
-                    Bind("UIHorizontal", 0); Bind("UIHorizontal", 17); Bind("UIHorizontal", 19, Pole.Negative);
-                    Bind("UIVertical", 1); Bind("UIVertical", 16); Bind("UIVertical", 18, Pole.Negative);
-                    Bind("UISubmit", 6); Bind("UICancel", 7);
-                    break;
-                case ControllerType.Custom when category == "Default":
-                    Bind("Move Horizontal", 0); Bind("Move Vertical", 1);
-                    Bind("Jump", CustomController.AxisCount); Bind("Action", CustomController.AxisCount + 1); Bind("Liquid", CustomController.AxisCount + 2); Bind("Pause", CustomController.AxisCount + 3);
-                    break;
-            }
+            foreach (var e in ReInput.manager.defaultMaps.Where(e => e.controllerType == c.type && e.category == category))
+                map.Add(ReInput.mapping.GetAction(e.action).id, e.elementId, e.range, e.contribution);
             return map;
         }
     }

@@ -1,4 +1,4 @@
-// Stand-in for the Rewired input library (ReInput, Player, actions): players keep button and axis states that the host or a test sets; the host calls ReInput.NextFrame() at the start of each frame.
+// Stand-in for the Rewired input library (ReInput, Player, actions): players keep button and axis states that the host or a test sets; the actions and default maps come from the scene's InputManager; the host calls ReInput.NextFrame() at the start of each frame.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace Rewired
 {
-    public enum ControllerType { Keyboard = 0, Mouse = 1, Joystick = 2, Custom = 20 }
+    public enum ControllerType { Keyboard = 0, Joystick = 2, Custom = 20 }
     public enum ControllerElementType { Axis = 0, Button = 1 }
     public enum InputActionType { Axis = 0, Button = 1 }
     public enum AxisRange { Full = 0, Positive = 1, Negative = 2 }
@@ -33,15 +33,16 @@ namespace Rewired
 
     public static class ReInput
     {
-        public static bool isReady => true;
+        public static bool isReady => manager != null;
         public static PlayerHelper players { get; private set; }
         public static ControllerHelper controllers { get; private set; }
-        public static MappingHelper mapping { get; } = new MappingHelper();
+        public static MappingHelper mapping { get; private set; }
         public static event Action<ControllerStatusChangedEventArgs> ControllerConnectedEvent;
         public static event Action<ControllerStatusChangedEventArgs> ControllerDisconnectedEvent;
         public static event Action InputSourceUpdateEvent;
         internal static readonly List<InputMapper> listening = new List<InputMapper>();
         internal static Controller lastActive;
+        internal static InputManager manager;
 
         static ReInput() => Reset();
 
@@ -49,6 +50,13 @@ namespace Rewired
         {
             ControllerConnectedEvent = null; ControllerDisconnectedEvent = null; InputSourceUpdateEvent = null;
             listening.Clear();
+            Initialize(null);
+        }
+
+        internal static void Initialize(InputManager inputManager)
+        {
+            manager = inputManager;
+            mapping = new MappingHelper(inputManager?.actions ?? new List<InputAction>());
             controllers = new ControllerHelper();
             players = new PlayerHelper();
             lastActive = controllers.Keyboard;
@@ -63,17 +71,10 @@ namespace Rewired
             foreach (var p in players.Players) p.Commit();
         }
 
-        internal static void Raise(bool connected, Controller c)
-        {
-            var args = new ControllerStatusChangedEventArgs(c.name, c.id, c.type);
-            (connected ? ControllerConnectedEvent : ControllerDisconnectedEvent)?.Invoke(args);
-        }
-
         public class PlayerHelper
         {
             public IList<Player> Players { get; } = new List<Player> { new Player(0, "Player0") };
             public Player GetPlayer(int playerId) => Players.FirstOrDefault(p => p.id == playerId);
-            public Player GetPlayer(string name) => Players.FirstOrDefault(p => p.name == name);
         }
 
         public class ControllerHelper
@@ -95,37 +96,16 @@ namespace Rewired
                 var j = new Joystick(Enumerable.Range(0, 64).First(i => Joysticks.All(o => o.id != i)), name, hardwareTypeGuid);
                 all.Add(j);
                 foreach (var p in players.Players) p.controllers.Attach(j);
-                Raise(true, j);
+                ControllerConnectedEvent?.Invoke(new ControllerStatusChangedEventArgs(j.name, j.id, j.type));
                 return j;
-            }
-
-            public void RemoveJoystick(Joystick joystick)
-            {
-                if (!all.Remove(joystick)) return;
-                foreach (var p in players.Players) p.controllers.Detach(joystick);
-                if (lastActive == joystick) lastActive = Keyboard;
-                Raise(false, joystick);
             }
         }
 
         public class MappingHelper
         {
-            readonly List<InputAction> actions = new List<InputAction>();
+            readonly List<InputAction> actions;
 
-            internal MappingHelper()
-            {
-                Add("Default", "Move Horizontal", InputActionType.Axis, "Move Right", "Move Left");
-                Add("Default", "Move Vertical", InputActionType.Axis, "Move Up", "Move Down");
-                foreach (var n in new[] { "Jump", "Action", "Liquid", "Pause", "Switch To Default", "Switch To Red", "Switch To Green", "Switch To Blue" })
-                    Add("Default", n, InputActionType.Button);
-                Add("UI", "UIHorizontal", InputActionType.Axis, "UI Right", "UI Left");
-                Add("UI", "UIVertical", InputActionType.Axis, "UI Up", "UI Down");
-                Add("UI", "UISubmit", InputActionType.Button);
-                Add("UI", "UICancel", InputActionType.Button);
-            }
-
-            void Add(string category, string name, InputActionType type, string positive = "", string negative = "") =>
-                actions.Add(new InputAction { id = actions.Count, name = name, categoryName = category, type = type, descriptiveName = name, positiveDescriptiveName = positive, negativeDescriptiveName = negative });
+            internal MappingHelper(List<InputAction> actions) => this.actions = actions;
 
             public IEnumerable<InputAction> Actions => actions;
             public InputAction GetAction(int actionId) => actionId >= 0 && actionId < actions.Count ? actions[actionId] : null;
@@ -166,7 +146,7 @@ namespace Rewired
         public bool GetAnyButtonUp() => !anyCur && anyPrev;
 
         public PlayerSaveData GetSaveData(bool userAssignableMapsOnly) =>
-            new PlayerSaveData(controllers.maps.GetAllMaps().Where(m => !userAssignableMapsOnly || (m.categoryName == "Default" && m.controllerType != ControllerType.Custom)).Select(m => new ControllerMapSaveData(m)).ToList());
+            new PlayerSaveData(controllers.maps.GetAllMaps().Where(m => !userAssignableMapsOnly || (ReInput.manager.mapCategories.Contains((m.categoryName, true)) && m.controllerType != ControllerType.Custom)).Select(m => new ControllerMapSaveData(m)).ToList());
 
         static float Value(float[] values, string actionName)
         {
@@ -206,13 +186,7 @@ namespace Rewired
             internal void Attach(Controller c)
             {
                 list.Add(c);
-                foreach (var cat in new[] { "Default", "UI" }) maps.all.Add(ControllerMap.CreateDefault(c, cat));
-            }
-
-            internal void Detach(Controller c)
-            {
-                list.Remove(c);
-                maps.all.RemoveAll(m => m.controller == c);
+                if (ReInput.manager != null) foreach (var (category, _) in ReInput.manager.mapCategories) maps.all.Add(ControllerMap.CreateDefault(c, category));
             }
 
             public class MapHelper

@@ -4,7 +4,6 @@ namespace Rewired.ComponentControls
     public class TouchButton : UnityEngine.MonoBehaviour
     {
         public float value { get; private set; }
-        public bool isPressed => value > 0.5f;
         public void SetRawValue(float value) => this.value = value;
     }
 }
