@@ -2,7 +2,6 @@ public static class ProphecyPunishment
 {
     public enum ControlProhibitionState
     {
-        Nothing,
-        Everything
+        Nothing
     }
 }

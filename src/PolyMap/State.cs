@@ -3,7 +3,6 @@ namespace PolyMap
     public enum State
     {
         Editor,
-        Edit,
         Play,
         Paused
     }

@@ -91,6 +91,7 @@ public static class SaveSystem
         }
     }
 
+    // The platform's cloud saving is not in this source (SteamManager is empty too), so there is nothing to upload.
     public static void SaveToCloud()
     {
     }
