@@ -5,7 +5,7 @@ using System.IO;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+    public enum TextureFormat { RGB24 = 3, RGBA32 = 4 }
     public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
 
     public class Texture : Object
@@ -139,7 +139,6 @@ namespace UnityEngine
         public void Clear() { m_Vertices = new Vector3[0]; m_Triangles = new int[0]; uv = new Vector2[0]; colors = new Color[0]; bounds = default; }
         public void SetVertices(List<Vector3> inVertices) => m_Vertices = inVertices.ToArray();
         public void SetTriangles(List<int> tris, int submesh) => m_Triangles = tris.ToArray();
-        public void SetTriangles(int[] tris, int submesh) => m_Triangles = (int[])tris.Clone();
         public void SetUVs(int channel, List<Vector2> uvs) { if (channel == 0) uv = uvs.ToArray(); }
         public void RecalculateBounds()
         {
@@ -323,14 +322,12 @@ namespace UnityEngine
             public MinMaxCurve x { get => ps.S.velX; set => ps.S.velX = value; }
             public MinMaxCurve y { get => ps.S.velY; set => ps.S.velY = value; }
         }
-        private bool? m_Playing;
         public MainModule main => new MainModule { ps = this };
         public EmissionModule emission => new EmissionModule { ps = this };
         public VelocityOverLifetimeModule velocityOverLifetime => new VelocityOverLifetimeModule { ps = this };
-        public bool isPlaying => m_Playing ?? (m_State.playOnAwake && gameObject.activeInHierarchy);
-        public void Play(bool withChildren = true) { m_Playing = true; ForChildren(withChildren, p => p.Play(false)); }
-        public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting) { m_Playing = false; ForChildren(withChildren, p => p.Stop(false, stopBehavior)); }
-        public void Pause(bool withChildren = true) { m_Playing = false; ForChildren(withChildren, p => p.Pause(false)); }
+        public void Play(bool withChildren = true) => ForChildren(withChildren, p => p.Play(false));
+        public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting) => ForChildren(withChildren, p => p.Stop(false, stopBehavior));
+        public void Pause(bool withChildren = true) => ForChildren(withChildren, p => p.Pause(false));
         public void Clear(bool withChildren = true) { }
         private void ForChildren(bool withChildren, Action<ParticleSystem> a) { if (withChildren) foreach (var p in GetComponentsInChildren<ParticleSystem>()) if (p != this) a(p); }
     }
