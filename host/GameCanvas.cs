@@ -20,9 +20,9 @@ namespace Host
 			Image companionHealth = Obj("Companion Health Indicator", companion.transform, true).AddComponent<Image>();
 			GameObject fade = Obj("Death Fade", prefab.transform, true);
 			fade.AddComponent<Image>();
-			pause.Add<UIMovement>("closeOnStartup", true, "ignoreParentCalls", true);
-			companion.Add<UIMovement>("closeOnStartup", true, "ignoreParentCalls", true);
-			prefab.Add<UIMovement>("closeOnStartup", true);
+			Movement(pause, true, true);
+			Movement(companion, true, true);
+			Movement(prefab, true);
 			prefab.Add<GameUI>("mobilePauseButton", pause, "catHealthIndicatorsParent", health, "companionHealthIndicatorParent", companion,
 				"companionHealthIndicator", companionHealth, "healthIndicators", indicators,
 				"deathFade", fade.Add<UIMovement>("openAnimation", UIMovement.AnimationTypes.FadeIn, "closeAnimation", UIMovement.AnimationTypes.FadeOut, "closeOnStartup", true, "ignoreParentCalls", true),

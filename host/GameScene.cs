@@ -86,9 +86,9 @@ namespace Host
 			GameObject text = Obj("Text Effect", screen.transform, true), instruction = Obj("Continue Instruction", screen.transform, true);
 			instruction.AddComponent<Text>();
 			text.Add<MulticolorLerper>("image", text.Add<Image>(), "colors", new List<Color> { Color.red, Color.yellow, Color.green, Color.cyan, Color.magenta });
-			screen.Add<CommunityPackCompleteScreen>("uiMovement", screen.Add<UIMovement>("closeOnStartup", true), "textEffectUIMovement", text.Add<UIMovement>("closeOnStartup", true, "ignoreParentCalls", true),
+			screen.Add<CommunityPackCompleteScreen>("uiMovement", Movement(screen, true), "textEffectUIMovement", Movement(text, true, true),
 				"continueInstruction", instruction.Add<Language.UILanguageSetter>(), "audioSource", screen.Add<AudioSource>());
-			instruction.Add<UIMovement>("closeOnStartup", true, "ignoreParentCalls", true);
+			Movement(instruction, true, true);
 		}
 
 		static void Themes(Transform parent)

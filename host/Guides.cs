@@ -36,7 +36,7 @@ namespace Host
 			GameObject box = Obj("Story Box", canvas, true);
 			Obj("Background", box.transform, true).AddComponent<Image>();
 			StoryBoxWriter writer = Obj("Story Box Writer", box.transform, true).Add<StoryBoxWriter>("textField", Label("Text", box.transform));
-			box.Add<StoryBoxParent>("connectedStoryBoxWriter", writer, "uiMovement", box.Add<UIMovement>("closeOnStartup", true, "ignoreParentCalls", true));
+			box.Add<StoryBoxParent>("connectedStoryBoxWriter", writer, "uiMovement", Movement(box, true, true));
 		}
 
 		public static GameObject TutorialCanvas()

@@ -38,7 +38,7 @@ namespace Host
 			GameObject icon = Prefab("Performer Icon", true);
 			icon.Add<Image>();
 			box.Add<AudioSource>();
-			box.Add<UIMovement>("closeOnStartup", true);
+			Movement(box, true);
 			box.Add<Writer>("audioSource", box.GetComponent<AudioSource>(), "box", box.GetComponent<RectTransform>(),
 				"mobileBox", Obj("Mobile Text Box", canvas.transform, true).GetComponent<RectTransform>(), "textField", text,
 				"defaultFont", new Font(), "characterFont", new Font(), "performerIconPrefab", icon,

@@ -132,7 +132,7 @@ namespace Host
 			Button resume = PauseButton("Resume Button", "PAUSESCREEN_BUTTON_RESUME"), restart = PauseButton("Restart Button", "PAUSESCREEN_BUTTON_RESTART"),
 				exit = PauseButton("Pause Exit Button", "PAUSESCREEN_BUTTON_EXIT"), speedrunRestart = PauseButton("Restart Speedrun Button", "PAUSESCREEN_BUTTON_RESTARTSPEEDRUN"),
 				history = PauseButton("Text History Button", "PAUSESCREEN_BUTTON_HISTORY"), settings = PauseButton("Pause Settings Button", "SETTINGSSCREEN_TITLE");
-			pause.Add<UIMovement>("closeOnStartup", true, "ignoreParentCalls", true);
+			Movement(pause, true, true);
 			PauseScreen screen = pause.Add<PauseScreen>("roomInfo", texts[1], "restartButton", restart.transform, "continueButton", resume.transform,
 				"exitButton", exit.transform, "speedrunRestartButton", speedrunRestart.transform, "pauseScreenImages", images.ToArray(), "pauseScreenTexts", texts.ToArray(),
 				"settingsScreenPrefab", SettingsScreen(null), "historyScreenPrefab", Prophecies.TextHistoryScreen());
