@@ -53,7 +53,7 @@ namespace Host
 				prefab.tag = "Dash Target";
 				prefab.Add<SpriteRenderer>();
 				prefab.Add<CircleCollider2D>().isTrigger = true;
-				return PlayItem(prefab, prefab.Add<DashTarget>("lineRenderer", prefab.Add<LineRenderer>()));
+				return PlayItem(prefab, prefab.Add<DashTarget>("lineRenderer", Obj("Line", prefab.transform).Add<LineRenderer>()));
 			});
 			Register(16, () =>
 			{
@@ -108,7 +108,7 @@ namespace Host
 				scroll.Add<MeshRenderer>().sharedMaterial = new Material((Shader)null);
 				scroll.Add<ScrollTexture>();
 				return PlayItem(prefab, prefab.GetComponent<Shape>(), prefab.Add<HiddenPlatform>("polyCollider", prefab.GetComponent<PolygonCollider2D>(),
-					"edgeCollider", prefab.Add<EdgeCollider2D>(), "meshRenderer", prefab.Add<MeshRenderer>()));
+					"edgeCollider", prefab.Add<EdgeCollider2D>(), "meshRenderer", prefab.GetComponent<MeshRenderer>()));
 			});
 			Register(23, () => PlayButton("Button"));
 			Register(48, () => PlayButton("Prophecy Button"));
@@ -130,7 +130,7 @@ namespace Host
 				GameObject prefab = PlayShape("Tract", true, null);
 				GameObject guide = Obj("Editor Guide", prefab.transform);
 				MovingItemLine line = prefab.Add<MovingItemLine>("movementIndicatorPrefab", indicator, "playerLayerMask", CatLayers,
-					"playModeLineRenderer", prefab.GetComponent<LineRenderer>(), "editorGuideLineRenderer", guide.Add<LineRenderer>(), "editorGuideParticleSystem", GuideParticles());
+					"playModeLineRenderer", prefab.transform.Find("Line").GetComponent<LineRenderer>(), "editorGuideLineRenderer", guide.Add<LineRenderer>(), "editorGuideParticleSystem", GuideParticles());
 				return PlayItem(prefab, prefab.GetComponent<Shape>(), line);
 			});
 			Register(26, () =>
@@ -232,7 +232,7 @@ namespace Host
 			adder.Add<PointAdder>();
 			GameObject prefab = Prefab(name);
 			prefab.layer = 9;
-			LineRenderer line = prefab.Add<LineRenderer>();
+			LineRenderer line = Obj("Line", prefab.transform).Add<LineRenderer>();
 			if (lineMode)
 				prefab.Add<Shape>("lineMode", true, "edgeColliders", new[] { prefab.Add<EdgeCollider2D>() }, "lineRenderers", new[] { line },
 					"pointPrefab", point, "pointAdderPrefab", adder);
