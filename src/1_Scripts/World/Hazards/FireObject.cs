@@ -14,7 +14,7 @@ public class FireObject : MonoBehaviour {
 	public bool movementAllowed = true;
 
 	private void Start() {
-		PolyMap.MapManager.PolyMapLoadedAction += _ => { PlaceBackIntoPool(); };
+		PolyMap.MapManager.PolyMapLoadedAction += OnPolyMapLoaded;
 		RoomEditor.EditModeActivatedAction     += PlaceBackIntoPool;
 		PauseScreen.pauseScreenExitAction      += PlaceBackIntoPool;
 		PauseScreen.pauseScreenRestartAction   += PlaceBackIntoPool;
@@ -24,6 +24,7 @@ public class FireObject : MonoBehaviour {
 	}
 
 	private void OnDestroy() {
+		PolyMap.MapManager.PolyMapLoadedAction -= OnPolyMapLoaded;
 		RoomEditor.EditModeActivatedAction -= PlaceBackIntoPool;
 		PauseScreen.pauseScreenExitAction    -= PlaceBackIntoPool;
 		PauseScreen.pauseScreenRestartAction -= PlaceBackIntoPool;
@@ -100,6 +101,10 @@ public class FireObject : MonoBehaviour {
 
 			dead = true;
 		}
+	}
+
+	private void OnPolyMapLoaded<T>(T _) {
+		PlaceBackIntoPool();
 	}
 
 	private void PlaceBackIntoPool() {
