@@ -47,8 +47,9 @@ public class Grabber : MonoBehaviour {
 		itemCheckCooldown = Mathf.Clamp(itemCheckCooldown - Time.deltaTime, 0, itemCheckCooldownMax);
 
 		if (itemCheckCooldown <= 0) {
-			Physics2D.CircleCastNonAlloc(transform.position, range, Vector2.zero, itemCheckHits, 0, itemDetectionMask);
-			foreach (var hit in itemCheckHits) {
+			int hitCount = Physics2D.CircleCastNonAlloc(transform.position, range, Vector2.zero, itemCheckHits, 0, itemDetectionMask);
+			for (int h = 0; h < hitCount; h++) {
+				var hit = itemCheckHits[h];
 				if (!hit)
 					break;
 
