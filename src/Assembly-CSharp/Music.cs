@@ -103,6 +103,7 @@ public class Music : MonoBehaviour
         queue.Clear();
 
         audioSource.clip = null;
+        switching = false;
     }
 
     private IEnumerator SwitchToNextTrackInQueue()
