@@ -94,7 +94,7 @@ public class ProgressionArrayGenerator : MonoBehaviour
                         RoomSettings.Settings roomSettings = JsonUtility.FromJson<RoomSettings.Settings>(File.ReadAllText(roomSettingsFilePath));
                         if (roomSettings.roomGUID == lastRoomGUID)
                         {
-                            polymapFilePath = Path.Combine(path, dir, roomSettings.roomName, "polymap.data");
+                            polymapFilePath = Path.Combine(dir, roomSettings.roomName, "polymap.data");
                             break;
                         }
                     }
@@ -143,7 +143,7 @@ public class ProgressionArrayGenerator : MonoBehaviour
                         WorldSettings.Settings founCommunityWorldSettings = JsonUtility.FromJson<WorldSettings.Settings>(File.ReadAllText(Path.Combine(Application.persistentDataPath, "Custom", path, worldName, "settings.data")));
                         if (progressionArray.Contains(founCommunityWorldSettings.worldGUID))
                         {
-                            break;
+                            continue;
                         }
                         foundWorldGUID = founCommunityWorldSettings.worldGUID;
                         foundWorldName = founCommunityWorldSettings.worldName;
@@ -171,7 +171,7 @@ public class ProgressionArrayGenerator : MonoBehaviour
                                 }
                             }
                         }
-                        break;
+                        if (foundRoom) break;
                     }
                 }
 
@@ -210,7 +210,7 @@ public class ProgressionArrayGenerator : MonoBehaviour
                             WorldSettings.Settings roomSettings = JsonUtility.FromJson<WorldSettings.Settings>(File.ReadAllText(Path.Combine(path, worldName, "settings.data")));
                             if (progressionArray.Contains(roomSettings.worldGUID))
                             {
-                                break;
+                                continue;
                             }
                             foundWorldGUID = roomSettings.worldGUID;
                             foundWorldName = roomSettings.worldName;
@@ -237,7 +237,7 @@ public class ProgressionArrayGenerator : MonoBehaviour
                                     }
                                 }
                             }
-                            break;
+                            if (foundRoom) break;
                         }
                     }
                 }
@@ -259,8 +259,10 @@ public class ProgressionArrayGenerator : MonoBehaviour
                     directories = Directory.GetDirectories(roomFolder);
                     foreach (string dir in directories)
                     {
+                        if (!File.Exists(Path.Combine(dir, "settings.data")))
+                            continue;
                         RoomSettings.Settings room = JsonUtility.FromJson<RoomSettings.Settings>(File.ReadAllText(Path.Combine(dir, "settings.data")));
-                        if (room.roomGUID == foundWorldSettings.roomProgression[foundWorldSettings.roomProgression.Count - 1])
+                        if (foundWorldSettings.roomProgression.Count > 0 && room.roomGUID == foundWorldSettings.roomProgression[foundWorldSettings.roomProgression.Count - 1])
                         {
                             roomName = room.roomName;
                             break;
