@@ -44,7 +44,7 @@ public class ProgressionSystem : MonoBehaviour
 
     public static bool CheckIfOfficialRoomLocked(string worldGUID, int roomIndex)
     {
-        try { return CheckIfOfficialRoomLocked(Instance.officialWorldGUIDS.IndexOf(worldGUID), roomIndex); }
+        try { return CheckIfOfficialRoomLocked(Instance.officialWorldGUIDS.IndexOf(worldGUID) + 1, roomIndex); }
         catch { return false; }
     }
 
