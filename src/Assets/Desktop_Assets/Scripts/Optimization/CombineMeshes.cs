@@ -20,13 +20,14 @@ public class CombineMeshes : MonoBehaviour
         CombineInstance[] combine = new CombineInstance[filters.Length - 1];
 
         int i = 0;
-        for (int f = 0; f < filters.Length - 1; f++)
+        for (int f = 1; f < filters.Length; f++)
         {
             if (filters[f].sharedMesh == null) continue;
             combine[i].mesh = filters[f].sharedMesh;
             combine[i++].transform = filters[f].transform.localToWorldMatrix;
             filters[f].GetComponent<Renderer>().enabled = false;
         }
+        System.Array.Resize(ref combine, i);
         GetComponent<MeshFilter>().mesh = new Mesh();
         GetComponent<MeshFilter>().mesh.CombineMeshes(combine);
         GetComponent<Renderer>().material = filters[1].GetComponent<Renderer>().sharedMaterial;
