@@ -53,7 +53,7 @@ public class MulticolorLerper : MonoBehaviour
 
         if (!CanChangeColor()) return;
 
-        currentTime = Mathf.Clamp01(currentTime + Time.deltaTime);
+        currentTime += Time.deltaTime;
 
         if (sprite)
         {
