@@ -79,8 +79,10 @@ public class ObjectPools : MonoBehaviour
         }
 
         GameObject g0 = Instantiate(pools[poolName][0], spawnPosition, pools[poolName][0].transform.rotation);
-        g0.SetActive(true);
         ResetGameObject(g0, pools[poolName]); // Update the object
+        g0.transform.SetParent(null, true); // Reparent
+        g0.transform.position = spawnPosition; // Set spawn pos
+        g0.SetActive(true);
         return g0;
     }
 
