@@ -37,6 +37,7 @@ namespace Cat
 
         void Start()
         {
+            OnDisable();
             OnEnable();
         }
 
