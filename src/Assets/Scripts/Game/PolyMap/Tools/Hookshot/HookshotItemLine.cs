@@ -263,7 +263,7 @@ public class HookshotItemLine : MonoBehaviour {
 
         if (returnToStartPosition && speed == movementSpeed) {
             yield return new WaitForSeconds(returnWaitTime);
-            StartCoroutine(MoveItemAsNearAsPossibleToPosition(startPosition, movementSpeed / 15));
+            StartCoroutine(MoveItemAsNearAsPossibleToPosition(transform.InverseTransformVector(startPosition), movementSpeed / 15));
         }
 
         movementIndicatorAudioSource.pitch = 2;
