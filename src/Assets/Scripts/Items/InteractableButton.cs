@@ -102,6 +102,11 @@ public class InteractableButton : MonoBehaviour {
 			if (connectionIndicationLineRenderer.enabled) {
 				if (!cachedItemForIndicator || cachedItemForIndicator.data.guid != connectedItemGUID) {
 					cachedItemForIndicator = ItemManager.GetItemWithGUID(connectedItemGUID);
+					if (!cachedItemForIndicator) {
+						connectionIndicationLineRenderer.enabled = false;
+						cachedShapeForIndicator = null;
+						return;
+					}
 					cachedShapeForIndicator = cachedItemForIndicator.GetComponent<Shape>();
 				}
 				
@@ -259,6 +264,9 @@ public class InteractableButton : MonoBehaviour {
 
 		// Update the active item's position & rotation
 		Item connectedItem = ItemManager.GetItemWithGUID(connectedItemGUID);
+		if (!connectedItem) {
+			return;
+		}
 		activeItem.transform.position = connectedItem.transform.position;
 		activeItem.transform.rotation = connectedItem.transform.rotation;
 		
