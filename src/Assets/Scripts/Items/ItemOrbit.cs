@@ -45,7 +45,9 @@ public class ItemOrbit : MonoBehaviour {
 		RoomEditor.EditModeActivatedAction += GetItemsFromGUIDs;
 		UndoManager.UndidItemMoveAction += RepositionOrbitingItems;
 		lastPosition = transform.position;
-		
+		if (started) {
+			GetItemsFromGUIDs();
+		}
 	}
 
 	private void OnDisable() {
@@ -62,7 +64,9 @@ public class ItemOrbit : MonoBehaviour {
 		RoomEditor.PlayModeActivatedAction -= GetItemsFromGUIDs;
 		RoomEditor.EditModeActivatedAction -= GetItemsFromGUIDs;
 		UndoManager.UndidItemMoveAction -= RepositionOrbitingItems;
+		List<string> savedGUIDs = new List<string>(orbitingItemGUIDs);
 		RemoveAllItems(false);
+		orbitingItemGUIDs.AddRange(savedGUIDs);
 	}
 
 	private void OnMapLoaded(string _) {
@@ -73,7 +77,10 @@ public class ItemOrbit : MonoBehaviour {
 		HideDragGuide();
 	}
 
+	private bool started;
+
 	private void Start() {
+		started = true;
 		GetItemsFromGUIDs();
 	}
 
@@ -178,6 +185,8 @@ public class ItemOrbit : MonoBehaviour {
 		for (int i = 0; i < orbitingItems.Count; i++) {
 			if (orbitingItems[i]) {
 				lineRenderers.Add(Instantiate(lineRendererPrefab, transform.position, Quaternion.identity, transform).GetComponent<LineRenderer>());
+			} else {
+				lineRenderers.Add(null);
 			}
 		}
 	}
@@ -187,7 +196,10 @@ public class ItemOrbit : MonoBehaviour {
 			if (!orbitingItems[i]) {
 				orbitingItems.RemoveAt(i);
 				orbitingItemGUIDs.RemoveAt(i);
-				Destroy(lineRenderers[i]);
+				if (lineRenderers[i]) {
+					Destroy(lineRenderers[i].gameObject);
+				}
+				lineRenderers.RemoveAt(i);
 				// Redo the whole loop just in case there's more than one item without an associated GameObject
 				UpdateState();
 				return;
