@@ -253,6 +253,9 @@ public class CommunityLevelSelect : MonoBehaviour
 
                     string properRoomFolderName = roomFolders[roomFoldersIndex];
 
+                    roomCount++;
+                    roomCountAll++;
+
                     bool isRoomLocked = ProgressionSystem.CheckIfCommunityRoomLocked(previousWorldGUID, previousWorldRoomCount, worldSettings.worldGUID, roomFoldersIndex + 1);
 
                     GameObject button = PlaceButton(Path.Combine(pathToWorldPack, worldDirectoryName, properRoomFolderName), roomFoldersIndex + 1, roomPosition, worldTitle, isRoomLocked);
