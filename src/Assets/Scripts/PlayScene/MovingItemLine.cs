@@ -45,9 +45,9 @@ public class MovingItemLine : MonoBehaviour
     {
         playerCollided = false;
 
-        MapManager.PolyMapLoadedAction += (_) => { UpdateMoveableItem(); };
-        MapManager.PolyMapLoadedToEditorAction += (_) => { UpdateMoveableItem(); };
-        LevelSelect.LoadLevelAction += (_) => { UpdateMoveableItem(); };
+        MapManager.PolyMapLoadedAction += OnMapOrLevelLoaded;
+        MapManager.PolyMapLoadedToEditorAction += OnMapOrLevelLoaded;
+        LevelSelect.LoadLevelAction += OnMapOrLevelLoaded;
         ItemManager.ItemsMoveStartAction += ShowDragGuide;
         ItemManager.ItemsMoveEndAction += HideDragGuide;
         RoomEditor.PlayModeActivatedAction += HideDragGuide;
@@ -67,9 +67,9 @@ public class MovingItemLine : MonoBehaviour
     {
         playerCollided = false;
 
-        MapManager.PolyMapLoadedAction -= (_) => { UpdateMoveableItem(); };
-        MapManager.PolyMapLoadedToEditorAction -= (_) => { UpdateMoveableItem(); };
-        LevelSelect.LoadLevelAction -= (_) => { UpdateMoveableItem(); };
+        MapManager.PolyMapLoadedAction -= OnMapOrLevelLoaded;
+        MapManager.PolyMapLoadedToEditorAction -= OnMapOrLevelLoaded;
+        LevelSelect.LoadLevelAction -= OnMapOrLevelLoaded;
         ItemManager.ItemsMoveStartAction -= ShowDragGuide;
         ItemManager.ItemsMoveEndAction -= HideDragGuide;
         RoomEditor.PlayModeActivatedAction -= HideDragGuide;
@@ -122,6 +122,10 @@ public class MovingItemLine : MonoBehaviour
 
     void OnItemDuplicate(Item newItem)
     {
+        if (!currentMoveableItem)
+        {
+            return;
+        }
         Item duplicate_item = ItemManager.DuplicateItem(currentMoveableItem.GetComponent<Item>());
 
         newItem.GetComponent<MovingItemLine>().moveableItemGUID = duplicate_item.data.guid;
@@ -187,6 +191,11 @@ public class MovingItemLine : MonoBehaviour
     void UpdateMoveableItem()
     {
         UpdateMoveableItem(false);
+    }
+
+    void OnMapOrLevelLoaded<T>(T _)
+    {
+        UpdateMoveableItem();
     }
 
     void UpdateMoveableItem(bool removeCurrent)
