@@ -25,7 +25,21 @@ namespace StoryBox {
             RoomEditor.PlayModeActivatedAction += CloseUI;
         }
 
+        void OnDestroy() {
+            if (connectedStoryBoxWriter) {
+                RoomEditor.EditModeActivatedAction -= connectedStoryBoxWriter.StopWriting;
+                RoomEditor.PlayModeActivatedAction -= connectedStoryBoxWriter.StopWriting;
+            }
+
+            RoomEditor.EditModeActivatedAction -= StopAllCoroutines;
+            RoomEditor.PlayModeActivatedAction -= StopAllCoroutines;
+
+            RoomEditor.EditModeActivatedAction -= CloseUI;
+            RoomEditor.PlayModeActivatedAction -= CloseUI;
+        }
+
         Coroutine closeCoroutine;
+        bool closeRestoresControl;
         public void WriteTexts(List<string> texts, bool disablePlayerControl) {
             if (disablePlayerControl) {
                 GameObject.Find("Cat").GetComponent<Cat.CatControls>().AllowControl = false;
@@ -38,8 +52,10 @@ namespace StoryBox {
             if(closeCoroutine != null) {
                 StopCoroutine(closeCoroutine);
                 closeCoroutine = null;
+                disablePlayerControl |= closeRestoresControl;
             }
 
+            closeRestoresControl = disablePlayerControl;
             closeCoroutine = StartCoroutine(CloseWhenQueueReachesZero(disablePlayerControl));
         }
 
@@ -54,6 +70,7 @@ namespace StoryBox {
             if (playerControlDisabled) {
                 GameObject.Find("Cat").GetComponent<Cat.CatControls>().AllowControl = true;
             }
+            closeRestoresControl = false;
             CloseUI();
         }
     }
