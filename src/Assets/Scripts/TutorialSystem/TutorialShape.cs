@@ -143,7 +143,7 @@ namespace TutorialSystem
                 c.gameObject.name == "Pipe Cat Representation(Clone)")
             {
             } else
-            if ((c.gameObject.tag != "Player" && c.gameObject.name != "Companion(Clone)") ||
+            if ((c.gameObject.tag != "Player" && c.gameObject.name != "Companion") ||
                 (c.gameObject.tag == "Player" && c.gameObject.name != "Cat Part 0"))
             {
                 if (c.gameObject.name != "Cat Ice Block(Clone)")
@@ -163,7 +163,13 @@ namespace TutorialSystem
         {
             Player player0 = ReInput.players.GetPlayer(0);
 
-            Controller c = player0.controllers.GetLastActiveController();
+            Controller lastActiveController = player0.controllers.GetLastActiveController();
+            // With no active controller yet, treat it as a joystick so the default glyphs are used.
+            var c = new
+            {
+                type = lastActiveController != null ? lastActiveController.type : ControllerType.Joystick,
+                hardwareTypeGuid = lastActiveController != null ? lastActiveController.hardwareTypeGuid : System.Guid.Empty
+            };
 
             string guidString = "";
 
