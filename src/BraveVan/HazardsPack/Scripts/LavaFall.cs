@@ -19,9 +19,18 @@ public class LavaFall : MonoBehaviour
     [SerializeField] Transform holeSpriteTransform;
     Vector3 holeSpriteTargetScale;
 
+    bool started;
+
     void Start()
     {
+        started = true;
         StartCoroutine(SpawnCycle());
+    }
+
+    void OnEnable()
+    {
+        if (started)
+            StartCoroutine(SpawnCycle());
     }
 
     void Update()
