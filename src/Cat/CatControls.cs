@@ -67,7 +67,10 @@ namespace Cat
                     ActionUp();
                     DeactivateCompanion(true);
                     ReleaseLight();
-                    DeactivateIce();
+                    if (iceActive)
+                    {
+                        DeactivateIce();
+                    }
                 }
             }
         }
@@ -1643,7 +1646,7 @@ namespace Cat
                 {
                     try
                     {
-                        Vector3 pos = Vector3.Lerp(startingPositions[j], endPosition + startCenterPosition - startingPositions[j], i);
+                        Vector3 pos = Vector3.Lerp(startingPositions[j], endPosition - startCenterPosition + startingPositions[j], i);
                         
                         partTransforms[j].position = pos;
                     }
@@ -1690,7 +1693,10 @@ namespace Cat
             // Reset gravity scale of parts
             for (int i = 0; i < partRigidbodies.Count; i++)
             {
-                partRigidbodies[i].gravityScale = normalStateConfiguration.gravity;
+                if (partRigidbodies[i])
+                {
+                    partRigidbodies[i].gravityScale = normalStateConfiguration.gravity;
+                }
             }
 
             oneShotAudioSource.pitch = 1f;
