@@ -52,7 +52,7 @@ namespace ChallengeSystem
         public void OnRestart()
         {
             playerHitByProjectileTypeMultipleTimes = false;
-
+            hitProjectiles.Clear();
         }
 
         void OnDoorActivate()
