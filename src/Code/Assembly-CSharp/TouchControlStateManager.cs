@@ -59,7 +59,7 @@ public class TouchControlStateManager : MonoBehaviour, IPointerEnterHandler {
 
         // Check if our touch still exists
         try {
-            touch = Input.GetTouch(touch.fingerId);
+            touch = GetTouchByFingerId(touch.fingerId);
         }
         catch (System.ArgumentException) {
             Deactivate();
@@ -90,7 +90,7 @@ public class TouchControlStateManager : MonoBehaviour, IPointerEnterHandler {
 
         // Check if our pointer still exists
         try {
-            touch = Input.GetTouch(eventData.pointerId);
+            touch = GetTouchByFingerId(eventData.pointerId);
         }
         catch (System.ArgumentException) {
             return;
@@ -114,6 +114,14 @@ public class TouchControlStateManager : MonoBehaviour, IPointerEnterHandler {
     }
     public void Deactivate () {
         active = false;
+    }
+
+    // Find the current touch for a finger id
+    private static Touch GetTouchByFingerId (int fingerId) {
+        foreach (Touch t in Input.touches) {
+            if (t.fingerId == fingerId) return t;
+        }
+        throw new System.ArgumentException("No touch with finger id " + fingerId);
     }
 
 }
