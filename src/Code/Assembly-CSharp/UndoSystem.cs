@@ -73,6 +73,7 @@ namespace UndoSystem
             queuedMoveAction = null;
             queuedEditAction = null;
             IgnoreNextActionRecord = false;
+            queueUndoWithNext = false;
         }
 
         public void HandleItemDeletion (Item item)
@@ -92,6 +93,7 @@ namespace UndoSystem
             //  This tells the undo manager to undo this action AND the one that follows
             // In other words, if this step is an item delete that has a queueUndoWithNext of true, the step infront will also undo THIS step
             //  This is because queueUndoWithNext is saved at the time the action was recorded! Not at the time the action is to be undone
+            queueUndoWithNext = false;
             if (item.data.id == 25) { // Tract
                 queueUndoWithNext = item.GetComponent<MovingItemLine>().currentMoveableItem;
             }
