@@ -42,7 +42,7 @@ public class DataEditor : MonoBehaviour
             {
                 if (!EventSystem.current.IsPointerOverGameObject(Input.GetTouch(0).fingerId))
                 {
-                    if (!touchMoved)
+                    if (!touchMoved || Input.GetTouch(0).phase == TouchPhase.Began)
                     {
                         touchMoved = Input.GetTouch(0).phase == TouchPhase.Moved && Vector2.Distance(Input.GetTouch(0).position, PolyHelper.pointerPositionLastPointerDown) > 5f;
                     }
@@ -300,7 +300,7 @@ public class DataEditor : MonoBehaviour
         else
         {
             Destroy(editorPanels[insertTo].gameObject);
-            editorPanels.Insert(insertTo, content.parent.parent.parent.GetComponent<RectTransform>());
+            editorPanels[insertTo] = content.parent.parent.parent.GetComponent<RectTransform>();
         }
     }
 
@@ -810,7 +810,7 @@ public class DataEditor : MonoBehaviour
         {
             return;
         }
-        for (int i = 0; i < instance.editorPanels.Count; i++)
+        for (int i = instance.editorPanels.Count - 1; i >= 0; i--)
         {
             if (!instance.editorPanels[i])
             {
