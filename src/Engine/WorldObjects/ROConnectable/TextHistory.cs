@@ -63,5 +63,6 @@ public class TextHistory : MonoBehaviour
     private static void ResetHistory()
     {
         History = new List<string>();
+        CurrentProphets.Clear();
     }
 }
