@@ -61,6 +61,6 @@ public class TutorialCanvasVisual : MonoBehaviour
 
     private void MoveVisual()
     {
-        visual.anchoredPosition = Vector3.LerpUnclamped(Vector3.zero, endPosition, animationCurve.Evaluate(progress));
+        visual.anchoredPosition = Vector3.LerpUnclamped(startPosition, endPosition, animationCurve.Evaluate(progress));
     }
 }
