@@ -100,11 +100,6 @@ public class ThrowableItem : MonoBehaviour
 		audioSource = GetComponent<AudioSource>();
 		startColor = spriteRenderer.material.color;
 
-		MapManager.PolyMapAboutToBeSavedAction += DestroyCreatedItem;
-
-		GetComponentInParent<Item>().ItemDraggedOnTopAction += OnItemOver;
-
-		GetComponentInParent<Item>().ItemDataChangedAction += UpdateTransformItemString;
 		UpdateTransformItemName();
 
 		InvokeRepeating("WallCheck", 0.1f, 0.1f);
@@ -129,12 +124,16 @@ public class ThrowableItem : MonoBehaviour
 		ItemManager.ItemsMoveStartAction += ShowDragGuide;
 		ItemManager.ItemsMoveEndAction += OnItemsMoveEnd;
 		RoomEditor.PlayModeActivatedAction += HideDragGuide;
+
+		MapManager.PolyMapAboutToBeSavedAction += DestroyCreatedItem;
+
+		GetComponentInParent<Item>().ItemDraggedOnTopAction += OnItemOver;
+
+		GetComponentInParent<Item>().ItemDataChangedAction += UpdateTransformItemString;
 	}
 
 	private void OnDisable()
 	{
-		DestroyCreatedItem();
-
 		MapManager.PolyMapAboutToBeSavedAction -= DestroyCreatedItem;
 
 		ItemManager.ItemsMoveStartAction -= ShowDragGuide;
@@ -417,7 +416,7 @@ public class ThrowableItem : MonoBehaviour
 
 	private void DestroyCreatedItem()
 	{
-		Destroy(createdItem?.gameObject);
+		if (createdItem) Destroy(createdItem.gameObject);
 	}
 
 	#endregion
