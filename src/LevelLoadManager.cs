@@ -32,7 +32,8 @@ public class LevelLoadManager : MonoBehaviour
 
             if (directory.Contains(Application.temporaryCachePath.Substring(1)))
             {
-                MapManager.PolyMapProjectFolder = directory;
+                fullName = Path.Combine(Path.DirectorySeparatorChar.ToString(), fullName);
+                MapManager.PolyMapProjectFolder = Path.Combine(Path.DirectorySeparatorChar.ToString(), directory);
             }
             else
             {
