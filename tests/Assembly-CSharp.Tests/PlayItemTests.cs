@@ -198,8 +198,9 @@ namespace Tests
 			Assert.Equal(Vector3.one, crate.localScale);
 			crate.SendMessage("OnCollisionEnter2D", new Collision2D { collider = HazardTests.CatCollider, relativeVelocity = new Vector2(0, -6) });
 			EngineHost.Step(1);
-			Assert.Equal(new Vector3(0, 0, 1), crate.localScale);
-			EngineHost.RunSeconds(4.8f);
+			EngineHost.RunSeconds(2.5f);
+			Assert.InRange(crate.localScale.x, 0.4f, 0.6f);
+			EngineHost.RunSeconds(2.3f);
 			Assert.True(crate);
 			EngineHost.RunSeconds(0.3f);
 			Assert.False(crate);

@@ -43,9 +43,10 @@ public class BreakableItem : MonoBehaviour
 			Debug.LogWarning("No SpriteRenderer found in child component. Not fading color.");
 		}
 		
+		var originalScale = transform.localScale;
 		for(float i = 0; i < 1; i += 0.2f * Time.deltaTime)
 		{
-			var localScale = new Vector3(transform.localScale.x * -i * 1f, transform.localScale.y * -i * 1f, 1f);
+			var localScale = new Vector3(originalScale.x * (1f - i), originalScale.y * (1f - i), 1f);
 			transform.localScale = localScale;
 			if(sr)
 			{
