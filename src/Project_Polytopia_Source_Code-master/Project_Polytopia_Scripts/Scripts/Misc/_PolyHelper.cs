@@ -276,12 +276,11 @@ namespace PolyMap
             {
                 if (component)
                 {
-                    if (component.GetType() == typeof(Collider))
+                    if (component is Collider)
                     {
                         (component as Collider).enabled = setTo;
                     }
-
-                    if (component.GetType() == typeof(Collider2D))
+                    else if (component.GetType() == typeof(Collider2D))
                     {
                         (component as Collider2D).enabled = setTo;
                     }
@@ -510,7 +509,7 @@ namespace PolyMap
                         }
                     }
 
-                    if (endIndex == (jsonString.Length - 1) && jsonString[startIndex - 1] == ',')
+                    if (jsonString[endIndex] == '}' && jsonString[startIndex - 1] == ',')
                     {
                         startIndex--;
                     }
