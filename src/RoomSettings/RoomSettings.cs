@@ -139,6 +139,7 @@ namespace RSSystem
             if (!File.Exists(path))
             {
                 CurrentRoomSettings = new Settings();
+                RoomSettingsUI.UpdateDataToUI();
                 SaveSettingsToFile();
             }
             else
