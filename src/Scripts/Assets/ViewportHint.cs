@@ -173,6 +173,11 @@ public class ViewportHint : MonoBehaviour
                 {
                     //Cache the Item and Shape to visualize
                     cachedItemForIndicator = ItemManager.GetItemWithGUID(itemToHintAtGUID);
+                    if (!cachedItemForIndicator)
+                    {
+                        connectionIndicationLineRenderer.enabled = false;
+                        return;
+                    }
                     cachedShapeForIndicator = cachedItemForIndicator.GetComponent<Shape>();
                 }
 
