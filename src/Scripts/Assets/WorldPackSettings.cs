@@ -168,7 +168,7 @@ public class WorldPackSettings : MonoBehaviour
             }
 
             //If there's no starting room or the starting room is invalid...
-            if (currentWorldPackSettings.startingWorld == string.Empty || worldPackCouldNotBeFound == true)
+            if (string.IsNullOrEmpty(currentWorldPackSettings.startingWorld) || worldPackCouldNotBeFound == true)
             {
                 string[] fileLocations = Directory.GetDirectories(new DirectoryInfo(MapManager.PolyMapProjectFolder).Parent.ToString());
                 //Search through all world directories in this world pack...
