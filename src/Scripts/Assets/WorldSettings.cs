@@ -67,7 +67,7 @@ public static class WorldSettings
 
         //If we're saving a world with an empty starting room somehow encoded into it, find the first room directory with settings to start us off and save that.
 
-        if (currentWorldSettings.startingRoom == string.Empty)
+        if (string.IsNullOrEmpty(currentWorldSettings.startingRoom))
         {
             string currentlyLoadedWorldDirectory = MapManager.PolyMapProjectFolder;
 
