@@ -82,6 +82,8 @@ namespace PolyMap
 
 		private void OnDestroy()
 		{
+			if (instance != this) return;
+
 			AllowEditing = false;
 			AllowSelecting = false;
 
@@ -183,6 +185,8 @@ namespace PolyMap
 					}
 
 					ItemsMoveEndAction?.Invoke(SelectedItems.ToArray());
+
+					moving = false;
 				}
 
 				if (itemInFront && !PointOrPointAdderInFrontOfPointer())
@@ -1141,6 +1145,16 @@ namespace PolyMap
 				Debug.LogError($"[PolyMap] Could not create item. Cleaning up remnants of said item. Error: {ex}");
 
 				Destroy(newItem.gameObject);
+
+				if (Items.Remove(newItem))
+				{
+					CombinedItemCost -= PolyHelper.GetCostOfItem(id);
+				}
+
+				if (newItem.clipCheck)
+				{
+					clipChecks.Remove(newItem.clipCheck);
+				}
 			}
 			
 			UpdateClipIndicatorMesh();
