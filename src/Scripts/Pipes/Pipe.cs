@@ -149,9 +149,9 @@ namespace PipeSystem
 
         private void OnDisable()
         {
-            for (int i = 0; i < pipeObjects.Count; i++)
+            foreach (PipeObject pipeObject in pipeObjects.ToArray())
             {
-                ExitPipe(pipeObjects[i], true);
+                ExitPipe(pipeObject, true);
             }
 
             pipeObjectsToExit.Clear();
@@ -165,6 +165,7 @@ namespace PipeSystem
             if (flashCoroutine != null)
             {
                 StopCoroutine(flashCoroutine);
+                flashCoroutine = null;
             }
             
 
@@ -517,6 +518,13 @@ namespace PipeSystem
                 {
                     Used = true;
                 }
+            }
+
+            if (!isActiveAndEnabled)
+            {
+                pipeObject.animationFinished = true;
+                ExitPipeFinal(pipeObject, spawnActualGameObject, (direction * 1000f).normalized, junctionCheck, exitingToJunction, pipeCheck, exitingToPipe, pipeObject.representation ? pipeObject.representation.transform.position : pipeObject.actualGameObject.transform.position);
+                return;
             }
 
             StartCoroutine(ExitPipeCoroutine(pipeObject, spawnActualGameObject, (direction * 1000f).normalized, junctionCheck, exitingToJunction, pipeCheck, exitingToPipe));
@@ -1077,7 +1085,8 @@ namespace PipeSystem
             if (flashCoroutine != null)
             {
                 StopCoroutine(flashCoroutine);
-                flashCooldown = 0f;
+                flashCoroutine = null;
+                currentFlashCooldown = 0f;
             }
         }
 
