@@ -158,6 +158,10 @@ namespace ProphecySystem
 
 		private void UpdateFace(FaceType faceType, ExpressionManager expressionManager)
 		{
+			if (expressionManager == null)
+			{
+				return;
+			}
 			switch (faceType)
 			{
 			default:
