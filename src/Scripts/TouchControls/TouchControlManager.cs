@@ -315,6 +315,8 @@ public class TouchControlManager : MonoBehaviour
 		{
 			touchControlMovers[i].transform.position = oldPositionHolder.positions[i];
 		}
+		SaveTouchControlPositions();
+		File.Delete(path);
 	}
 
 	public void SaveTouchControlPositions()
