@@ -62,7 +62,7 @@ namespace PipeSystem
                     }
                     else
                     {
-                        for (int j = 0; j < 3; j++)
+                        for (int j = 0; j < 4; j++)
                         {
                             if (connectedPipeEndPoints[j] != null)
                             {
@@ -130,6 +130,8 @@ namespace PipeSystem
 
             for (int i = 0; i < 4; i++)
             {
+                connectedPipeEndPoints[i] = null;
+
                 if (hits[i] && hits[i].transform.GetComponent<PipeEndPoint>())
                 {
                     connectedPipeEndPoints[i] = hits[i].transform.GetComponent<PipeEndPoint>();
