@@ -76,6 +76,7 @@ public class FallingBlock : MonoBehaviour
 	{
 		startingPosition = transform.position;
 
+		StopAllCoroutines();
 		StartCoroutine(Fall());
 
 		switch (fallingDirection)
