@@ -26,17 +26,21 @@ public class HiddenPlatform : MonoBehaviour {
 
 	private void OnEnable() {
 		GetComponent<Item>().ItemDataChangedAction += SetHiddenState;
-		MapManager.PolyMapLoadedAction             += (_) => { SetHiddenState(); };
-		MapManager.PolyMapLoadedToEditorAction     += (_) => { SetHiddenState(); };
+		MapManager.PolyMapLoadedAction             += OnMapLoaded;
+		MapManager.PolyMapLoadedToEditorAction     += OnMapLoaded;
 		RoomEditor.PlayModeActivatedAction += SetHiddenState;
 		SetHiddenState();
 	}
 
 	private void OnDisable() {
 		GetComponent<Item>().ItemDataChangedAction -= SetHiddenState;
-		MapManager.PolyMapLoadedAction             -= (_) => { SetHiddenState(); };
-		MapManager.PolyMapLoadedToEditorAction     -= (_) => { SetHiddenState(); };
+		MapManager.PolyMapLoadedAction             -= OnMapLoaded;
+		MapManager.PolyMapLoadedToEditorAction     -= OnMapLoaded;
 		RoomEditor.PlayModeActivatedAction -= SetHiddenState;
+	}
+
+	private void OnMapLoaded(string _) {
+		SetHiddenState();
 	}
 
 	private void SetHiddenState() {

@@ -8,28 +8,21 @@ public class MovingItemLineMovementIndicator : MonoBehaviour
     void Start()
     {
         RSSystem.RoomSettings.RoomSettingsLoadedAction += UpdateColor;
-        PolyMap.MapManager.PolyMapLoadedAction += (_) => 
-        {
-            UpdateColor();
-        };
-        PolyMap.MapManager.PolyMapLoadedToEditorAction += (_) => 
-        {
-            UpdateColor();
-        };
+        PolyMap.MapManager.PolyMapLoadedAction += OnMapLoaded;
+        PolyMap.MapManager.PolyMapLoadedToEditorAction += OnMapLoaded;
         UpdateColor();
     }
 
     void OnDestroy()
     {
         RSSystem.RoomSettings.RoomSettingsLoadedAction -= UpdateColor;
-        PolyMap.MapManager.PolyMapLoadedAction -= (_) => 
-        {
-            UpdateColor();
-        };
-        PolyMap.MapManager.PolyMapLoadedToEditorAction -= (_) => 
-        {
-            UpdateColor();
-        };
+        PolyMap.MapManager.PolyMapLoadedAction -= OnMapLoaded;
+        PolyMap.MapManager.PolyMapLoadedToEditorAction -= OnMapLoaded;
+    }
+
+    void OnMapLoaded(string _)
+    {
+        UpdateColor();
     }
 
     private void UpdateColor()

@@ -42,10 +42,7 @@ public class Projectile : MonoBehaviour
 
         catPartManager = GameObject.Find("Cat").GetComponent<CatPartManager>();
 
-        PolyMap.MapManager.PolyMapLoadedAction += (_) => 
-        {
-            Remove();
-        };
+        PolyMap.MapManager.PolyMapLoadedAction += OnMapLoaded;
         RoomEditor.EditModeActivatedAction += Remove;
         PauseScreen.pauseScreenExitAction += Remove;
     }
@@ -65,10 +62,7 @@ public class Projectile : MonoBehaviour
 
     void OnDestroy()
     {
-        PolyMap.MapManager.PolyMapLoadedAction -= (_) => 
-        {
-            Remove();
-        };
+        PolyMap.MapManager.PolyMapLoadedAction -= OnMapLoaded;
         RoomEditor.EditModeActivatedAction -= Remove;
         PauseScreen.pauseScreenExitAction -= Remove;
 
@@ -252,6 +246,11 @@ public class Projectile : MonoBehaviour
             rigidbody2D.simulated = true;
         }
         ObjectPools.PlaceGameObjectIntoPool(gameObject, gameObject.name);
+    }
+
+    void OnMapLoaded(string _)
+    {
+        Remove();
     }
 
     void Remove()

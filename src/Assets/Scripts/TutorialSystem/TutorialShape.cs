@@ -35,8 +35,8 @@ namespace TutorialSystem
         {
             GetComponent<PolyMap.Item>().ItemDataChangedAction += ConvertActionsToStringList;
             PolyMap.MapManager.PolyMapAboutToBeSavedAction += ConvertActionsToStringList;
-            PolyMap.MapManager.PolyMapLoadedAction += (_) => { ConvertStringListToActions(false); };
-            PolyMap.MapManager.PolyMapLoadedToEditorAction += (_) => { ConvertStringListToActions(false); };
+            PolyMap.MapManager.PolyMapLoadedAction += OnMapLoaded;
+            PolyMap.MapManager.PolyMapLoadedToEditorAction += OnMapLoaded;
             ConvertStringListToActions(false);
         }
 
@@ -44,10 +44,15 @@ namespace TutorialSystem
         {
             GetComponent<PolyMap.Item>().ItemDataChangedAction -= ConvertActionsToStringList;
             PolyMap.MapManager.PolyMapAboutToBeSavedAction -= ConvertActionsToStringList;
-            PolyMap.MapManager.PolyMapLoadedAction -= (_) => { ConvertStringListToActions(false); };
-            PolyMap.MapManager.PolyMapLoadedToEditorAction -= (_) => { ConvertStringListToActions(false); };
+            PolyMap.MapManager.PolyMapLoadedAction -= OnMapLoaded;
+            PolyMap.MapManager.PolyMapLoadedToEditorAction -= OnMapLoaded;
 
             StopAllCoroutines();
+        }
+
+        void OnMapLoaded(string _)
+        {
+            ConvertStringListToActions(false);
         }
 
         void LateUpdate()

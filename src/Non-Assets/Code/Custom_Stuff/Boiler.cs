@@ -69,8 +69,8 @@ public class Boiler : MonoBehaviour
 		GetComponent<PolyMap.Item>().ItemDataChangedAction += UpdateRotation;
 		RoomEditor.EditModeActivatedAction += UpdateRotation;
 		RoomEditor.PlayModeActivatedAction += UpdateRotation;
-		PolyMap.MapManager.PolyMapLoadedAction += _ => UpdateRotation();
-		PolyMap.MapManager.PolyMapLoadedToEditorAction += _ => UpdateRotation();
+		PolyMap.MapManager.PolyMapLoadedAction += OnMapLoaded;
+		PolyMap.MapManager.PolyMapLoadedToEditorAction += OnMapLoaded;
 
 		GameObject.Find("Cat").GetComponent<Cat.CatHealth>().DeathAction += OnPlayerDeath;
 
@@ -91,8 +91,8 @@ public class Boiler : MonoBehaviour
 		GetComponent<PolyMap.Item>().ItemDataChangedAction -= UpdateRotation;
 		RoomEditor.EditModeActivatedAction -= UpdateRotation;
 		RoomEditor.PlayModeActivatedAction -= UpdateRotation;
-		PolyMap.MapManager.PolyMapLoadedAction -= _ => UpdateRotation();
-		PolyMap.MapManager.PolyMapLoadedToEditorAction -= _ => UpdateRotation();
+		PolyMap.MapManager.PolyMapLoadedAction -= OnMapLoaded;
+		PolyMap.MapManager.PolyMapLoadedToEditorAction -= OnMapLoaded;
 		try
 		{
 			GameObject.Find("Cat").GetComponent<Cat.CatHealth>().DeathAction -= OnPlayerDeath;
@@ -307,6 +307,11 @@ public class Boiler : MonoBehaviour
 		yield return new WaitForSeconds(1.2f);
 		trigger.enabled = true;
 		allowPlayerInside = true;
+	}
+
+	private void OnMapLoaded(string _)
+	{
+		UpdateRotation();
 	}
 
 	public void UpdateRotation()

@@ -41,8 +41,8 @@ namespace ProphecySystem {
             RoomEditor.EditModeActivatedAction += DespawnEffect;
             RoomEditor.PlayModeActivatedAction += DespawnEffect;
 
-            PolyMap.MapManager.PolyMapLoadedAction += (string _) => { DespawnEffect();  };
-            PolyMap.MapManager.PolyMapLoadedAction += (string _) => { DespawnEffect();  };
+            PolyMap.MapManager.PolyMapLoadedAction += OnMapLoaded;
+            PolyMap.MapManager.PolyMapLoadedAction += OnMapLoaded;
         }
 
         void OnDestroy() {
@@ -51,8 +51,12 @@ namespace ProphecySystem {
             RoomEditor.EditModeActivatedAction -= DespawnEffect;
             RoomEditor.PlayModeActivatedAction -= DespawnEffect;
 
-            PolyMap.MapManager.PolyMapLoadedAction -= (string _) => { DespawnEffect(); };
-            PolyMap.MapManager.PolyMapLoadedAction -= (string _) => { DespawnEffect(); };
+            PolyMap.MapManager.PolyMapLoadedAction -= OnMapLoaded;
+            PolyMap.MapManager.PolyMapLoadedAction -= OnMapLoaded;
+        }
+
+        void OnMapLoaded(string _) {
+            DespawnEffect();
         }
 
         public void SpawnEffect() {
