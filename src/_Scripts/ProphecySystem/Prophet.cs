@@ -742,16 +742,16 @@ namespace ProphecySystem
                             lumiCat.UpdateHealthExpression(true);
                             break;
                         case 2:
-                            redCat.UpdateHealthExpression(true);
+                            if (redCat) redCat.UpdateHealthExpression(true);
                             break;
                         case 3:
-                            greenCat.UpdateHealthExpression(true);
+                            if (greenCat) greenCat.UpdateHealthExpression(true);
                             break;
                         case 4:
-                            blueCat.UpdateHealthExpression(true);
+                            if (blueCat) blueCat.UpdateHealthExpression(true);
                             break;
                         case 5:
-                            purpleCat.UpdateHealthExpression(true);
+                            if (purpleCat) purpleCat.UpdateHealthExpression(true);
                             break;
                     }
                 }
