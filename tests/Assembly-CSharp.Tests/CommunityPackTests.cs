@@ -15,7 +15,7 @@ namespace Tests
 		static readonly string Guid = "5d0c6a3e-4f1b-4c52-9a57-2f8d0e6b7c11";
 
 		/// <summary>Pack "Pack": World 1 (Room 1 -> Room 2 -> World 2), World 2 (Room 1 -> Room 2 -> end), packed into the inbox; then boots, which imports it.</summary>
-		static string ImportAndBoot()
+		static string ImportAndBoot(bool roomProgression = true)
 		{
 			Boot.Prepare();
 			string source = Path.Combine(Boot.Root, "Source");
@@ -24,7 +24,8 @@ namespace Tests
 				{ worldPackGUID = Guid, worldPackName = "Pack", startingWorld = "World 1", creator = "Ada", timestamp = 1700000000, worldProgression = new List<string> { "world-1", "world-2" } }));
 			for (int w = 1; w <= 2; w++)
 			{
-				string world = Worlds.WriteWorld(Path.Combine(source, $"World {w}"), $"world-{w}", $"World {w}", "Room 1", $"10000000-0000-4000-8000-0000000000{w}1", $"10000000-0000-4000-8000-0000000000{w}2");
+				string world = Worlds.WriteWorld(Path.Combine(source, $"World {w}"), $"world-{w}", $"World {w}", "Room 1",
+					roomProgression ? new[] { $"10000000-0000-4000-8000-0000000000{w}1", $"10000000-0000-4000-8000-0000000000{w}2" } : new string[0]);
 				Worlds.WriteRoom(Path.Combine(world, "Room 1"), new RSSystem.RoomSettings.Settings { roomGUID = $"10000000-0000-4000-8000-0000000000{w}1", availableFriends = new int[3] }, Worlds.Spawnpoint(Vector2.zero), Worlds.Door(new Vector2(6, 0), "Room 2"));
 				Worlds.WriteRoom(Path.Combine(world, "Room 2"), new RSSystem.RoomSettings.Settings { roomGUID = $"10000000-0000-4000-8000-0000000000{w}2", availableFriends = new int[3] }, Worlds.Spawnpoint(Vector2.zero),
 					w == 1 ? Worlds.Door(new Vector2(6, 0), "!World 2") : Worlds.Door(new Vector2(6, 0), "", endPack: true));
@@ -88,6 +89,36 @@ namespace Tests
 			Assert.NotNull(GameObject.Find("Title Screen Canvas(Clone)"));
 			OpenPack();
 			Assert.All(RoomButtons(), b => Assert.True(b.interactable));
+		}
+
+		[Fact]
+		public void APackWithoutRoomProgressionCountsItsRoomsInFolderOrderAndUnlocksTheNextWorld()
+		{
+			ImportAndBoot(roomProgression: false);
+			ProgressionSystem.ReportRoomDone("world-1", 2);
+			OpenPack();
+			Assert.StartsWith("4 ", GameObject.Find("Community Pack Info(Clone)").transform.GetChild(3).GetComponent<Text>().text);
+			Assert.Equal(new[] { true, true, true, false }, RoomButtons().Select(b => b.interactable));
+		}
+
+		[Fact]
+		public void ThePackProgressionSkipsDoorsBackToAVisitedWorld()
+		{
+			Boot.Start();
+			string pack = Path.Combine(Boot.Root, "Scan Pack");
+			Directory.CreateDirectory(pack);
+			File.WriteAllText(Path.Combine(pack, "settings.data"), JsonUtility.ToJson(new WorldPackSettings.Settings { worldPackGUID = Guid, worldPackName = "Scan Pack", startingWorld = "World 1" }));
+			string[][] doors = { new[] { Worlds.Door(new Vector2(6, 0), "!World 2") },
+				new[] { Worlds.Door(new Vector2(-6, 0), "world-1"), Worlds.Door(new Vector2(-3, 0), "!World 1"), Worlds.Door(new Vector2(6, 0), "!World 3") },
+				new[] { Worlds.Door(new Vector2(6, 0), "", endPack: true) } };
+			for (int w = 1; w <= 3; w++)
+			{
+				string room = $"10000000-0000-4000-8000-0000000000{w}1";
+				string world = Worlds.WriteWorld(Path.Combine(pack, $"World {w}"), $"world-{w}", $"World {w}", "Room 1", room);
+				Worlds.WriteRoom(Path.Combine(world, "Room 1"), new RSSystem.RoomSettings.Settings { roomGUID = room, roomName = "Room 1", availableFriends = new int[3] },
+					doors[w - 1].Prepend(Worlds.Spawnpoint(Vector2.zero)).ToArray());
+			}
+			Assert.Equal(new[] { "world-1", "world-2", "world-3" }, ProgressionArrayGenerator.GetPackProgressionArray(pack));
 		}
 
 		[Fact]

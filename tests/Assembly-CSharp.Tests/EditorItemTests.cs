@@ -96,6 +96,34 @@ namespace Tests
 		}
 	
 		[Fact]
+		public void ATractDeletedWithItsItemIsUndoneAsOnePairAndALaterDeletionAlone()
+		{
+			NewPack();
+			Click("Selector Group 2 Button");
+			EngineHost.Step(1);
+			Item tract = Created("Item 25 Button");
+			Item carried = Created("Item 20 Button");
+			Camera.main.transform.position += new Vector3(6, 0, 0);
+			Item other = Created("Item 23 Button");
+			tract.ItemDraggedOnTopAction(carried);
+			EngineHost.Step(1);
+			string tractGuid = tract.data.guid, carriedGuid = carried.data.guid, otherGuid = other.data.guid;
+			ItemManager.DeleteItem(tract, true);
+			EngineHost.Step(1);
+			Assert.Null(ItemManager.GetItemWithGUID(carriedGuid));
+			ItemManager.DeleteItem(other, true);
+			EngineHost.Step(1);
+			Click("Undo Button");
+			EngineHost.Step(1);
+			Assert.NotNull(ItemManager.GetItemWithGUID(otherGuid));
+			Assert.Null(ItemManager.GetItemWithGUID(tractGuid));
+			Click("Undo Button");
+			EngineHost.Step(1);
+			Assert.NotNull(ItemManager.GetItemWithGUID(tractGuid));
+			Assert.NotNull(ItemManager.GetItemWithGUID(carriedGuid));
+		}
+
+		[Fact]
 		public void TheSpawnPointAndATractAreSelectedAndDraggedByTheMouse()
 		{
 			NewPack();

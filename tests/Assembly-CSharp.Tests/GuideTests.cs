@@ -57,6 +57,20 @@ namespace Tests
 		}
 
 		[Fact]
+		public void AFreeStoryRightAfterAControlLockingOneStillGivesControlBack()
+		{
+			List<string> log = PlayItemTests.Play(Story("lock", true, "Hi"), Story("free", false, "Yo"));
+			Cat.CatControls controls = GameObject.Find("Cat").GetComponent<Cat.CatControls>();
+			PlayItemTests.Find("lock").SendMessage("OnTriggerEnter2D", CatPart());
+			EngineHost.RunSeconds(0.3f);
+			PlayItemTests.Find("free").SendMessage("OnTriggerEnter2D", CatPart());
+			Assert.False(controls.AllowControl);
+			EngineHost.RunSeconds(8f);
+			Assert.True(controls.AllowControl);
+			Assert.Empty(log);
+		}
+
+		[Fact]
 		public void OneTimeTriggersWriteOnceAndHintsShowOnlyWhileTheirTargetIsOffScreen()
 		{
 			List<string> log = PlayItemTests.Play(Story("story", false, "Hi"),

@@ -44,6 +44,20 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ACatInAPipeThatIsSwitchedOffComesOut()
+		{
+			Play(new RoomSettings.Settings(), PipeItem(false, new Vector2(2, 0), new Vector2(30, 0)));
+			EngineHost.Step(10);
+			EnterLiquid(new Vector2(1.5f, 0), false);
+			EngineHost.RunSeconds(0.3f);
+			Assert.True(Pipe.catInPipe);
+			Placed<Pipe>(40).gameObject.SetActive(false);
+			EngineHost.Step(5);
+			Assert.True(CatTests.Parts.Head);
+			Assert.Equal("", string.Join("\n", Errors));
+		}
+
+		[Fact]
 		public void OneTimePipeCantBeEnteredAgain()
 		{
 			Play(new RoomSettings.Settings(), PipeItem(true, new Vector2(2, 0), new Vector2(6, 0)));

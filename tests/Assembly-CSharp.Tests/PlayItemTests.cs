@@ -176,6 +176,23 @@ namespace Tests
 		}
 
 		[Fact]
+		public void AnOrbitCirclesTheItemsItFindsAndAgainAfterBeingSwitchedOffAndOn()
+		{
+			List<string> log = Play(
+				Worlds.Item("orbit", 26, Vector2.zero, "ItemOrbit", new { orbitingItemGUIDs = new[] { "moon", "gone" }, speed = 40f }),
+				Worlds.Item("moon", 24, new Vector2(5, 0)));
+			EngineHost.RunSeconds(1f);
+			Assert.InRange(Find("moon").transform.position.y, 3.5f, 5f);
+			Find("orbit").gameObject.SetActive(false);
+			EngineHost.Step(1);
+			Find("orbit").gameObject.SetActive(true);
+			Vector3 before = Find("moon").transform.position;
+			EngineHost.RunSeconds(0.5f);
+			Assert.InRange(Vector3.Distance(before, Find("moon").transform.position), 0.5f, 10f);
+			Assert.Empty(log);
+		}
+
+		[Fact]
 		public void SporesWakeBesideTheCatAndHurtItBreakableItemsBreakOnlyUnderAHardCatHit()
 		{
 			HazardTests.Play(new RSSystem.RoomSettings.Settings(), Worlds.Item("spore", 17, new Vector2(3, 2)), Worlds.Item("far", 17, new Vector2(60, 2)),
