@@ -176,6 +176,23 @@ namespace Tests
 		}
 
 		[Fact]
+		public void AnOrbitCirclesTheItemsItFindsAndAgainAfterBeingSwitchedOffAndOn()
+		{
+			List<string> log = Play(
+				Worlds.Item("orbit", 26, Vector2.zero, "ItemOrbit", new { orbitingItemGUIDs = new[] { "moon", "gone" }, speed = 40f }),
+				Worlds.Item("moon", 24, new Vector2(5, 0)));
+			EngineHost.RunSeconds(1f);
+			Assert.InRange(Find("moon").transform.position.y, 3.5f, 5f);
+			Find("orbit").gameObject.SetActive(false);
+			EngineHost.Step(1);
+			Find("orbit").gameObject.SetActive(true);
+			Vector3 before = Find("moon").transform.position;
+			EngineHost.RunSeconds(0.5f);
+			Assert.InRange(Vector3.Distance(before, Find("moon").transform.position), 0.5f, 10f);
+			Assert.Empty(log);
+		}
+
+		[Fact]
 		public void SporesWakeBesideTheCatAndHurtItBreakableItemsBreakOnlyUnderAHardCatHit()
 		{
 			HazardTests.Play(new RSSystem.RoomSettings.Settings(), Worlds.Item("spore", 17, new Vector2(3, 2)), Worlds.Item("far", 17, new Vector2(60, 2)),
@@ -198,8 +215,9 @@ namespace Tests
 			Assert.Equal(Vector3.one, crate.localScale);
 			crate.SendMessage("OnCollisionEnter2D", new Collision2D { collider = HazardTests.CatCollider, relativeVelocity = new Vector2(0, -6) });
 			EngineHost.Step(1);
-			Assert.Equal(new Vector3(0, 0, 1), crate.localScale);
-			EngineHost.RunSeconds(4.8f);
+			EngineHost.RunSeconds(2.5f);
+			Assert.InRange(crate.localScale.x, 0.4f, 0.6f);
+			EngineHost.RunSeconds(2.3f);
 			Assert.True(crate);
 			EngineHost.RunSeconds(0.3f);
 			Assert.False(crate);
