@@ -42,14 +42,14 @@ public class ProgressionSystem : MonoBehaviour
         Instance.progress = new List<int>(savedWorlds.Item2);
     }
 
-    public static bool CheckIfOfficialRoomLocked(string worldGUID, int roomIndex)
+    public static bool CheckIfOfficialRoomUnlocked(string worldGUID, int roomIndex)
     {
-        try { return CheckIfOfficialRoomLocked(Instance.officialWorldGUIDS.IndexOf(worldGUID) + 1, roomIndex); }
+        try { return CheckIfOfficialRoomUnlocked(Instance.officialWorldGUIDS.IndexOf(worldGUID) + 1, roomIndex); }
         catch { return false; }
     }
 
-    //returns TRUE if the room is locked
-    public static bool CheckIfOfficialRoomLocked(int world, int room)
+    //returns TRUE if the room is unlocked
+    public static bool CheckIfOfficialRoomUnlocked(int world, int room)
     {
         try
         {

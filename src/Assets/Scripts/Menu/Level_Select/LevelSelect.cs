@@ -65,7 +65,7 @@ public class LevelSelect : MonoBehaviour
         ProgressionSystem.Load();
         CheckForLockedRooms();
 
-        if (ProgressionSystem.CheckIfOfficialRoomLocked(12, 10))
+        if (ProgressionSystem.CheckIfOfficialRoomUnlocked(12, 10))
         {
             // All worlds speedrun functionality
             string[] guids = new string[]
@@ -144,7 +144,7 @@ public class LevelSelect : MonoBehaviour
                 {
                     levelSelectButton.GetComponent<Button>().interactable = true;
                 }
-                else if (ProgressionSystem.CheckIfOfficialRoomLocked(world, room))
+                else if (ProgressionSystem.CheckIfOfficialRoomUnlocked(world, room))
                 {
                     try
                     {
@@ -176,7 +176,7 @@ public class LevelSelect : MonoBehaviour
             }
         }
 
-        if (ProgressionSystem.CheckIfOfficialRoomLocked(12, 10))
+        if (ProgressionSystem.CheckIfOfficialRoomUnlocked(12, 10))
         {
             ProgressionSystem.UnlockProgressionAchievement(12);
         }
@@ -349,7 +349,7 @@ public class LevelSelect : MonoBehaviour
     public static void ScrollTo(float yPosition)
     {
         yPosition -= 450f;
-        if (ProgressionSystem.CheckIfOfficialRoomLocked(12, 10))
+        if (ProgressionSystem.CheckIfOfficialRoomUnlocked(12, 10))
         {
             yPosition += 120f;
         }
