@@ -193,7 +193,7 @@ public class MovingItemLine : MonoBehaviour
         UpdateMoveableItem(false);
     }
 
-    void OnMapOrLevelLoaded<T>(T _)
+    void OnMapOrLevelLoaded(string _)
     {
         UpdateMoveableItem();
     }

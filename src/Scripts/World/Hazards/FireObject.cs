@@ -103,7 +103,7 @@ public class FireObject : MonoBehaviour {
 		}
 	}
 
-	private void OnPolyMapLoaded<T>(T _) {
+	private void OnPolyMapLoaded(string _) {
 		PlaceBackIntoPool();
 	}
 
