@@ -82,7 +82,6 @@ namespace UnityEngine
         public Vector3 InverseTransformPoint(Vector3 p) { if (m_Parent != null) p = m_Parent.InverseTransformPoint(p); return Div(Quaternion.Inverse(m_LocalRotation) * (p - m_LocalPosition), m_LocalScale); }
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
         public Vector3 TransformVector(Vector3 v) { var l = m_LocalRotation * Vector3.Scale(m_LocalScale, v); return m_Parent == null ? l : m_Parent.TransformVector(l); }
-        public Vector3 InverseTransformVector(Vector3 v) { if (m_Parent != null) v = m_Parent.InverseTransformVector(v); return Div(Quaternion.Inverse(m_LocalRotation) * v, m_LocalScale); }
 
         public void Translate(Vector3 t) => Translate(t, Space.Self);
         public void Translate(Vector3 t, Space space) => position += space == Space.World ? t : TransformDirection(t);

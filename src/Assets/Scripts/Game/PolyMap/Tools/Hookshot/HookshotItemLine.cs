@@ -234,7 +234,6 @@ public class HookshotItemLine : MonoBehaviour {
         if (movingItem || !currentHookshotItem) yield break;
 
         movingItem = true;
-        targetPosition = transform.TransformVector(targetPosition);
 
         if (shape.Points.Count == 0) yield return new WaitUntil(() => shape.Points.Count != 0);
 
@@ -263,7 +262,7 @@ public class HookshotItemLine : MonoBehaviour {
 
         if (returnToStartPosition && speed == movementSpeed) {
             yield return new WaitForSeconds(returnWaitTime);
-            StartCoroutine(MoveItemAsNearAsPossibleToPosition(transform.InverseTransformVector(startPosition), movementSpeed / 15));
+            StartCoroutine(MoveItemAsNearAsPossibleToPosition(startPosition, movementSpeed / 15));
         }
 
         movementIndicatorAudioSource.pitch = 2;

@@ -31,7 +31,7 @@ public class HookshotItemTarget : MonoBehaviour {
 
         hookshotAttached = true;
 
-        yield return hookshotItemLine.MoveItemAsNearAsPossibleToPosition(hookshotItemLine.transform.InverseTransformVector(hookshot.ownerPartManager.GetCatCenter()));
+        yield return hookshotItemLine.MoveItemAsNearAsPossibleToPosition(hookshot.ownerPartManager.GetCatCenter());
 
         hookshotAttached = false;
     }
