@@ -852,8 +852,6 @@ public class RoomEditor : MonoBehaviour
         int cachedCullingMask = mainCamera.cullingMask;
         mainCamera.cullingMask = packScreenshotLayers;
         mainCamera.Render();
-        mainCamera.cullingMask = cachedCullingMask;
-        mainCamera.Render();
 
         // Crop a little off the sides of the screenshot
         int blackBarWidth = Screen.width / 4;
@@ -864,6 +862,8 @@ public class RoomEditor : MonoBehaviour
         
         // Read from center of screen, crop
         tex.ReadPixels(new Rect((Screen.width / 2) - (newWidth / 2), (Screen.height / 2) - (newHeight / 2), newWidth, newHeight), 0, 0);
+        mainCamera.cullingMask = cachedCullingMask;
+        mainCamera.Render();
         tex.Apply();
 
         storedPackScreenshot = tex.EncodeToPNG();

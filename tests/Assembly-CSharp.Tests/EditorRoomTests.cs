@@ -149,7 +149,7 @@ namespace Tests
 			ListButton("Room 1").Rename();
 			EngineHost.Step(2);
 			GameObject rename = GameObject.Find("Rename UI Canvas(Clone)");
-			rename.GetComponentInChildren<InputField>().text = "First";
+			rename.GetComponentInChildren<InputField>().text = " Fir?st.";
 			rename.GetComponent<RenameUI>().Rename();
 			EngineHost.Step(10);
 			Assert.Equal(new[] { "First", "Room 2" }, Directory.GetDirectories(world).Select(Path.GetFileName).OrderBy(n => n));

@@ -50,8 +50,8 @@ public class RenameUI : MonoBehaviour
             return;
         }
 
-        finalNewName = newName.text;
         CleanUpNameInput();
+        finalNewName = newName.text;
 
         CloseButton();
     }
